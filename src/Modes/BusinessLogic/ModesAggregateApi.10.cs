@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using ZalneFen.ServiceModesProxy;
 using Modes.Common;
 using Modes.DataAccess;
 
-using Modes.Api.Service;
 
 namespace Modes.BusinessLogic
 {

@@ -7,13 +7,10 @@ using System.Linq;
 using Modes.DataAccess;
 using System.Xml;
 using System.ComponentModel;
-using Modes.PlanGraph;
 using Modes.Common;
 using System.Security.Cryptography.X509Certificates;
 using Modes.NetAccess;
 using System.Security.Permissions;
-using Modes.DataAccess.Oracle;
-using Modes.DataAccess.OracleCe;
 using System.Data.Common;
 #endregion
 

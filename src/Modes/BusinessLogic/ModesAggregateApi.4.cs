@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Modes.ActionMonitor;
 using Modes.Api;
-using Modes.BusinessLogic.ModelLocal;
 using Modes.Common;
 using Modes.DataAccess;
-using Modes.GenObj;
 using Modes.MdModules;
-using Modes.Model53500;
-using Modes.Model53500.LocalEnums;
 using Modes.NetAccess;
 
 namespace Modes.BusinessLogic

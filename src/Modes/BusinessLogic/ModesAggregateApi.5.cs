@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Modes.Api;
 using Modes.DataAccess;
 using Modes.NetAccess;
-using Modes.Subsystems.AllPlanSlice;
 using Number = System.Double;
 using System.IO;
 using System.Threading;
@@ -13,8 +12,6 @@ using Modes.Common;
 using Modes.Common.PowerPlans;
 using ModesApi.PowerPlans;
 using Renteza.Modes.Subsystem;
-using Renteza.Modes.SchemeBuilder;
-using Renteza.Melmevex.SchemeBuilder.RCNET;
 
 namespace Modes.BusinessLogic
 {

@@ -4,10 +4,8 @@ using System.Linq;
 using Modes;
 using Modes.Api;
 using Modes.Common;
-using Modes.DataBase;
 using Modes.DataAccess;
 using Modes.Sdc;
-using Modes.Packets.PacketCommon;
 using Modes.NetAccess;
 using ResultOperation = Modes.Common.ResultOperation;
 

@@ -6,22 +6,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Modes.BusinessLogic;
-using Modes.BusinessProcesses;
 using Modes.DataAccess;
-using Modes.DataAccess.ModesLayer2DBAdapter;
 using Modes.MdModules;
 using Modes.NetAccess;
-using ModesApi.ModesFormula;
-using Modes.DataAccess.MetadataDataSetTableAdapters;
-using Modes.DataAccess.System_103DataSetTableAdapters;
-using Modes.BusinessLogic.FormBuilder;
 using Modes.Api;
-using Modes.BusinessProcesses.Model;
-using Modes.Brouser.Entity;
-using Modes.BusinessProcesses.Model.Datasets;
 using System.Xml.Serialization;
-using Modes.BusinessProcesses.Interface;
-using Modes.BusinessLogic.ServiceModesProxy;
 
 namespace Modes.BusinessLogic
 {
@@ -516,10 +505,10 @@ namespace Modes.BusinessLogic
             {
                 if (isLocal)
                 {
-                    return ((uInterface)ModesAggregateApiFactory.GetAggregateApi()).GetModulesAdapter.GetModuleIAutoFillByDay(dt);
+                    return ((uInterface)ModesAggregateApiFactory.GetAggregateApi()).GetModulesAdapterLocal.GetModuleIAutoFillByDay(dt);
                 }
 
-                return ((uInterface)ModesAggregateApiFactory.GetAggregateApi()).GetModulesAdapterLocal.GetModuleIAutoFillByDay(dt);
+                return ((uInterface)ModesAggregateApiFactory.GetAggregateApi()).GetModulesAdapter.GetModuleIAutoFillByDay(dt);
             }
             #endregion
         }

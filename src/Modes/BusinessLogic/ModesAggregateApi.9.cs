@@ -5,23 +5,10 @@ using System.Linq;
 using System.Runtime.Remoting;
 using System.Security.Principal;
 using System.ServiceModel;
-using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
-using Microsoft.Practices.EnterpriseLibrary.Data.Configuration;
-using Microsoft.Practices.Unity;
 using Modes.BusinessLogic;
-using Modes.BusinessLogic.BusinessObjects;
-using Modes.BusinessLogic.Modules;
 using Modes.Common;
 using Modes.DataAccess;
 using Modes.MdModules;
-using Modes.Modules;
-using Modes.Security.Auth;
-using Infrastructure;
-using Infrastructure.CommandExecution;
-using Infrastructure.Utils;
-using Utils;
-using ServiceModesProxy;
-using Infrastructure.Adapters;
 
 namespace Modes.BusinessLogic
 {

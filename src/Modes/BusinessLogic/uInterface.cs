@@ -1,7 +1,6 @@
 using Modes.Api;
 using Modes.DataAccess;
 using Modes.DataAccess.GraphInitialization;
-using Modes.DataAccess.InternalContracts;
 
 namespace Modes.BusinessLogic
 {

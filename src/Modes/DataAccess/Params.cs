@@ -1,11 +1,5 @@
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;
-using Modes.DataAccess.DataSets;
-using Modes.DataAccess.DtoModels;
-using BusinessLogic.DataServices;
-using Modes.DataAccess.EntitiesModel;
-using BusinessLogic.ModesCalculation.XML;
-using Infrastructure.Common;
 
 namespace Modes.DataAccess
 {

@@ -1,5 +1,5 @@
 using Modes;
-using Modes.BusinessLogic.ModesAggregateApi;
+using static Modes.BusinessLogic.ModesAggregateApi;
 using System;
 using System.Linq;
 

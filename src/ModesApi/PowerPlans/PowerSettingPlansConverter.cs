@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DataAccess.DAClasses.PowerPlans;
 using Modes.BusinessLogic;
-using Modes.BusinessLogic.ModesAggregateApi;
+using static Modes.BusinessLogic.ModesAggregateApi;
 using Modes.Common.PowerPlans;
 using Modes.Common;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Modes.BusinessLogic.ModesAggregateApi;
+using static Modes.BusinessLogic.ModesAggregateApi;
 using Modes.Common;
-using Modes.Common.Events;
 using Modes.Common.PowerPlans;
 using Modes.DataAccess;
-using Modes.DataAccess.Generators;
 using Renteza.Modes.Subsystem;
 using Modes;
 using Modes.Api;

@@ -1,7 +1,5 @@
 using Modes.Common;
-using Modes.Common.Events;
 using Modes.DataAccess;
-using Modes.DataAccess.Generators;
 
 namespace Renteza.Modes.Subsystem
 {

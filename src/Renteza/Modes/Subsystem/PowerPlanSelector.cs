@@ -5,12 +5,8 @@ using System.Text;
 using Modes;
 using Modes.BusinessLogic;
 using Modes.Common;
-using Modes.BusinessLogic.ModesAggregateApi;
-using Modes.BusinessLogic.Query;
-using Modes.Collections;
-using Modes.BusinessLogic.BusinessEntities;
+using static Modes.BusinessLogic.ModesAggregateApi;
 
-using Infrastructure.DataAccess.Query;
 using ModesApi.PowerPlans;
 
 namespace Renteza.Modes.Subsystem

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Modes;
 using Modes.BusinessLogic;
-using Modes.BusinessLogic.ModesAggregateApi;
+using static Modes.BusinessLogic.ModesAggregateApi;
 using Modes.Common;
 using Modes.DataAccess;
 using Modes.MdModules;

@@ -1,0 +1,10 @@
+namespace Modes.DataAccess
+{
+    /// <summary>
+    /// Оборудование (объекты модели).
+    /// </summary>
+    public interface IManagerEquipment
+    {
+        EquipmentsDataSet GetEquipments();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Renteza.Modes.Event.Filtration
+{
+    /// <summary>
+    /// Вид запроса событий журнала.
+    /// </summary>
+    public enum EventRequestType
+    {
+        FromTo
+    }
+}
