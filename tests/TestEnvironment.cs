@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Modes.BusinessLogic;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,6 +19,9 @@ namespace Modes.Tests
         protected readonly string AppData;
         protected readonly string ServerData;
 
+        /// <summary>The operating-system login as the factory builds it.</summary>
+        protected static readonly string OsLogin = (Environment.UserDomainName + "\\" + Environment.UserName).ToLower();
+
         protected TestEnvironment()
         {
             var root = Path.Combine(Path.GetTempPath(), "modes-tests", Guid.NewGuid().ToString("N"));
@@ -30,8 +34,23 @@ namespace Modes.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
         }
 
+        /// <summary>
+        /// Writes the server's data, &lt;serverName&gt;.sql, from files in tests/Data (base.sql first
+        /// when asked), with {oslogin} replaced by the operating-system login.
+        /// </summary>
+        protected void UseServer(string serverName, params string[] dataFiles)
+        {
+            var sql = new System.Text.StringBuilder();
+            foreach (var file in dataFiles)
+            {
+                sql.AppendLine(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file)));
+            }
+            File.WriteAllText(Path.Combine(ServerData, serverName + ".sql"), sql.ToString().Replace("{oslogin}", OsLogin.Replace("'", "''")));
+        }
+
         public virtual void Dispose()
         {
+            ModesAggregateApiFactory.Disconnect();
         }
     }
 }

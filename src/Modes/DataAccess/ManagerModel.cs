@@ -12,7 +12,7 @@ namespace Modes.DataAccess
     /// Модель, собранная из менеджеров метаданных, оборудования, данных, макетов и настроек
     /// (через сервер или над локальной базой).
     /// </summary>
-    public class ManagerModel : IManagerModel
+    public partial class ManagerModel : IManagerModel
     {
         private readonly IManagerMetadata _managerMetadata;
         private readonly IManagerEquipment _managerEquipment;
