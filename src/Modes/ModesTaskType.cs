@@ -35,12 +35,22 @@ namespace Modes
     /// </summary>
     public class ReportDef
     {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public string Macros { get; set; }
     }
 
     /// <summary>
-    /// Элемент расписания опроса шлюза.
+    /// Элемент расписания опроса шлюза: шлюз и время опроса.
     /// </summary>
     public class ScheduleItem
     {
+        public int IdGate { get; set; }
+
+        public System.TimeSpan Time { get; set; }
     }
 }

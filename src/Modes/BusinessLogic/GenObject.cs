@@ -98,9 +98,16 @@ namespace Modes.BusinessLogic
             _checkResults.Remove(checkResult);
         }
 
+        /// <summary>
+        /// Значения параметров объекта (без потомков) - значения слоя со смещением offset
+        /// (по точке - из слоя с наибольшим смещением, не большим offset), источник точек - source.
+        /// </summary>
         public void ResetValuesToLayer(int offset, ValueSource source)
         {
-            throw new NotImplementedException();
+            foreach (VarParam varParam in VarParams.OfType<VarParam>())
+            {
+                varParam.ResetToLayer(offset, source);
+            }
         }
     }
 }

@@ -29,6 +29,10 @@ namespace Modes.BusinessLogic
     /// </summary>
     public class CommentInfo
     {
+        public string Comment { get; set; }
+
+        public DateTime DtWrite { get; set; }
+
         public int UserId { get; set; }
 
         public string UserName { get; set; }

@@ -152,6 +152,7 @@ namespace Modes.BusinessLogic {
 			_adapterSdc = adapterSdc;
 			adapterMetadata = new AdapterMetadata(managerMetadata53500);
 			_managerModelOffLine = managerModelOffLine;
+			userInfoRoles = null; localCCInfo = null;
 			// Unlike the constructor, this adds handlers without removing earlier ones; if
 			// ReInitialize is called again on the same service client, each notification is
 			// handled once per subscription.

@@ -949,10 +949,10 @@ namespace Modes.BusinessLogic
                     Monitor.PulseAll(_locker);
                 }
 
-                _dispatcher.BeginInvoke(new Action(() =>
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
                             releaseFrames();
-                        }), new object[0]);
+                        }));
 
             }
 

@@ -7,5 +7,6 @@ namespace Modes.CSV
     /// </summary>
     public class CSVTemplate : DataModel
     {
+        public int Id { get; set; }
     }
 }

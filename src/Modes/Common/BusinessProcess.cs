@@ -1,12 +1,32 @@
 using System;
+using System.Collections.Generic;
 
 namespace Modes.Common
 {
     /// <summary>
-    /// Бизнес-процесс.
+    /// Бизнес-процесс: задача планирования и станции, которые в нем участвуют.
     /// </summary>
     public class BusinessProcess
     {
+        public BusinessProcess()
+        {
+            Stations = new List<int>();
+        }
+
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Задача планирования процесса.
+        /// </summary>
+        public ModesTaskType Task { get; set; }
+
+        /// <summary>
+        /// Внутренние коды станций процесса.
+        /// </summary>
+        public List<int> Stations { get; set; }
+
         /// <summary>
         /// Признак изменения процесса после загрузки.
         /// </summary>
@@ -35,12 +55,36 @@ namespace Modes.Common
         public int Stage { get; set; }
 
         public DateTime Dt { get; set; }
+
+        /// <summary>
+        /// Идентификатор запущенного процесса станции (0 - не запущен).
+        /// </summary>
+        public int IdBP { get; set; }
+
+        /// <summary>
+        /// Макет этапа.
+        /// </summary>
+        public Guid? Mrid { get; set; }
+
+        public string Comment { get; set; }
+
+        public int IdPH { get; set; }
+
+        /// <summary>
+        /// Логин пользователя, заблокировавшего процесс; null - не заблокирован.
+        /// </summary>
+        public string BlockedBy { get; set; }
     }
 
     /// <summary>
-    /// Результат уточнения содержимого бизнес-процесса.
+    /// Результат уточнения содержимого бизнес-процесса: станция включается в процесс или исключается из него.
     /// </summary>
     public class BPRefine
     {
+        public int IdBP { get; set; }
+
+        public int IdInner { get; set; }
+
+        public bool Include { get; set; }
     }
 }

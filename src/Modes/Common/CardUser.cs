@@ -82,5 +82,17 @@ namespace Modes.Common
     /// </summary>
     public class CardRole
     {
+        public CardRole(string name, string description)
+        {
+            Name = name;
+            Description = description;
+        }
+
+        /// <summary>
+        /// Имя роли (как в AuthRoles).
+        /// </summary>
+        public string Name { get; private set; }
+
+        public string Description { get; private set; }
     }
 }

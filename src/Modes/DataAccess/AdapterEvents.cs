@@ -27,7 +27,16 @@ namespace Modes.DataAccess
         /// </summary>
         public List<MEvent> GetEventsByFilter(int[] idsEvent, EventRequestType requestType, DateTime dtFrom, DateTime dtTo)
         {
-            throw new NotImplementedException();
+            var result = new List<MEvent>();
+            EventsDataSet data = _managerEvents.GetEventsByFilter(idsEvent, requestType, dtFrom, dtTo);
+            if (data != null)
+            {
+                foreach (EventsDataSet.MODES_EventRow row in data.MODES_Event)
+                {
+                    result.Add(new MEvent(row.evId) { Message = row.message, Host = row.host });
+                }
+            }
+            return result;
         }
     }
 }

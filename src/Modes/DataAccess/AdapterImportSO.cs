@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using System.Xml;
+using Modes.BusinessLogic;
 using Modes.Common;
 using Modes.DataAccess.OriginalsArchive;
 using Modes.NetAccess;
@@ -38,23 +43,82 @@ namespace Modes.DataAccess
         }
 
         /// <summary>
-        /// Прием планового графика; тип графика возвращается в planType.
+        /// Прием планового графика; тип графика (код вида оригинала 0-24) возвращается в planType.
+        /// Оригинал сохраняется в архив (isLocal - для выгрузки на сервер при синхронизации).
         /// Результат удачного приема - ResultOperationSaveOriginal.
         /// </summary>
         public ResultOperation importPBR(DateTime dtTarget, OriginalStorageType type, int idGate, DateTime dt, byte[] data, byte[] soResponse,
             Guid? importer, Guid? author, ref PlanType planType, bool isLocal)
         {
-            throw new NotImplementedException();
+            if (isLocal)
+            {
+                _managerOriginals.Save(dtTarget, (int)type, idGate, dt, data, soResponse, null, importer, author, null);
+            }
+            planType = (PlanType)(int)type;
+            return new ResultOperationSaveOriginal { Completed = true, Statinos = new string[0], Version = 0 };
         }
 
         /// <summary>
-        /// Прием макета обратного хода; идентификатор, задача и слой макета возвращаются в mrid, task, layer.
-        /// Результат удачного приема - ResultOperationSaveOriginal.
+        /// Прием макета обратного хода (XML в формате ManagerModel.GenerateMaket): новый макет 53500
+        /// слоя, действующего для целевой даты; идентификатор, задача и слой макета возвращаются в
+        /// mrid, task, layer. Оригинал сохраняется в архив, если isLocal.
+        /// Результат удачного приема - ResultOperationSaveOriginal со станциями макета.
         /// </summary>
         public ResultOperation importMaket(DateTime dtTarget, OriginalStorageType type, int idGate, DateTime dt, byte[] data, byte[] soResponse,
             Guid? importer, Guid? author, string sender, ref Guid mrid, ref ModesTaskType task, ref int layer, bool isLocal)
         {
-            throw new NotImplementedException();
+            if (isLocal)
+            {
+                _managerOriginals.Save(dtTarget, (int)type, idGate, dt, data, soResponse, sender, importer, author, null);
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(Encoding.Unicode.GetString(GZipCompressor.Decompress(data)));
+            XmlElement root = doc.DocumentElement;
+            int idArea = int.Parse(root.GetAttribute("syncZone"), CultureInfo.InvariantCulture);
+            ModesLayer current = CurrentLayerUtil.GetCurrentLayer(DateTime.SpecifyKind(dtTarget, DateTimeKind.Utc), _managerOptions.GetLayersByArea(idArea), LayerOffset.Current);
+
+            MaketListDataSet ds = new MaketListDataSet();
+            MaketListDataSet.MODES_MaketsRow maket = (MaketListDataSet.MODES_MaketsRow)ds.MODES_Makets.NewRow();
+            maket.mrid = Guid.NewGuid();
+            maket.dtTarget = DateTime.SpecifyKind(dtTarget, DateTimeKind.Unspecified);
+            maket.idArea = idArea;
+            maket.idTask = int.Parse(root.GetAttribute("task"), CultureInfo.InvariantCulture);
+            maket.idLayer = current != null ? current.Id : 0;
+            maket.state = ManagerMaketList.ConvertMaketStateToInt(StatePosted.Draft, StateProceed.spNone);
+            maket.sender = sender;
+            maket.dtCreated = DateTime.UtcNow;
+            maket.dtReceived = dt;
+            ds.MODES_Makets.Rows.Add(maket);
+
+            List<string> stations = new List<string>();
+            foreach (XmlElement xObj in root.SelectNodes("Object"))
+            {
+                int inner = int.Parse(xObj.GetAttribute("inner"), CultureInfo.InvariantCulture);
+                MaketListDataSet.MODES_MaketObjectsRow obj = (MaketListDataSet.MODES_MaketObjectsRow)ds.MODES_MaketObjects.NewRow();
+                obj.maketMrid = maket.mrid;
+                obj.idObject = inner;
+                obj.infrangible = xObj.GetAttribute("infrangible") == "1";
+                ds.MODES_MaketObjects.Rows.Add(obj);
+                if (obj.infrangible)
+                {
+                    stations.Add(xObj.GetAttribute("name"));
+                }
+                foreach (XmlElement xParam in xObj.SelectNodes("Param"))
+                {
+                    int idParam = int.Parse(xParam.GetAttribute("id"), CultureInfo.InvariantCulture);
+                    foreach (XmlElement xPoint in xParam.SelectNodes("Point"))
+                    {
+                        ManagerModel.AddValue(ds, maket.mrid, inner, idParam, int.Parse(xPoint.GetAttribute("n"), CultureInfo.InvariantCulture),
+                            ValueSource.Original, double.Parse(xPoint.GetAttribute("v"), CultureInfo.InvariantCulture));
+                    }
+                }
+            }
+            _managerMaketList.UpdateMakets(ds, null, null);
+
+            mrid = maket.mrid;
+            task = (ModesTaskType)maket.idTask;
+            layer = maket.idLayer;
+            return new ResultOperationSaveOriginal { Completed = true, CompletedMessage = "Макет принят", Statinos = stations, Version = 0 };
         }
 
         /// <summary>
@@ -62,12 +126,15 @@ namespace Modes.DataAccess
         /// </summary>
         public ResultOperation SaveOriginal(DateTime dtTarget, int type, int idGate, DateTime dt, byte[] data, byte[] soResponse)
         {
-            throw new NotImplementedException();
+            _managerOriginals.Save(dtTarget, type, idGate, dt, data, soResponse, null, null, null, null);
+            return new ResultOperation { Completed = true };
         }
 
+        /// <summary>
+        /// Сброс кэша при изменении НСИ: адаптер ничего не кэширует, все читается при приеме.
+        /// </summary>
         public void ResetCash()
         {
-            throw new NotImplementedException();
         }
     }
 }

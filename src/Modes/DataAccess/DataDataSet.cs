@@ -30,6 +30,9 @@ namespace Modes.DataAccess
             {
                 TableName = "MODES_VarVal";
                 Columns.Add(new DataColumn("idObject", typeof(int)));
+                Columns.Add(new DataColumn("idParam", typeof(int)));
+                Columns.Add(new DataColumn("dt", typeof(DateTime)));
+                Columns.Add(new DataColumn("point", typeof(int)));
                 Columns.Add(new DataColumn("idLayer", typeof(int)));
                 Columns.Add(new DataColumn("idSource", typeof(int)));
                 Columns.Add(new DataColumn("user", typeof(int)));
@@ -99,6 +102,30 @@ namespace Modes.DataAccess
                     }
                 }
                 set { this["idObject"] = value; }
+            }
+
+            public int idParam
+            {
+                get { return (int)this["idParam"]; }
+                set { this["idParam"] = value; }
+            }
+
+            /// <summary>
+            /// Начало суток (системное время).
+            /// </summary>
+            public DateTime dt
+            {
+                get { return (DateTime)this["dt"]; }
+                set { this["dt"] = value; }
+            }
+
+            /// <summary>
+            /// Номер точки в сутках.
+            /// </summary>
+            public int point
+            {
+                get { return (int)this["point"]; }
+                set { this["point"] = value; }
             }
 
             public int idLayer

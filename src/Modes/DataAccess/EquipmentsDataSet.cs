@@ -12,6 +12,19 @@ namespace Modes.DataAccess
         {
             DataSetName = "EquipmentsDataSet";
             Tables.Add(new MODES_ObjectsDataTable());
+            DataTable constValues = new DataTable("MODES_ConstValues");
+            constValues.Columns.Add("idObject", typeof(int));
+            constValues.Columns.Add("idParam", typeof(int));
+            constValues.Columns.Add("value", typeof(string));
+            Tables.Add(constValues);
+        }
+
+        /// <summary>
+        /// Значения постоянных параметров объектов.
+        /// </summary>
+        public DataTable MODES_ConstValues
+        {
+            get { return Tables["MODES_ConstValues"]; }
         }
 
         public MODES_ObjectsDataTable MODES_Objects
@@ -32,6 +45,10 @@ namespace Modes.DataAccess
                 Columns.Add(new DataColumn("description", typeof(string)));
                 Columns.Add(new DataColumn("idObjectType", typeof(int)));
                 Columns.Add(new DataColumn("idArea", typeof(int)));
+                Columns.Add(new DataColumn("idOwner", typeof(int)));
+                Columns.Add(new DataColumn("ord", typeof(int)));
+                Columns.Add(new DataColumn("dt1", typeof(DateTime)));
+                Columns.Add(new DataColumn("dt2", typeof(DateTime)));
             }
 
             protected override DataTable CreateInstance()

@@ -9,6 +9,9 @@ namespace Modes.DataAccess
     /// </summary>
     public class GateConnectionParam
     {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
     }
 
     /// <summary>
@@ -16,6 +19,9 @@ namespace Modes.DataAccess
     /// </summary>
     public class GateWay
     {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
     }
 
     /// <summary>

@@ -9,6 +9,10 @@ namespace Modes.DataAccess
     {
         MaketListDataSet GetMaketHeaders(params Guid[] makets);
 
+        MaketListDataSet GetMaketHeaders(DateTime dtFrom, DateTime dtTo);
+
+        MaketListDataSet GetMakets(Guid[] makets, bool withData);
+
         void UpdateMakets(MaketListDataSet makets, Guid[] deletedMakets, string author);
     }
 }

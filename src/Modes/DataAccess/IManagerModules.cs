@@ -11,5 +11,10 @@ namespace Modes.DataAccess
         DateTime GetVersionModule(ModesModule module);
 
         List<ModuleDate> GetModuleFromDate(ModesModule module, DateTime dt);
+
+        /// <summary>
+        /// Все версии модулей набора со сборками.
+        /// </summary>
+        ModulesDataSet GetRawLocalModules();
     }
 }

@@ -48,6 +48,7 @@ namespace Modes.DataAccess
                 Columns.Add(new DataColumn("sender", typeof(string)));
                 Columns.Add(new DataColumn("comment", typeof(string)));
                 Columns.Add(new DataColumn("MPPMReply", typeof(string)));
+                Columns.Add(new DataColumn("MPPMComment", typeof(string)));
                 Columns.Add(new DataColumn("dtCreated", typeof(DateTime)));
                 Columns.Add(new DataColumn("dtReceived", typeof(DateTime)));
                 Columns.Add(new DataColumn("dtSent", typeof(DateTime)));
@@ -208,6 +209,12 @@ namespace Modes.DataAccess
                 return IsNull("MPPMReply");
             }
 
+            public string MPPMComment
+            {
+                get { return IsNull("MPPMComment") ? null : (string)this["MPPMComment"]; }
+                set { this["MPPMComment"] = (object)value ?? DBNull.Value; }
+            }
+
             public DateTime dtCreated
             {
                 get
@@ -267,6 +274,8 @@ namespace Modes.DataAccess
                 TableName = "MODES_MaketObjects";
                 Columns.Add(new DataColumn("maketMrid", typeof(Guid)));
                 Columns.Add(new DataColumn("idObject", typeof(int)));
+                Columns.Add(new DataColumn("infrangible", typeof(bool)));
+                Columns.Add(new DataColumn("idLayerAccept", typeof(int)));
             }
 
             public void RemoveMODES_MaketObjectsRow(MODES_MaketObjectsRow row)
@@ -300,6 +309,30 @@ namespace Modes.DataAccess
             {
             }
 
+            public Guid maketMrid
+            {
+                get { return (Guid)this["maketMrid"]; }
+                set { this["maketMrid"] = value; }
+            }
+
+            /// <summary>
+            /// Неделимый объект (станция).
+            /// </summary>
+            public bool infrangible
+            {
+                get { return !IsNull("infrangible") && (bool)this["infrangible"]; }
+                set { this["infrangible"] = value; }
+            }
+
+            /// <summary>
+            /// Слой, в который акцептованы значения объекта; null - не акцептован.
+            /// </summary>
+            public int? idLayerAccept
+            {
+                get { return IsNull("idLayerAccept") ? (int?)null : (int)this["idLayerAccept"]; }
+                set { this["idLayerAccept"] = (object)value ?? DBNull.Value; }
+            }
+
             public int idObject
             {
                 get
@@ -328,6 +361,11 @@ namespace Modes.DataAccess
                 Columns.Add(new DataColumn("maketMrid", typeof(Guid)));
                 Columns.Add(new DataColumn("idObject", typeof(int)));
                 Columns.Add(new DataColumn("idParam", typeof(int)));
+                Columns.Add(new DataColumn("point", typeof(int)));
+                Columns.Add(new DataColumn("idSource", typeof(int)));
+                Columns.Add(new DataColumn("value", typeof(double)));
+                Columns.Add(new DataColumn("oldValue", typeof(double)));
+                Columns.Add(new DataColumn("oldSource", typeof(int)));
             }
 
             public void RemoveMODES_MaketValuesRow(MODES_MaketValuesRow row)
@@ -359,6 +397,54 @@ namespace Modes.DataAccess
             internal MODES_MaketValuesRow(DataRowBuilder builder)
                 : base(builder)
             {
+            }
+
+            public Guid maketMrid
+            {
+                get { return (Guid)this["maketMrid"]; }
+                set { this["maketMrid"] = value; }
+            }
+
+            /// <summary>
+            /// Номер точки в сутках.
+            /// </summary>
+            public int point
+            {
+                get { return (int)this["point"]; }
+                set { this["point"] = value; }
+            }
+
+            /// <summary>
+            /// Источник значения (ValueSource).
+            /// </summary>
+            public int idSource
+            {
+                get { return (int)this["idSource"]; }
+                set { this["idSource"] = value; }
+            }
+
+            public double? value
+            {
+                get { return IsNull("value") ? (double?)null : (double)this["value"]; }
+                set { this["value"] = (object)value ?? DBNull.Value; }
+            }
+
+            /// <summary>
+            /// Значение слоя до акцепта.
+            /// </summary>
+            public double? oldValue
+            {
+                get { return IsNull("oldValue") ? (double?)null : (double)this["oldValue"]; }
+                set { this["oldValue"] = (object)value ?? DBNull.Value; }
+            }
+
+            /// <summary>
+            /// Источник значения слоя до акцепта; null - значения не было.
+            /// </summary>
+            public int? oldSource
+            {
+                get { return IsNull("oldSource") ? (int?)null : (int)this["oldSource"]; }
+                set { this["oldSource"] = (object)value ?? DBNull.Value; }
             }
 
             public int idObject

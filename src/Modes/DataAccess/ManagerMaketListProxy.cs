@@ -22,6 +22,16 @@ namespace Modes.DataAccess
             return _serviceClient.GetMaketHeaders(_modelType, makets);
         }
 
+        public MaketListDataSet GetMaketHeaders(DateTime dtFrom, DateTime dtTo)
+        {
+            return _serviceClient.GetMaketHeaders(_modelType, dtFrom, dtTo);
+        }
+
+        public MaketListDataSet GetMakets(Guid[] makets, bool withData)
+        {
+            return _serviceClient.GetMakets(_modelType, makets, withData);
+        }
+
         public void UpdateMakets(MaketListDataSet makets, Guid[] deletedMakets, string author)
         {
             _serviceClient.UpdateMakets(_modelType, makets, deletedMakets, author);

@@ -29,5 +29,10 @@ namespace Modes.DataAccess
         {
             return _serviceClient.GetModuleFromDate(_modelType, _isLocalModules, module, dt);
         }
+
+        public ModulesDataSet GetRawLocalModules()
+        {
+            return _serviceClient.GetRawLocalModules(_isLocalModules);
+        }
     }
 }

@@ -14,6 +14,66 @@ namespace Modes.DataAccess
             Tables.Add(new MODES_ParamsDataTable());
             Tables.Add(new MODES_ValueTypesDataTable());
             Tables.Add(new MODES_EnumValuesDataTable());
+
+            DataTable objectTypes = new DataTable("MODES_ObjectTypes");
+            objectTypes.Columns.Add("id", typeof(int));
+            objectTypes.Columns.Add("name", typeof(string));
+            objectTypes.Columns.Add("description", typeof(string));
+            objectTypes.Columns.Add("infrangible", typeof(bool));
+            Tables.Add(objectTypes);
+
+            DataTable objectTypeParams = new DataTable("MODES_ObjectTypeParams");
+            objectTypeParams.Columns.Add("id", typeof(int));
+            objectTypeParams.Columns.Add("idObjectType", typeof(int));
+            objectTypeParams.Columns.Add("idParam", typeof(int));
+            objectTypeParams.Columns.Add("isConst", typeof(bool));
+            objectTypeParams.Columns.Add("dt1", typeof(DateTime));
+            objectTypeParams.Columns.Add("dt2", typeof(DateTime));
+            objectTypeParams.Columns.Add("input", typeof(bool));
+            objectTypeParams.Columns.Add("required", typeof(bool));
+            objectTypeParams.Columns.Add("defSource", typeof(int));
+            objectTypeParams.Columns.Add("defVal", typeof(string));
+            objectTypeParams.Columns.Add("idSource", typeof(int));
+            objectTypeParams.Columns.Add("ord", typeof(int));
+            objectTypeParams.Columns.Add("description", typeof(string));
+            objectTypeParams.Columns.Add("step", typeof(int));
+            Tables.Add(objectTypeParams);
+
+            DataTable paramAreas = new DataTable("MODES_ObjectTypeParamAreas");
+            paramAreas.Columns.Add("idObjectTypeParam", typeof(int));
+            paramAreas.Columns.Add("idArea", typeof(int));
+            Tables.Add(paramAreas);
+
+            DataTable paramTasks = new DataTable("MODES_ObjectTypeParamTasks");
+            paramTasks.Columns.Add("idObjectTypeParam", typeof(int));
+            paramTasks.Columns.Add("idTask", typeof(int));
+            Tables.Add(paramTasks);
+        }
+
+        /// <summary>
+        /// Типы объектов.
+        /// </summary>
+        public DataTable MODES_ObjectTypes
+        {
+            get { return Tables["MODES_ObjectTypes"]; }
+        }
+
+        /// <summary>
+        /// Воплощения параметров в типах объектов (действуют с dt1 по dt2, исключительно).
+        /// </summary>
+        public DataTable MODES_ObjectTypeParams
+        {
+            get { return Tables["MODES_ObjectTypeParams"]; }
+        }
+
+        public DataTable MODES_ObjectTypeParamAreas
+        {
+            get { return Tables["MODES_ObjectTypeParamAreas"]; }
+        }
+
+        public DataTable MODES_ObjectTypeParamTasks
+        {
+            get { return Tables["MODES_ObjectTypeParamTasks"]; }
         }
 
         public MODES_ParamsDataTable MODES_Params
@@ -41,6 +101,8 @@ namespace Modes.DataAccess
                 TableName = "MODES_Params";
                 Columns.Add(new DataColumn("id", typeof(int)));
                 Columns.Add(new DataColumn("name", typeof(string)));
+                Columns.Add(new DataColumn("idValueType", typeof(int)));
+                Columns.Add(new DataColumn("xmlTag", typeof(string)));
             }
 
             protected override DataTable CreateInstance()

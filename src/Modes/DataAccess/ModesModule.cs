@@ -1,3 +1,5 @@
+using System;
+
 namespace Modes.DataAccess
 {
     /// <summary>
@@ -7,7 +9,8 @@ namespace Modes.DataAccess
     {
         CalcDll,
         AutoFillDll,
-        CheckDll
+        CheckDll,
+        UneditableAutoFillDll
     }
 
     /// <summary>
@@ -15,5 +18,16 @@ namespace Modes.DataAccess
     /// </summary>
     public class ModuleDate
     {
+        /// <summary>
+        /// Идентификатор строки модуля (MODES_Modules.id).
+        /// </summary>
+        public int Id { get; set; }
+
+        public ModesModule Module { get; set; }
+
+        /// <summary>
+        /// Дата начала действия версии.
+        /// </summary>
+        public DateTime DtBegin { get; set; }
     }
 }

@@ -15,5 +15,12 @@ namespace Modes.DataAccess
     /// </summary>
     public class ModesLayerChange
     {
+        public int IdLayer { get; set; }
+
+        /// <summary>Смещение закрытия по системному времени, мин</summary>
+        public int OffsetSystem { get; set; }
+
+        /// <summary>Смещение закрытия по местному времени, мин</summary>
+        public int OffsetLocal { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Modes.DataAccess
 {
     /// <summary>
@@ -5,6 +7,9 @@ namespace Modes.DataAccess
     /// </summary>
     public class PlanFactorItem
     {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
     }
 
     /// <summary>
@@ -12,6 +17,21 @@ namespace Modes.DataAccess
     /// </summary>
     public class PlanInfoItem
     {
+        public int IdInner { get; set; }
+
+        public PlanType Type { get; set; }
+
+        /// <summary>
+        /// Сутки плана (системное время начала суток).
+        /// </summary>
+        public DateTime Day { get; set; }
+
+        /// <summary>
+        /// Время получения версии.
+        /// </summary>
+        public DateTime Version { get; set; }
+
+        public string ClientId { get; set; }
     }
 
     /// <summary>
@@ -19,5 +39,21 @@ namespace Modes.DataAccess
     /// </summary>
     public class PlanValueItem
     {
+        public int IdInner { get; set; }
+
+        public int IdFactor { get; set; }
+
+        public PlanType Type { get; set; }
+
+        public DateTime Day { get; set; }
+
+        public DateTime Version { get; set; }
+
+        /// <summary>
+        /// Номер интервала суток.
+        /// </summary>
+        public int Point { get; set; }
+
+        public double? Value { get; set; }
     }
 }

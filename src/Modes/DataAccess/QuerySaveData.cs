@@ -29,6 +29,22 @@ namespace Modes.DataAccess
     /// </summary>
     public class QuerySaveMaket
     {
+        /// <summary>
+        /// Объекты макета (с потомками).
+        /// </summary>
+        public IEnumerable<IGenObject> objList { get; set; }
+
+        /// <summary>
+        /// Целевая дата (системное время).
+        /// </summary>
+        public DateTime date { get; set; }
+
+        /// <summary>
+        /// Слой макета.
+        /// </summary>
+        public int idLayer { get; set; }
+
+        public string comment { get; set; }
     }
 
     /// <summary>

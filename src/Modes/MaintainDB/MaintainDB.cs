@@ -1,3 +1,4 @@
+using System;
 using Modes.Common;
 
 namespace Modes.MaintainDB
@@ -7,5 +8,10 @@ namespace Modes.MaintainDB
     /// </summary>
     public class MaintainDB : DataModel
     {
+        /// <summary>Обслуживание разрешено</summary>
+        public bool Enabled { get; set; }
+
+        /// <summary>Время последнего выполнения (UTC)</summary>
+        public DateTime? LastExecuted { get; set; }
     }
 }

@@ -23,5 +23,15 @@ namespace Modes.NetAccess
     public interface IApiSynchronize
     {
         void ReloadLocalCash();
+
+        /// <summary>
+        /// Строки таблиц сервера для локального кэша: по таблице набора на каждое имя (имена как в схеме).
+        /// </summary>
+        System.Data.DataSet GetLocalCashTables(string[] tables);
+
+        /// <summary>
+        /// Пользователи с указанными логинами, с хэшами паролей, ролями и станциями.
+        /// </summary>
+        System.Data.DataSet GetLocalCashUsers(string[] logins);
     }
 }

@@ -36,6 +36,10 @@ namespace Modes.NetAccess
 
         MaketListDataSet GetMaketHeaders(ModelType modelType, Guid[] makets);
 
+        MaketListDataSet GetMaketHeaders(ModelType modelType, DateTime dtFrom, DateTime dtTo);
+
+        MaketListDataSet GetMakets(ModelType modelType, Guid[] makets, bool withData);
+
         void UpdateMakets(ModelType modelType, MaketListDataSet makets, Guid[] deletedMakets, string author);
 
         #endregion

@@ -6,6 +6,8 @@ namespace Modes.Sdc
     public class ResultOperation
     {
         public bool Completed { get; set; }
+
+        public string Message { get; set; }
     }
 
     /// <summary>
@@ -13,5 +15,6 @@ namespace Modes.Sdc
     /// </summary>
     public class ResultOperation<T> : ResultOperation
     {
+        public T Result { get; set; }
     }
 }

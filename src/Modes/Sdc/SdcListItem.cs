@@ -7,6 +7,23 @@ namespace Modes.Sdc
     /// </summary>
     public class SdcListItem
     {
+        public Guid Uid { get; set; }
+
+        /// <summary>
+        /// Пакет, в котором пришел элемент.
+        /// </summary>
+        public Guid PackUid { get; set; }
+
+        /// <summary>
+        /// Идентификатор ГОУ.
+        /// </summary>
+        public string GouId { get; set; }
+
+        public DateTime Dt { get; set; }
+
+        public string Name { get; set; }
+
+        public SdcProceedState ProceedState { get; set; }
     }
 
     /// <summary>
@@ -15,6 +32,22 @@ namespace Modes.Sdc
     public class SdcPackAgrInfo
     {
         public Guid Mrid { get; set; }
+
+        public DateTime Day { get; set; }
+
+        public int IdGate { get; set; }
+
+        public string Name { get; set; }
+
+        public SdcPackDeliveredState DeliveryState { get; set; }
+
+        public DateTime? DeliveryDt { get; set; }
+
+        public string DeliveryMessage { get; set; }
+
+        public SdcProceedState ProceedState { get; set; }
+
+        public SdcListItem[] Items { get; set; }
     }
 
     /// <summary>
@@ -22,6 +55,16 @@ namespace Modes.Sdc
     /// </summary>
     public class SdcChangeInfo
     {
+        /// <summary>
+        /// СДК или пакет.
+        /// </summary>
+        public Guid Uid { get; set; }
+
+        public DateTime Dt { get; set; }
+
+        public string User { get; set; }
+
+        public string Description { get; set; }
     }
 
     /// <summary>
@@ -29,7 +72,20 @@ namespace Modes.Sdc
     /// </summary>
     public enum SdcPackDeliveredState
     {
-        Accepted
+        NotDelivered,
+        Delivered,
+        Accepted,
+        Rejected
+    }
+
+    /// <summary>
+    /// Состояние согласования СДК.
+    /// </summary>
+    public enum SdcProceedState
+    {
+        NotProceed,
+        Agreed,
+        NotAgreed
     }
 
     /// <summary>
@@ -37,5 +93,7 @@ namespace Modes.Sdc
     /// </summary>
     public enum SdcPurpose
     {
+        Agreement,
+        Information
     }
 }

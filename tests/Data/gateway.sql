@@ -1,0 +1,20 @@
+-- Gateways, gate versions and acknowledgements, event categories, news and the gate schedule.
+INSERT INTO MODES_GateWays (id, name) VALUES (1, 'Шлюз ОДУ');
+INSERT INTO MODES_GateConnectionParams (id, name) VALUES (1, 'https://gate.example/so');
+INSERT INTO MODES_GateVersions (gateTask, clientId, description, version) VALUES (0, 'Model_sz0', 'Модель данных', '2024-03-01 08:00:00');
+INSERT INTO MODES_GateVersions (gateTask, clientId, description, version) VALUES (0, 'Calc', 'Библиотека дорасчетов', '2024-02-20 10:30:00');
+INSERT INTO MODES_GateAcc (gateTask, clientId, description, version, complete) VALUES (0, '1001', 'Квитанция ПГ', '2024-03-09 21:00:00', 0);
+INSERT INTO MODES_GateAcc (gateTask, clientId, description, version, complete) VALUES (0, '1002', 'Квитанция ПГ', '2024-03-09 21:05:00', 0);
+INSERT INTO MODES_GateAcc (gateTask, clientId, description, version, complete) VALUES (0, '1002', 'Квитанция ПГ', '2024-03-08 21:05:00', 1);
+INSERT INTO MODES_BackVersions (dt, gateTask, clientId, description, version) VALUES ('2024-03-10 00:00:00', 0, '1001', 'Макет обратного хода', '2024-03-09 15:00:00');
+INSERT INTO MODES_BackVersions (dt, gateTask, clientId, description, version) VALUES ('2024-03-10 00:00:00', 0, '1002', 'Макет обратного хода', '2024-03-09 16:00:00');
+INSERT INTO MODES_BackVersions (dt, gateTask, clientId, description, version) VALUES ('2024-03-11 00:00:00', 0, '1001', 'Макет обратного хода', '2024-03-10 15:00:00');
+INSERT INTO MODES_EventCategories (id, name) VALUES (1, 'Плановые графики');
+INSERT INTO MODES_EventDefinitions (evId, idCategory) VALUES (851, 1);
+INSERT INTO MODES_EventDefinitions (evId, idCategory) VALUES (951, 1);
+INSERT INTO MODES_News (dt, login, clientId, text) VALUES ('2024-03-01 09:00:00', 'tester', 'arm', 'Обновлена модель');
+INSERT INTO MODES_News (dt, login, clientId, text) VALUES ('2024-03-05 09:00:00', 'tester', 'arm', 'Новый шлюз');
+INSERT INTO MODES_News (dt, login, clientId, text) VALUES ('2024-03-07 09:00:00', 'other', 'arm', 'Чужая новость');
+INSERT INTO MODES_Schedule (idGate, time) VALUES (1, '08:30:00');
+INSERT INTO MODES_Schedule (idGate, time) VALUES (1, '20:30:00');
+INSERT INTO MODES_VersionNSI (name, version) VALUES ('db.schedule', '2024-03-02 12:00:00');

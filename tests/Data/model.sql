@@ -1,0 +1,36 @@
+-- The model of the day: value types, parameters, object types and their parameters, equipment, values.
+-- Day D: 2024-01-15 MSK = 2024-01-14 21:00 UTC; next day 2024-01-15 21:00 UTC. Layers 2 (ГДП 1) and 3 (ГДП 2) are in base.sql.
+INSERT INTO MODES_ValueTypes (id, name) VALUES (1, 'Analog');
+INSERT INTO MODES_ValueTypes (id, name) VALUES (2, 'Boolean');
+INSERT INTO MODES_ValueTypes (id, name) VALUES (6, 'Состояние');
+INSERT INTO MODES_EnumValues (id, idValueType, name, description) VALUES (0, 6, 'Работа', 'В работе');
+INSERT INTO MODES_EnumValues (id, idValueType, name, description) VALUES (1, 6, 'Ремонт', 'В ремонте');
+INSERT INTO MODES_Params (id, name, idValueType, xmlTag) VALUES (1, 'Pмакс_общ', 1, 'Pmax');
+INSERT INTO MODES_Params (id, name, idValueType, xmlTag) VALUES (2, 'Pмин_общ', 1, 'Pmin');
+INSERT INTO MODES_Params (id, name, idValueType, xmlTag) VALUES (3, 'Pдг_const', 2, 'Pconst');
+INSERT INTO MODES_Params (id, name, idValueType, xmlTag) VALUES (4, 'Состояние', 6, 'State');
+INSERT INTO MODES_ObjectTypes (id, name, description, infrangible) VALUES (1, 'station', 'Станция', 1);
+INSERT INTO MODES_ObjectTypes (id, name, description, infrangible) VALUES (2, 'rge_ges', 'РГЕ ГЭС', 0);
+INSERT INTO MODES_ObjectTypeParams (id, idObjectType, idParam, isConst, dt1, dt2, ord, step) VALUES (1, 2, 1, 0, '2020-01-01 00:00:00', NULL, 1, 0);
+INSERT INTO MODES_ObjectTypeParams (id, idObjectType, idParam, isConst, dt1, dt2, ord, step) VALUES (2, 2, 2, 0, '2020-01-01 00:00:00', '2024-02-01 00:00:00', 2, 0);
+INSERT INTO MODES_ObjectTypeParams (id, idObjectType, idParam, isConst, dt1, dt2, ord, step) VALUES (3, 2, 3, 1, '2020-01-01 00:00:00', NULL, 3, 0);
+INSERT INTO MODES_ObjectTypeParams (id, idObjectType, idParam, isConst, dt1, dt2, ord, step) VALUES (4, 1, 4, 0, '2020-01-01 00:00:00', NULL, 1, 7200);
+INSERT INTO MODES_ObjectTypeParamAreas (idObjectTypeParam, idArea) VALUES (1, 0);
+INSERT INTO MODES_ObjectTypeParamAreas (idObjectTypeParam, idArea) VALUES (2, 0);
+INSERT INTO MODES_ObjectTypeParamAreas (idObjectTypeParam, idArea) VALUES (3, 0);
+INSERT INTO MODES_ObjectTypeParamAreas (idObjectTypeParam, idArea) VALUES (4, 0);
+INSERT INTO MODES_ObjectTypeParamAreas (idObjectTypeParam, idArea) VALUES (1, 1);
+INSERT INTO MODES_ObjectTypeParamTasks (idObjectTypeParam, idTask) VALUES (1, 1);
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (1001, 'ST_A', 'Станция А', 1, 0, NULL, 1, '2020-01-01 00:00:00', NULL);
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (1011, '1', 'ГА-1', 2, 0, 1001, 1, '2020-01-01 00:00:00', NULL);
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (1012, '2', 'ГА-2', 2, 0, 1001, 2, '2020-01-01 00:00:00', '2024-03-01 00:00:00');
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (1002, 'ST_B', 'Станция Б', 1, 0, NULL, 2, '2020-01-01 00:00:00', NULL);
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (1021, '1', 'ГА-1', 2, 0, 1002, 1, '2020-01-01 00:00:00', NULL);
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (1003, 'ST_C', 'Станция В', 1, 0, NULL, 3, '2020-01-01 00:00:00', NULL);
+INSERT INTO MODES_Objects ([inner], name, description, idObjectType, idArea, idOwner, ord, dt1, dt2) VALUES (2001, 'ST_U', 'Станция ОЭС', 1, 1, NULL, 1, '2020-01-01 00:00:00', NULL);
+INSERT INTO MODES_ConstValues (idObject, idParam, value) VALUES (1011, 3, '1');
+INSERT INTO MODES_VarVal (idObject, idParam, dt, point, idLayer, idSource, value) VALUES (1011, 1, '2024-01-14 21:00:00', 0, 2, 0, 100);
+INSERT INTO MODES_VarVal (idObject, idParam, dt, point, idLayer, idSource, value) VALUES (1011, 1, '2024-01-14 21:00:00', 0, 3, 1, 120);
+INSERT INTO MODES_VarVal (idObject, idParam, dt, point, idLayer, idSource, value) VALUES (1011, 1, '2024-01-14 21:00:00', 1, 2, 0, 100);
+INSERT INTO MODES_VarVal (idObject, idParam, dt, point, idLayer, idSource, value) VALUES (1001, 4, '2024-01-14 21:00:00', 0, 2, 0, 1);
+INSERT INTO MODES_VarVal (idObject, idParam, dt, point, idLayer, idSource, value) VALUES (1011, 1, '2024-01-15 21:00:00', 0, 2, 0, 130);
