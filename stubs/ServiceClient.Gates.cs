@@ -56,14 +56,15 @@ namespace Modes.NetAccess
         /// </summary>
         public EventsDataSet GetEventsByFilter(int[] idsEvent, EventRequestType requestType, DateTime dtFrom, DateTime dtTo)
         {
-            string sql = "select id, evId, message, host from MODES_Event where julianday(dt) between julianday(@dtFrom) and julianday(@dtTo)";
+            // Окно FromTo сервер берет целыми сутками: от начала суток dtFrom до конца суток dtTo.
+            string sql = "select id, evId, message, host from MODES_Event where julianday(dt) >= julianday(@dtFrom) and julianday(dt) < julianday(@dtTo)";
             if (idsEvent != null)
             {
                 sql += " and evId in (" + string.Join(", ", idsEvent.Select((n, i) => "@ev" + i)) + ")";
             }
             DbCommand cmd = Db.GetSqlStringCommand(sql + " order by id");
-            Db.AddInParameter(cmd, "dtFrom", DbType.DateTime, dtFrom);
-            Db.AddInParameter(cmd, "dtTo", DbType.DateTime, dtTo);
+            Db.AddInParameter(cmd, "dtFrom", DbType.DateTime, dtFrom.Date);
+            Db.AddInParameter(cmd, "dtTo", DbType.DateTime, dtTo.Date.AddDays(1));
             for (int i = 0; idsEvent != null && i < idsEvent.Length; i++)
             {
                 Db.AddInParameter(cmd, "ev" + i, DbType.Int32, idsEvent[i]);

@@ -108,6 +108,7 @@ namespace Modes.Tests
             Assert.Equal("777 Проверка arm1", found.Select(n => n.Id + " " + n.Message + " " + n.Host).Single());
             Assert.Equal(2, api.GetEventsByFilter(null, EventRequestType.FromTo, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Count);
             Assert.Empty(api.GetEventsByFilter(null, EventRequestType.FromTo, Day, Day.AddDays(1)));
+            Assert.Equal("1001 ПГ получен", ModesAggregateApiFactory.GetApiPlan().GetPlanSlice().Select(n => n.clientId + " " + n.Message).Single());
 
             Assert.Equal(new[] { 851, 951 }, api.GetEventsDefinition().Single().EventIds);
             Assert.Contains(api.GetEventsModel(), n => n.EventIds.Contains(851));
