@@ -9,7 +9,8 @@ namespace Modes.Tests
 {
     /// <summary>
     /// CSV export of a day's generation objects (csv.sql): station ST (num_mod 1205), its units 1050
-    /// (rge_ges) and 1060 (rge_tes), block 1234 (gen_block) and its boiler 1301.
+    /// (rge_ges) and 1060 (rge_tes), block 1234 (gen_block) with boiler 1301, block 1235 with boilers
+    /// 1302 and 1303. Only hours with a real point (a stored value) give rows.
     /// </summary>
     public class CsvExportTests : TestEnvironment
     {
@@ -49,26 +50,14 @@ namespace Modes.Tests
         {
             Export(All());
 
-            // every hour of the model is a real point: 24 rows per object, empty fields for missing values
-            string[] schedule = Lines("График агрегатов");
-            Assert.Equal(48, schedule.Length);
-            Assert.Equal(new[] { "1050;1;1;40", "1050;2;1;45,5", "1050;3;1;" }, schedule.Take(3));
-            Assert.Equal("1060;1;;", schedule[24]);
+            // 1060 has no declared output at all; hour 2 of 1050 is written for its one limit
+            Assert.Equal(new[] { "1050;1;1;40", "1050;2;1;45,5" }, Lines("График агрегатов"));
+            Assert.Equal(new[] { "1050;1;100;10;;;;;;", "1050;2;;;;;;;;5", "1060;1;;;80;20;;;;" }, Lines("Ограничения агрегатов"));
 
-            string[] units = Lines("Ограничения агрегатов");
-            Assert.Equal(48, units.Length);
-            Assert.Equal(new[] { "1050;1;100;10;;;;;;", "1050;2;;;;;;;;5" }, units.Take(2));
-            Assert.Equal("1060;1;;;80;20;;;;", units[24]);
-
-            // the state is the model's enum id (1 = ХР), not a name: state 0, no repair code;
-            // stateBlok only where the state was entered by hand (hour 1)
-            string[] blocks = Lines("Ограничения блоков");
-            Assert.Equal(24, blocks.Length);
-            Assert.Equal(new[] { "1234;1;200;50;0;;;0;", "1234;2;;;0;;;;", "1234;3;;;;;;;" }, blocks.Take(3));
-
-            string[] boilers = Lines("Ограничения котлоагрегатов");
-            Assert.Equal(24, boilers.Length);
-            Assert.Equal(new[] { "1301;1;90;30", "1301;2;;" }, boilers.Take(2));
+            // the state text gives state and repair code; stateBlok only where it was entered by hand (1234, hour 1)
+            Assert.Equal(new[] { "1234;1;200;50;0;;;0;1", "1234;2;;;1;;;;0", "1235;1;300;100;0;;;;1", "1235;2;300;100;0;;;;1" }, Lines("Ограничения блоков"));
+            // boilers 1302 and 1303 hold states only
+            Assert.Equal(new[] { "1301;1;90;30" }, Lines("Ограничения котлоагрегатов"));
 
             // the station (type 1, named by num_mod) and the unit with daily limits (type 0);
             // rge_ges has no daily limits and gives no row
@@ -87,11 +76,46 @@ namespace Modes.Tests
             });
 
             Assert.Equal("50;1;1;40", Lines("График агрегатов")[0]);
-            Assert.Equal("60;1;;;80;20;;;;", Lines("Ограничения агрегатов")[24]);
+            Assert.Equal("60;1;;;80;20;;;;", Lines("Ограничения агрегатов")[2]);
             // EGO: offset times 100
-            Assert.Equal("34;1;200;50;0;;;0;", Lines("Ограничения блоков")[0]);
+            Assert.Equal("34;1;200;50;0;;;0;1", Lines("Ограничения блоков")[0]);
             Assert.Equal("301;1;90;30", Lines("Ограничения котлоагрегатов")[0]);
             Assert.Equal(new[] { "5;1;24;1;500;900;1", "60;1;24;0;300;;1" }, Lines("Интегральные ограничения"));
+        }
+
+        [Fact]
+        public void RuleTwoTakesColdReserveLimitsByBoilerCount()
+        {
+            Export(new SelectedCSV { Ограничения_блоков = true }, c => c.isCheck_num2 = true);
+
+            Assert.Equal(new[]
+            {
+                // one boiler, ХР: Pмин_ном and Pхр
+                "1234;1;150;60;0;;;0;1",
+                // ВКЛ right after ХР: Pмин_ном and Pмакс_ном
+                "1234;2;210;60;1;;;;0",
+                // two boilers, both ХР: Pмакс from Pхр
+                "1235;1;250;100;0;;;;1",
+                // two boilers, one ХР: Pмин from Pмакс_ном
+                "1235;2;300;320;0;;;;1"
+            }, Lines("Ограничения блоков"));
+        }
+
+        [Fact]
+        public void StateSetInTheModelIsSavedAsTextAndExported()
+        {
+            IAggregateApi api = ModesAggregateApiFactory.GetAggregateApi();
+            DateTime day = new DateTime(2024, 1, 14, 21, 0, 0, DateTimeKind.Utc);
+            IGenObject block = api.GetGenObjectsForDay(day, 0, true).GetGenObjectFlatList().Single(n => n.Name == "1235");
+            IVarParam state = block.GetVarParam("Состояние_ЕГО");
+            Assert.False(state.GetPointInfo(2).IsRealPoint);
+            state.SetValue(2, "ВКЛ", false);
+            Assert.True(state.GetPointInfo(2).IsRealPoint);
+
+            Assert.True(api.SaveData53500(new[] { new QuerySaveData { date = day, objList = new[] { block }, LayerOffset = 600, modesSource = ValueSource.Manual } }).Completed);
+            Export(new SelectedCSV { Ограничения_блоков = true });
+
+            Assert.Equal("1235;3;;;1;;;1;0", Lines("Ограничения блоков")[4]);
         }
 
         [Fact]

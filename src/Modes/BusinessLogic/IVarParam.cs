@@ -64,7 +64,7 @@ namespace Modes.BusinessLogic
         }
 
         /// <summary>
-        /// Точка есть в сетке параметра.
+        /// В точке есть значение, записанное источником (загруженное из базы или заданное после).
         /// </summary>
         public bool IsRealPoint { get; private set; }
 

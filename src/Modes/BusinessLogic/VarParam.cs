@@ -30,7 +30,7 @@ namespace Modes.BusinessLogic
             _layerValues = new List<LayerValue>[pointCount];
             for (int i = 0; i < pointCount; i++)
             {
-                _pointInfos[i] = new PointInfo(true, null);
+                _pointInfos[i] = new PointInfo(false, null);
                 _layerValues[i] = new List<LayerValue>();
             }
         }
@@ -57,6 +57,8 @@ namespace Modes.BusinessLogic
         {
             _values[index] = value;
             _manualyEdited[index] = !isLoad;
+            // точка реальна, пока в ней есть значение
+            _pointInfos[index] = new PointInfo(value != null, _pointInfos[index].PointSource);
         }
 
         public bool IsManualyEdited(int index)
@@ -108,7 +110,7 @@ namespace Modes.BusinessLogic
                     .OrderByDescending(n => n.Offset).FirstOrDefault();
                 _values[i] = _baseValues[i] = value == null ? null : value.Value;
                 _manualyEdited[i] = false;
-                _pointInfos[i] = new PointInfo(true, value == null ? null : (source ?? value.Source));
+                _pointInfos[i] = new PointInfo(_values[i] != null, value == null ? null : (source ?? value.Source));
             }
         }
 

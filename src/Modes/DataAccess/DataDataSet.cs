@@ -38,7 +38,8 @@ namespace Modes.DataAccess
                 Columns.Add(new DataColumn("user", typeof(int)));
                 Columns.Add(new DataColumn("dtWrite", typeof(DateTime)));
                 Columns.Add(new DataColumn("action", typeof(int)));
-                Columns.Add(new DataColumn("value", typeof(double)));
+                // число; у строкового параметра - текст
+                Columns.Add(new DataColumn("value", typeof(object)));
                 Columns.Add(new DataColumn("comment", typeof(string)));
             }
 
@@ -214,7 +215,7 @@ namespace Modes.DataAccess
                 {
                     try
                     {
-                        return (double)this["value"];
+                        return Convert.ToDouble(this["value"]);
                     }
                     catch (InvalidCastException e)
                     {

@@ -40,7 +40,8 @@ namespace Modes.DataAccess
         public DataDataSet GetActualDataForObjects(IList<int> objInners, DateTime dt, int sourceType = 0, int idTask = 0, IList<int> idParams = null)
         {
             DataDataSet ds = new DataDataSet();
-            string sql = "select v.idObject, v.idParam, v.dt, v.point, v.idLayer, v.idSource, v.value, v.user, v.dtWrite, 0 as action from MODES_VarVal v where v.dt = @dt";
+            // +v.value: значение читается как хранится (число или текст строкового параметра), а не по типу столбца
+            string sql = "select v.idObject, v.idParam, v.dt, v.point, v.idLayer, v.idSource, +v.value as value, v.user, v.dtWrite, 0 as action from MODES_VarVal v where v.dt = @dt";
             if (idTask != 0)
             {
                 sql += " and v.idLayer in (select id from [dbo.MODES_Layers] where idTask = @idTask)";
@@ -119,7 +120,7 @@ namespace Modes.DataAccess
             _database.AddInParameter(cmd, "point", DbType.Int32, row["point", version]);
             _database.AddInParameter(cmd, "idLayer", DbType.Int32, row["idLayer", version]);
             _database.AddInParameter(cmd, "idSource", DbType.Int32, row["idSource", version]);
-            _database.AddInParameter(cmd, "value", DbType.Double, row["value", version]);
+            _database.AddInParameter(cmd, "value", row["value", version] is string ? DbType.String : DbType.Double, row["value", version]);
             _database.AddInParameter(cmd, "user", DbType.Int32, userId);
             _database.AddInParameter(cmd, "dtWrite", DbType.DateTime, now);
         }

@@ -175,7 +175,8 @@ namespace Modes.DataAccess
                         row.action = value == null ? ManagerData.ActionDelete : ManagerData.ActionSet;
                         if (value != null)
                         {
-                            row.value = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                            // строковый параметр хранит текст, остальные - число
+                            row["value"] = varParam.ValueType == ModesValueType.String ? Convert.ToString(value, CultureInfo.InvariantCulture) : (object)Convert.ToDouble(value, CultureInfo.InvariantCulture);
                         }
                         ds.MODES_VarVal.Rows.Add(row);
                     }
@@ -384,13 +385,17 @@ namespace Modes.DataAccess
         }
 
         /// <summary>
-        /// Значение точки в модели по хранимому числу.
+        /// Значение точки в модели по хранимому значению (число; у строкового параметра - текст).
         /// </summary>
         private static object ToModelValue(object value, ModesValueType valueType)
         {
             if (value == null || value is DBNull)
             {
                 return null;
+            }
+            if (valueType == ModesValueType.String)
+            {
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             double number = Convert.ToDouble(value);
             switch (valueType)
@@ -400,8 +405,6 @@ namespace Modes.DataAccess
                 case ModesValueType.Enum:
                 case ModesValueType.RelatedTable:
                     return (int)number;
-                case ModesValueType.String:
-                    return number.ToString(CultureInfo.InvariantCulture);
                 default:
                     return number;
             }

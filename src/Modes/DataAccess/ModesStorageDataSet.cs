@@ -33,7 +33,7 @@ namespace Modes.DataAccess
                 Columns.Add(new DataColumn("user", typeof(int)));
                 Columns.Add(new DataColumn("dtWrite", typeof(DateTime)));
                 Columns.Add(new DataColumn("action", typeof(int)));
-                Columns.Add(new DataColumn("value", typeof(double)));
+                Columns.Add(new DataColumn("value", typeof(object)));
                 Columns.Add(new DataColumn("comment", typeof(string)));
             }
 
