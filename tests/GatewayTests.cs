@@ -30,15 +30,7 @@ namespace Modes.Tests
         /// <summary>Starts offline from a cache filled with base.sql and gateway.sql as from server "srv".</summary>
         private static IAggregateApi StartOffline()
         {
-            using (var cache = new ManagerLocalCash())
-            {
-                foreach (var file in new[] { "base.sql", "gateway.sql" })
-                {
-                    string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file));
-                    ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, sql.Replace("{oslogin}", OsLogin.Replace("'", "''")));
-                }
-                ManagerLocalCash.SetInfo(cache.DatabaseStorage, "server", "srv");
-            }
+            FillCache("srv", "base.sql", "gateway.sql");
             ModesAggregateApiFactory.Initialize("srv", "tester", "secret", false, false);
             return ModesAggregateApiFactory.GetAggregateApi();
         }

@@ -154,14 +154,7 @@ namespace Modes.Tests
         [Fact]
         public void OfflineSaveOriginalImportsTheMaketAndAcceptsIt()
         {
-            using (var cache = new ManagerLocalCash())
-            {
-                foreach (string file in new[] { "base.sql", "model.sql" })
-                {
-                    ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file)).Replace("{oslogin}", OsLogin));
-                }
-                ManagerLocalCash.SetInfo(cache.DatabaseStorage, "server", "srv");
-            }
+            FillCache("srv", "base.sql", "model.sql");
             ModesAggregateApiFactory.Initialize("srv", "tester", "secret", false, false);
             IAggregateApi api = ModesAggregateApiFactory.GetAggregateApi();
             // a day whose first layer (ДНП) is still open

@@ -13,21 +13,10 @@ namespace Modes.Tests
     /// </summary>
     public class OfflineTests : TestEnvironment
     {
-        /// <summary>Fills the local cache with base.sql, as loaded from the server named.</summary>
-        private void FillCache(string server)
-        {
-            using (var cache = new ManagerLocalCash())
-            {
-                string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "base.sql"));
-                ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, sql.Replace("{oslogin}", OsLogin.Replace("'", "''")));
-                ManagerLocalCash.SetInfo(cache.DatabaseStorage, "server", server);
-            }
-        }
-
         [Fact]
         public void OfflineByPassword()
         {
-            FillCache("srv");
+            FillCache("srv", "base.sql");
 
             ModesAggregateApiFactory.Initialize("srv", "tester", "secret", false, false);
 
@@ -49,7 +38,7 @@ namespace Modes.Tests
         [Fact]
         public void OfflineByOsLoginAndSwitch()
         {
-            FillCache("srv");
+            FillCache("srv", "base.sql");
             ModesAggregateApiFactory.Initialize("srv", false, false);
             Assert.Equal(OsLogin, ModesAggregateApiFactory.GetAggregateApi().UserInfoRoles.Login);
 
@@ -79,7 +68,7 @@ namespace Modes.Tests
             }
             else if (cacheServer != null)
             {
-                FillCache(cacheServer);
+                FillCache(cacheServer, "base.sql");
             }
 
             var ex = Assert.Throws<Exception>(() => ModesAggregateApiFactory.Initialize("srv", login, password, false, false));

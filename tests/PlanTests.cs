@@ -155,14 +155,7 @@ namespace Modes.Tests
         [Fact]
         public void OfflinePlansComeFromTheCache()
         {
-            using (var cache = new ManagerLocalCash())
-            {
-                foreach (string file in new[] { "base.sql", "model.sql", "plans.sql" })
-                {
-                    ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file)).Replace("{oslogin}", OsLogin));
-                }
-                ManagerLocalCash.SetInfo(cache.DatabaseStorage, "server", "srv");
-            }
+            FillCache("srv", "base.sql", "model.sql", "plans.sql");
             ModesAggregateApiFactory.Initialize("srv", "tester", "secret", false, false);
 
             Assert.Equal("100 160", Values(Schedule.GetPowerSettingPlansByIdPlan(new[] { 1 }, 60).Single(), "ГА-1", "Pплан"));

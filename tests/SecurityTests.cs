@@ -211,12 +211,7 @@ namespace Modes.Tests
         [Fact]
         public void OfflineAnswers()
         {
-            using (var cache = new ManagerLocalCash())
-            {
-                string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "base.sql"));
-                ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, sql.Replace("{oslogin}", OsLogin.Replace("'", "''")));
-                ManagerLocalCash.SetInfo(cache.DatabaseStorage, "server", "srv");
-            }
+            FillCache("srv", "base.sql");
             ModesAggregateApiFactory.Initialize("srv", "tester", "secret", false, false);
             IAggregateApi api = ModesAggregateApiFactory.GetAggregateApi();
             IApiBusinessProcesses bp = ModesAggregateApiFactory.GetApiBusinesProcess();

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using Modes.BusinessLogic;
+using Modes.DataAccess;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,12 +41,27 @@ namespace Modes.Tests
         /// </summary>
         protected void UseServer(string serverName, params string[] dataFiles)
         {
+            File.WriteAllText(Path.Combine(ServerData, serverName + ".sql"), ReadData(dataFiles));
+        }
+
+        /// <summary>Fills the local cache with files from tests/Data, as loaded from the server named.</summary>
+        protected static void FillCache(string serverName, params string[] dataFiles)
+        {
+            using (var cache = new ManagerLocalCash())
+            {
+                ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, ReadData(dataFiles));
+                ManagerLocalCash.SetInfo(cache.DatabaseStorage, "server", serverName);
+            }
+        }
+
+        private static string ReadData(string[] dataFiles)
+        {
             var sql = new System.Text.StringBuilder();
             foreach (var file in dataFiles)
             {
                 sql.AppendLine(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file)));
             }
-            File.WriteAllText(Path.Combine(ServerData, serverName + ".sql"), sql.ToString().Replace("{oslogin}", OsLogin.Replace("'", "''")));
+            return sql.ToString().Replace("{oslogin}", OsLogin.Replace("'", "''"));
         }
 
         public virtual void Dispose()
