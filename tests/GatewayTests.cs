@@ -101,6 +101,10 @@ namespace Modes.Tests
             Assert.Equal(2, api.GetEventsByFilter(null, EventRequestType.FromTo, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Count);
             Assert.Empty(api.GetEventsByFilter(null, EventRequestType.FromTo, Day, Day.AddDays(1)));
             Assert.Equal("1001 ПГ получен", ModesAggregateApiFactory.GetApiPlan().GetPlanSlice().Select(n => n.clientId + " " + n.Message).Single());
+            var closing = new List<EventNotifyGateClosing>();
+            api.OnLayerNotify += (s, e) => closing.Add(e);
+            api.GenerateEvent(new MEventLayerNotify(401) { dtTarget = Day, Task = 1, Area = 0, MinutesRemain = 15, Date = Day });
+            Assert.Equal(15, closing.Single().MinutesRemain);
 
             Assert.Equal(new[] { 851, 951 }, api.GetEventsDefinition().Single().EventIds);
             Assert.Contains(api.GetEventsModel(), n => n.EventIds.Contains(851));

@@ -89,6 +89,8 @@ namespace Modes.Tests
         public void ParamEditsChangeTheMetadata()
         {
             IAggregateApi api = Connect();
+            int nsiUpdates = 0;
+            api.OnUpdateNsi += (s, e) => nsiUpdates++;
             Func<IEnumerable<string>> unitParams = () => api.GetObjectTypeParams(Day, 0).Single(n => n.Id == 2).VarParams.Select(n => n.Name);
             Assert.Equal(new[] { "Pмакс_общ", "Pмин_общ" }, unitParams());
 
@@ -96,6 +98,7 @@ namespace Modes.Tests
             int idParam = api.GetAllParams().Single(n => n.Name == "Qген").Id;
             Assert.True(api.AddVarParam(2, idParam, false, new DateTime(2020, 1, 1), null, true, false, null, null, 0, 5, "реактивная", new List<int> { 0 }, 0, new List<int> { 1 }).Completed);
             Assert.Equal(new[] { "Pмакс_общ", "Pмин_общ", "Qген" }, unitParams());
+            Assert.Equal(2, nsiUpdates);
 
             VarParamPropertyes incarnation = api.GetAllVarReincarnations(2, "Qген", 0).Single();
             Assert.Equal(new[] { 1 }, incarnation.IdTasks);
