@@ -94,11 +94,14 @@ namespace Modes.Tests
             Func<IEnumerable<string>> unitParams = () => api.GetObjectTypeParams(Day, 0).Single(n => n.Id == 2).VarParams.Select(n => n.Name);
             Assert.Equal(new[] { "Pмакс_общ", "Pмин_общ" }, unitParams());
 
+            Assert.Equal(new DateTime(2020, 1, 1), api.GetVersionMetadata(0));
             Assert.True(api.AddParam("Qген", 1, "Q").Completed);
+            Assert.Contains(api.GetMetadataByDay(Day, 0).MODES_Params, n => n.name == "Qген");
             int idParam = api.GetAllParams().Single(n => n.Name == "Qген").Id;
-            Assert.True(api.AddVarParam(2, idParam, false, new DateTime(2020, 1, 1), null, true, false, null, null, 0, 5, "реактивная", new List<int> { 0 }, 0, new List<int> { 1 }).Completed);
+            Assert.True(api.AddVarParam(2, idParam, false, new DateTime(2021, 1, 1), null, true, false, null, null, 0, 5, "реактивная", new List<int> { 0 }, 0, new List<int> { 1 }).Completed);
             Assert.Equal(new[] { "Pмакс_общ", "Pмин_общ", "Qген" }, unitParams());
             Assert.Equal(2, nsiUpdates);
+            Assert.Equal(new DateTime(2021, 1, 1), api.GetVersionMetadata(0));
 
             VarParamPropertyes incarnation = api.GetAllVarReincarnations(2, "Qген", 0).Single();
             Assert.Equal(new[] { 1 }, incarnation.IdTasks);
@@ -147,6 +150,12 @@ namespace Modes.Tests
             Assert.Null(pmax.GetValue(5));
             Assert.Equal(100.0, pmax.GetValue(0));
             Assert.Equal(3, maket.GetHistory53500(1011, 1, Day).Length);
+
+            // PrepareForEdit makes the current values the starting point: nothing is left to save
+            unit.GetVarParam("Pмакс_общ").SetValue(6, 5.0, false);
+            maket.PrepareForEdit(new[] { unit });
+            api.SaveData53500(new[] { new QuerySaveData { date = Day, objList = new[] { unit }, LayerOffset = 600, modesSource = ValueSource.Manual } });
+            Assert.NotEqual(5.0, Pmax(api).GetValue(6));
         }
 
         private static IVarParam Pmax(IAggregateApi api)
