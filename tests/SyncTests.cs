@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -123,9 +124,10 @@ namespace Modes.Tests
             IMaketHeader data = Assert.Single(api.GetMaketOffLineHeaders(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1)));
             Assert.Equal("Станции: Станция А", data.Comment);
             Assert.Equal(3, data.IdLayer);
-            Assert.Contains(api.GetMaketOffLineEquipment(new[] { data.Mrid }), n => n.IdInner == 1001);
-            // the maket holds the station's objects' values, among them the one saved offline
-            Assert.Equal(55.0, Convert.ToDouble(ServerScalar("select value from MODES_MaketValues where maketMrid = '" + data.Mrid + "' and idObject = 1011 and idParam = 1 and point = 5")));
+            // the maket holds the station and its objects' values, among them the one saved offline
+            IList<IMaketEquipment> equipment = api.GetMaketOffLineEquipment(new[] { data.Mrid });
+            Assert.Contains(equipment, n => n.IdInner == 1001);
+            Assert.Equal(55.0, equipment.Single(n => n.IdInner == 1011).Values.Single(n => n.IdParam == 1 && n.Point == 5).Value);
             // the cache is loaded again from the server: the offline work is done with
             WaitFor(() =>
             {
@@ -180,17 +182,6 @@ namespace Modes.Tests
             {
                 // the server's address is recorded for a cache of this server only
                 Assert.Equal(cacheUid == ServerUid, cache.GetConnectionEndPoins().Contains("srv"));
-            }
-        }
-
-        private object ServerScalar(string sql)
-        {
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(ServerData, "srv.db")))
-            {
-                connection.Open();
-                var cmd = connection.CreateCommand();
-                cmd.CommandText = sql;
-                return cmd.ExecuteScalar();
             }
         }
 

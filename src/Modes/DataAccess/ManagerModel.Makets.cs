@@ -39,7 +39,9 @@ namespace Modes.DataAccess
         {
             MaketListDataSet ds = _managerMaketList.GetMakets(mrid.ToArray(), true);
             List<IMaketEquipment> result = new List<IMaketEquipment>();
-            foreach (MaketListDataSet.MODES_MaketObjectsRow obj in ds.MODES_MaketObjects)
+            // объекты состава и объекты со значениями (потомки неделимых объектов)
+            foreach (var obj in ds.MODES_MaketObjects.Select(n => new { n.maketMrid, n.idObject })
+                .Union(ds.MODES_MaketValues.Select(n => new { n.maketMrid, n.idObject })))
             {
                 result.Add(new MaketEquipment(obj.maketMrid, obj.idObject, ds.MODES_MaketValues
                     .Where(n => n.maketMrid == obj.maketMrid && n.idObject == obj.idObject)
@@ -236,10 +238,12 @@ namespace Modes.DataAccess
                 }
             }
 
-            Dictionary<string, DataDataSet.MODES_VarValRow> current = _managerData.GetActualDataForObjects(accepted.ToList(), dt).MODES_VarVal
+            Func<int, int?> memberOf = MemberOf(ds);
+            List<MaketListDataSet.MODES_MaketValuesRow> values = ds.MODES_MaketValues.Where(n => memberOf(n.idObject) is int m && accepted.Contains(m)).ToList();
+            Dictionary<string, DataDataSet.MODES_VarValRow> current = _managerData.GetActualDataForObjects(values.Select(n => n.idObject).Distinct().ToList(), dt).MODES_VarVal
                 .Where(n => n.idLayer == idLayer).ToDictionary(n => ValueKey(n.idObject, n.idParam, n.point));
             DataDataSet data = new DataDataSet();
-            foreach (MaketListDataSet.MODES_MaketValuesRow value in ds.MODES_MaketValues.Where(n => accepted.Contains(n.idObject)))
+            foreach (MaketListDataSet.MODES_MaketValuesRow value in values)
             {
                 DataDataSet.MODES_VarValRow old;
                 if (current.TryGetValue(ValueKey(value.idObject, value.idParam, value.point), out old))
@@ -277,15 +281,38 @@ namespace Modes.DataAccess
                 }
             }
 
+            Func<int, int?> memberOf = MemberOf(ds);
             DataDataSet data = new DataDataSet();
-            foreach (MaketListDataSet.MODES_MaketValuesRow value in ds.MODES_MaketValues.Where(n => layers.ContainsKey(n.idObject)))
+            foreach (MaketListDataSet.MODES_MaketValuesRow value in ds.MODES_MaketValues.Where(n => memberOf(n.idObject) is int m && layers.ContainsKey(m)))
             {
-                AddVarVal(data, value, dt, layers[value.idObject], value.oldSource ?? value.idSource, value.oldSource == null ? null : value.oldValue, author);
+                AddVarVal(data, value, dt, layers[memberOf(value.idObject).Value], value.oldSource ?? value.idSource, value.oldSource == null ? null : value.oldValue, author);
                 value.oldValue = null;
                 value.oldSource = null;
             }
             _managerData.Update(data, author, true, true);
             _managerMaketList.UpdateMakets(ds, null, null);
+        }
+
+        /// <summary>
+        /// Объект состава макета (одного, ds - макет), к которому относится значение объекта: сам
+        /// объект или ближайший его предок из состава (значения неделимого объекта идут вместе со
+        /// значениями его потомков); null - ни того, ни другого.
+        /// </summary>
+        private Func<int, int?> MemberOf(MaketListDataSet ds)
+        {
+            HashSet<int> members = new HashSet<int>(ds.MODES_MaketObjects.Select(n => n.idObject));
+            Dictionary<int, int?> owners = _managerEquipment.GetEquipments().MODES_Objects
+                .ToDictionary(n => n.inner, n => n.IsNull("idOwner") ? (int?)null : Convert.ToInt32(n["idOwner"]));
+            return idObject =>
+            {
+                int? id = idObject;
+                while (id != null && !members.Contains(id.Value))
+                {
+                    int? owner;
+                    id = owners.TryGetValue(id.Value, out owner) ? owner : null;
+                }
+                return id;
+            };
         }
 
         private static string ValueKey(int idObject, int idParam, int point)
