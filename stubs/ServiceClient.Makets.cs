@@ -25,6 +25,8 @@ namespace Modes.NetAccess
         private const int EventMaketAcceptCanceled = 203;
         private const int EventMaketDeleted = 207;
         private const int EventMaketDraft = 123;
+        // Получен плановый график.
+        private const int EventPlanReceived = 851;
 
         // Коды событий журнала макетов автономной работы.
         private const int EventOffLineMaketChanged = (int)EEventGenerationServiceMessage.egsmOffIlmmediatelyStart;
@@ -47,7 +49,7 @@ namespace Modes.NetAccess
         private AdapterImportSO ImportSO()
         {
             return new AdapterImportSO(this, MaketList(ModelType.ModelARM), new ManagerOptions(Db), null, new ManagerOriginalsArchiveCE(Db), null,
-                new ManagerEquipmentsCe(Db, ModelType.ModelARM, Login), new ManagerMetadataCe(Db, ModelType.ModelARM), null, null);
+                new ManagerEquipmentsCe(Db, ModelType.ModelARM, Login), new ManagerMetadataCe(Db, ModelType.ModelARM), new ManagerPlansCe(Db), null);
         }
 
         private void RaiseMaketEvent(int id, MaketListDataSet.MODES_MaketsRow maket, int layer, string message)
@@ -99,8 +101,17 @@ namespace Modes.NetAccess
                 if (original.Type >= 0 && original.Type <= 24)
                 {
                     PlanType planType = default(PlanType);
-                    return ImportSO().importPBR(original.DtTarget, (OriginalStorageType)original.Type, original.IdGate, original.Dt, original.Data, original.SoResponse,
-                        original.Importer, original.Author, ref planType, false);
+                    var plan = (ResultOperationSaveOriginal)ImportSO().importPBR(original.DtTarget, (OriginalStorageType)original.Type, original.IdGate, original.Dt,
+                        original.Data, original.SoResponse, original.Importer, original.Author, ref planType, false);
+                    foreach (string clientId in plan.Statinos)
+                    {
+                        GenerateEvent(new MEventPG((EventType)EventPlanReceived)
+                        {
+                            Type = planType, Day = original.DtTarget, Version = plan.Version, idGate = original.IdGate, clientId = clientId,
+                            Message = clientId + ": получен плановый график_" + planType, User = Login
+                        });
+                    }
+                    return plan;
                 }
                 if (original.Type >= 100 && original.Type <= 102)
                 {

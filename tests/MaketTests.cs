@@ -37,6 +37,20 @@ namespace Modes.Tests
             return api.GetGenObjectsForDay(day, 0, true).FindGenObjectByIdInner(1011).GetVarParam("Pмакс_общ").GetValue(point);
         }
 
+        /// <summary>A plan-graph original: plans of ST_A (1001) and ST_B (1002).</summary>
+        private static XmlDocument PlanGraph()
+        {
+            var xml = new XmlDocument();
+            xml.LoadXml("<PlanGraph><Station clientId='ST_A' inner='1001'><Object inner='1011'><Factor id='1'><Point n='0' v='120'/><Point n='1' v='125'/></Factor></Object></Station>" +
+                "<Station clientId='ST_B' inner='1002'><Object inner='1021'><Factor id='1'><Point n='0' v='60'/></Factor></Object></Station></PlanGraph>");
+            return xml;
+        }
+
+        private static HeaderEquipments StationB()
+        {
+            return new HeaderEquipments { IdInner = 1002, Children = { new HeaderEquipments { IdInner = 1021 } } };
+        }
+
         [Fact]
         public void SetReadAcceptAndCancelMaket53500()
         {
@@ -149,6 +163,18 @@ namespace Modes.Tests
             Assert.Equal(importer, api.GetОriginals(null, null, false, true)[1].Importer);
             Assert.Equal(2, received.Count);
             Assert.Equal(new[] { "-1" }, api.CurrentCL());
+
+            // a plan-graph original: the server stores a plan per station and announces each
+            var plans = new List<string>();
+            api.OnPlanListDataChanged += (s, e) => plans.Add(e.ClientId + " " + e.Version);
+            Assert.True(api.SaveOriginal(Day, OriginalStorageType.PlanGraphAccept, 1, dt, PlanGraph(), null, "СО").Completed);
+            var pbr = (ResultOperationSaveOriginal)api.ImportOriginalData(api.GetОriginals(null, null, false, true).Last().Id);
+            Assert.Equal(new[] { "ST_A", "ST_B" }, pbr.Statinos);
+            Assert.Equal(new[] { "ST_A 1", "ST_B 1" }, plans);
+            IApiPlan apiPlan = ModesAggregateApiFactory.GetApiPlan();
+            Assert.Equal(new[] { "ST_A", "ST_B" }, apiPlan.GetPlanSlice().Select(n => n.clientId));
+            Assert.Equal(dt, apiPlan.GetPlanVersions(Day, 1002).Single().Version);
+            Assert.Equal(new double?[] { 60 }, apiPlan.GetPlanByDay(Day, new[] { (PlanType)1 }, new[] { StationB() }).Select(n => n.Value));
         }
 
         [Fact]
@@ -193,6 +219,19 @@ namespace Modes.Tests
             Assert.Empty(api.GetStationUnSendMaketByDate(day, ModesTaskType.GDP, 0));
             Assert.Empty(api.GetMaketOffLineEquipment(new[] { mrid }));
             Assert.True(api.AcceptMaketOffLine(mrid, new[] { 1011 }, day, 1, true).Completed);
+
+            // a plan-graph original: a plan per station in the cache, announced once per station
+            var plans = new List<string>();
+            api.OnPlanListDataChanged += (s, e) => plans.Add(e.ClientId + " " + (int)e.Type + " " + e.Version);
+            var pbr = (ResultOperationSaveOriginal)api.SaveOriginal(day, OriginalStorageType.PlanGraphAccept, 1, day.AddHours(-5), PlanGraph(), null, "СО");
+            Assert.Equal(new[] { "ST_A", "ST_B" }, pbr.Statinos);
+            Assert.Equal(new[] { "ST_A 1 1", "ST_B 1 1" }, plans);
+            IApiPlan apiPlan = ModesAggregateApiFactory.GetApiPlan();
+            Assert.Equal(day.AddHours(-5), apiPlan.GetPlanVersions(day, 1001).Single().Version);
+            Assert.Equal(new double?[] { 60 }, apiPlan.GetPlanByDay(day, new[] { (PlanType)1 }, new[] { StationB() }).Select(n => n.Value));
+            var unreadable = new XmlDocument();
+            unreadable.LoadXml("<PlanGraph><Station clientId='ST_A'/></PlanGraph>");
+            Assert.False(api.SaveOriginal(day, OriginalStorageType.PlanGraphAccept, 1, day, unreadable, null, "СО").Completed);
         }
     }
 }

@@ -44,8 +44,10 @@ namespace Modes.DataAccess
 
         /// <summary>
         /// Прием планового графика; тип графика (код вида оригинала 0-24) возвращается в planType.
+        /// Документ (XML, сжатый как в SaveOriginal): &lt;PlanGraph&gt;&lt;Station clientId inner&gt;&lt;Object inner&gt;&lt;Factor id&gt;&lt;Point n v/&gt;;
+        /// по каждой станции сохраняется новая версия плана типа planType на сутки dtTarget с датой версии dt.
         /// Оригинал сохраняется в архив (isLocal - для выгрузки на сервер при синхронизации).
-        /// Результат удачного приема - ResultOperationSaveOriginal.
+        /// Результат удачного приема - ResultOperationSaveOriginal с клиентами станций и номером версии плана.
         /// </summary>
         public ResultOperation importPBR(DateTime dtTarget, OriginalStorageType type, int idGate, DateTime dt, byte[] data, byte[] soResponse,
             Guid? importer, Guid? author, ref PlanType planType, bool isLocal)
@@ -55,7 +57,36 @@ namespace Modes.DataAccess
                 _managerOriginals.Save(dtTarget, (int)type, idGate, dt, data, soResponse, null, importer, author, null);
             }
             planType = (PlanType)(int)type;
-            return new ResultOperationSaveOriginal { Completed = true, Statinos = new string[0], Version = 0 };
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(Encoding.Unicode.GetString(GZipCompressor.Decompress(data)));
+
+            List<string> stations = new List<string>();
+            int version = 0;
+            foreach (XmlElement xStation in doc.DocumentElement.SelectNodes("Station"))
+            {
+                List<PlanValueItem> values = new List<PlanValueItem>();
+                foreach (XmlElement xObj in xStation.SelectNodes("Object"))
+                {
+                    foreach (XmlElement xFactor in xObj.SelectNodes("Factor"))
+                    {
+                        foreach (XmlElement xPoint in xFactor.SelectNodes("Point"))
+                        {
+                            values.Add(new PlanValueItem
+                            {
+                                IdInner = int.Parse(xObj.GetAttribute("inner"), CultureInfo.InvariantCulture),
+                                IdFactor = int.Parse(xFactor.GetAttribute("id"), CultureInfo.InvariantCulture),
+                                Point = int.Parse(xPoint.GetAttribute("n"), CultureInfo.InvariantCulture),
+                                Value = double.Parse(xPoint.GetAttribute("v"), CultureInfo.InvariantCulture)
+                            });
+                        }
+                    }
+                }
+                string clientId = xStation.GetAttribute("clientId");
+                version = Math.Max(version, ((ManagerPlansCe)_managerPlans).SavePlan(dtTarget, planType,
+                    int.Parse(xStation.GetAttribute("inner"), CultureInfo.InvariantCulture), clientId, dt, values));
+                stations.Add(clientId);
+            }
+            return new ResultOperationSaveOriginal { Completed = true, CompletedMessage = "Плановый график принят", Statinos = stations, Version = version };
         }
 
         /// <summary>

@@ -117,6 +117,38 @@ namespace Modes.DataAccess
             }).ToArray();
         }
 
+        /// <summary>
+        /// Записывает новую версию version плана типа type станции stationInner за сутки day со значениями values;
+        /// возвращает номер версии (число планов этого типа станции за эти сутки).
+        /// </summary>
+        public int SavePlan(DateTime day, PlanType type, int stationInner, string clientId, DateTime version, IEnumerable<PlanValueItem> values)
+        {
+            int idPlan = Convert.ToInt32(_database.ExecuteScalar(_database.GetSqlStringCommand("select coalesce(max(id), 0) + 1 from MODES_Plans")));
+            DbCommand cmd = _database.GetSqlStringCommand("insert into MODES_Plans (id, day, type, [inner], clientId, version) values (@id, @day, @type, @inner, @clientId, @version)");
+            _database.AddInParameter(cmd, "id", DbType.Int32, idPlan);
+            _database.AddInParameter(cmd, "day", DbType.DateTime, DataUtil.Plain(day));
+            _database.AddInParameter(cmd, "type", DbType.Int32, (int)type);
+            _database.AddInParameter(cmd, "inner", DbType.Int32, stationInner);
+            _database.AddInParameter(cmd, "clientId", DbType.String, clientId);
+            _database.AddInParameter(cmd, "version", DbType.DateTime, DataUtil.Plain(version));
+            _database.ExecuteNonQuery(cmd);
+            foreach (PlanValueItem value in values)
+            {
+                cmd = _database.GetSqlStringCommand("insert into MODES_PlanValues (idPlan, [inner], idFactor, point, value) values (@idPlan, @inner, @idFactor, @point, @value)");
+                _database.AddInParameter(cmd, "idPlan", DbType.Int32, idPlan);
+                _database.AddInParameter(cmd, "inner", DbType.Int32, value.IdInner);
+                _database.AddInParameter(cmd, "idFactor", DbType.Int32, value.IdFactor);
+                _database.AddInParameter(cmd, "point", DbType.Int32, value.Point);
+                _database.AddInParameter(cmd, "value", DbType.Double, value.Value);
+                _database.ExecuteNonQuery(cmd);
+            }
+            cmd = _database.GetSqlStringCommand("select count(*) from MODES_Plans where julianday(day) = julianday(@day) and type = @type and [inner] = @inner");
+            _database.AddInParameter(cmd, "day", DbType.DateTime, DataUtil.Plain(day));
+            _database.AddInParameter(cmd, "type", DbType.Int32, (int)type);
+            _database.AddInParameter(cmd, "inner", DbType.Int32, stationInner);
+            return Convert.ToInt32(_database.ExecuteScalar(cmd));
+        }
+
         private IEnumerable<DataRow> Rows(DbCommand cmd)
         {
             return _database.ExecuteDataSet(cmd).Tables[0].Rows.Cast<DataRow>();
