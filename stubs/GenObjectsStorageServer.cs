@@ -24,7 +24,7 @@ namespace Modes.DataAccess
             ServiceClient client = api == null ? null : api.serviceClient as ServiceClient;
             if (client == null || client.Db == null)
             {
-                throw new ModesCommonExeption("Нет подключения к серверу MODES-Centre");
+                throw new ModesCommonExeption("Нет подключения к серверу");
             }
             return client.Db.ConnectionString;
         }

@@ -36,10 +36,23 @@ namespace Modes.NetAccess
         {
         }
 
+        private Database _db;
+
         /// <summary>
-        /// База данных сервера (задается при подключении).
+        /// База данных сервера (задается при подключении); закрытый канал к ней не пускает, как закрытый канал WCF.
         /// </summary>
-        internal Database Db { get; private set; }
+        internal Database Db
+        {
+            get
+            {
+                if (_db != null && !_active)
+                {
+                    throw new System.ServiceModel.CommunicationObjectFaultedException(string.Format("Канал связи с сервером '{0}' закрыт", _serverName));
+                }
+                return _db;
+            }
+            private set { _db = value; }
+        }
 
         /// <summary>
         /// Логин подключенного пользователя (в нижнем регистре).
@@ -90,7 +103,7 @@ namespace Modes.NetAccess
             string sql = ServerFile(serverName, ".sql");
             if (db == null || (!File.Exists(db) && !File.Exists(sql)))
             {
-                throw new System.ServiceModel.EndpointNotFoundException(string.Format("Сервер MODES-Centre '{0}' недоступен", serverName));
+                throw new System.ServiceModel.EndpointNotFoundException(string.Format("Сервер '{0}' недоступен", serverName));
             }
             if (File.Exists(db))
             {

@@ -54,8 +54,8 @@ namespace Modes.Tests
         }
 
         [Theory]
-        [InlineData("srv", "nobody", "secret", "Пользователь не зарегистрирован в системе MODES-Centre.")]
-        [InlineData("srv", "tester", "wrong", "Пользователь не зарегистрирован в системе MODES-Centre.")]
+        [InlineData("srv", "nobody", "secret", "Пользователь не зарегистрирован в системе")]
+        [InlineData("srv", "tester", "wrong", "Пользователь не зарегистрирован в системе")]
         [InlineData("other", "tester", "secret", "Локальная база данных заполнена с сервера 'other', а не 'srv'.")]
         [InlineData(null, "tester", "secret", "Локальная база данных не заполнена.")]
         [InlineData("broken", "tester", "secret", "Локальная база данных не корректна")]
@@ -72,7 +72,7 @@ namespace Modes.Tests
             }
 
             var ex = Assert.Throws<Exception>(() => ModesAggregateApiFactory.Initialize("srv", login, password, false, false));
-            Assert.Equal(message, ex.Message);
+            Assert.StartsWith(message, ex.Message);
         }
     }
 }

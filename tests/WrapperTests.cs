@@ -69,21 +69,28 @@ namespace Modes.Tests
         public void FailureWhileDisconnectedWaitsForReconnect()
         {
             var api = ModesAggregateApiFactory.GetAggregateApi();
-            ((ServiceClient)api.serviceClient).Abort();
-            Assert.False(ModesAggregateApiFactory.IsInitialized);
-
-            var reconnect = new Thread(() =>
+            // the call is made while the server has closed the channel; it goes on after ReInitialize
+            Func<Func<object>, object> held = call =>
             {
-                Thread.Sleep(500);
-                ModesAggregateApiFactory.ReInitialize();
-            });
-            reconnect.Start();
-            var gates = api.GetGates();
-            reconnect.Join();
+                ((ServiceClient)ModesAggregateApiFactory.GetAggregateApi().serviceClient).Abort();
+                Assert.False(ModesAggregateApiFactory.IsInitialized);
+                var reconnect = new Thread(() =>
+                {
+                    Thread.Sleep(500);
+                    ModesAggregateApiFactory.ReInitialize();
+                });
+                reconnect.Start();
+                object result = call();
+                reconnect.Join();
+                return result;
+            };
 
-            Assert.Equal(1, gates.Single().Id);
+            Assert.Equal(1, ((GateWay[])held(() => api.GetGates())).Single().Id);
+            // through a proxy manager of the facade
+            Assert.NotEmpty((IEnumerable<ModesLayer>)held(() => api.GetLayersByArea(0)));
             _listener.Flush();
             Assert.Contains("(exeption): GetGates", _log.ToString());
+            Assert.Contains("(exeption): GetLayersByArea", _log.ToString());
         }
 
         public override void Dispose()
