@@ -4,6 +4,8 @@
 // server's tables for its local cache from here, whole, on every download.
 using System.Data;
 using System.Data.Common;
+using System.Linq;
+using Modes.DataAccess;
 
 namespace Modes.NetAccess
 {
@@ -22,7 +24,16 @@ namespace Modes.NetAccess
             DataSet result = new DataSet();
             foreach (string table in tables)
             {
-                DataTable rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from [" + table.Replace("]", "]]") + "]")).Tables[0];
+                string name = "[" + table.Replace("]", "]]") + "]";
+                DataTable rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from " + name)).Tables[0];
+                if (rows.Columns.Contains("value"))
+                {
+                    // значение читается как хранится (число или текст строкового параметра), как его читает ManagerData (+value)
+                    rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from " + name + " where 0")).Tables[0];
+                    rows.Columns["value"].DataType = typeof(object);
+                    DataUtil.Fill(Db, Db.GetSqlStringCommand("select " + string.Join(", ", rows.Columns.Cast<DataColumn>()
+                        .Select(n => n.ColumnName == "value" ? "+value as value" : "[" + n.ColumnName + "]")) + " from " + name), rows);
+                }
                 rows.TableName = table;
                 rows.DataSet.Tables.Remove(rows);
                 result.Tables.Add(rows);

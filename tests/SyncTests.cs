@@ -87,6 +87,10 @@ namespace Modes.Tests
         [Fact]
         public void SynchronizeFillsAnEmptyCacheForOfflineWork()
         {
+            // a String parameter of the units, with a text value on the server
+            File.AppendAllText(Path.Combine(ServerData, "srv.sql"), "INSERT INTO MODES_ValueTypes (id, name) VALUES (5, 'String'); INSERT INTO MODES_Params (id, name, idValueType, xmlTag) VALUES (7, 'Примечание', 5, 'Note'); " +
+                "INSERT INTO MODES_ObjectTypeParams (id, idObjectType, idParam, isConst, dt1, dt2, ord, step) VALUES (7, 2, 7, 0, '2020-01-01 00:00:00', NULL, 4, 0); INSERT INTO MODES_ObjectTypeParamAreas (idObjectTypeParam, idArea) VALUES (7, 0); " +
+                "INSERT INTO MODES_VarVal (idObject, idParam, dt, point, idLayer, idSource, value) VALUES (1011, 7, '2024-01-14 21:00:00', 0, 2, 0, 'пусконаладка');");
             IAggregateApi api = Online();
             Synchronize(api);
             Assert.True(api.SynchronizeCache);
@@ -98,6 +102,7 @@ namespace Modes.Tests
             IModesTimeSlice slice = api.GetGenObjectsForDay(Day, 0, true);
             Assert.Equal(new[] { 1001, 1002, 1003 }, slice.GenTree.Select(n => n.IdInner));
             Assert.Equal(120.0, slice.FindGenObjectByIdInner(1011).GetVarParam("Pмакс_общ").GetValue(0));
+            Assert.Equal("пусконаладка", slice.FindGenObjectByIdInner(1011).GetVarParam("Примечание").GetValue(0));
             using (var cache = new ManagerLocalCash())
             {
                 Assert.Equal(new[] { "srv" }, cache.GetConnectionEndPoins());
@@ -136,6 +141,28 @@ namespace Modes.Tests
                     return cache.GetStartOffline() == null && new ManagerMaketList(cache.DatabaseStorage, ModelType.OfflineModel, "tester").GetMaketHeaders(data.Mrid).MODES_Makets.Rows.Count == 1;
                 }
             });
+        }
+
+        [Fact]
+        public void SynchronizeGoesOnAfterReInitialize()
+        {
+            IAggregateApi api = Online();
+            Synchronize(api);
+            ModesAggregateApiFactory.ReInitialize();
+            api.SynchronizeCache = true;
+
+            IGenObject unit = api.GetGenObjectsForDay(Day, 0, true).FindGenObjectByIdInner(1011);
+            unit.GetVarParam("Pмакс_общ").SetValue(5, 66.0, false);
+            Assert.True(api.SaveData53500(new[] { new QuerySaveData { date = Day, objList = new[] { unit }, LayerOffset = 600, modesSource = ValueSource.Manual } }).Completed);
+            WaitFor(() =>
+            {
+                using (var cache = new ManagerLocalCash())
+                {
+                    return cache.DatabaseStorage.ExecuteScalar(cache.DatabaseStorage.GetSqlStringCommand("select value from MODES_VarVal where idObject = 1011 and point = 5")) != null;
+                }
+            });
+
+            Assert.Equal(66.0, Offline().GetGenObjectsForDay(Day, 0, true).FindGenObjectByIdInner(1011).GetVarParam("Pмакс_общ").GetValue(5));
         }
 
         [Fact]

@@ -107,6 +107,12 @@ namespace Modes.BusinessLogic
                         Thread.Sleep(1000);
                     WaitTime = 1;
                 }
+                // переподключение (ReInitialize): синхронизация продолжается для нового подключения
+                if (CESyncThread == Thread.CurrentThread && _serviceClient != client && SyncConnected(_serviceClient))
+                {
+                    synchronizeCache = false;
+                    SynchronizeCache = true;
+                }
             }
             catch (Exception ex)
             {
@@ -114,7 +120,7 @@ namespace Modes.BusinessLogic
             }
             finally
             {
-                // синхронизация закончена: при следующей работе с сервером ее можно включить снова
+                // синхронизация закончена (и не начата заново для нового подключения): при следующей работе с сервером ее можно включить снова
                 if (CESyncThread == Thread.CurrentThread)
                     synchronizeCache = false;
             }
