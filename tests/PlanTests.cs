@@ -176,7 +176,7 @@ namespace Modes.Tests
 
             var station = new HeaderEquipments { IdInner = 1001, Children = { new HeaderEquipments { IdInner = 1011 } } };
             // the last version of the type: plan 2
-            Assert.Equal(new double?[] { 190, 95, 96 }, plans.GetPlanByDay(Day, new[] { typeA }, new[] { station }).Select(n => n.Value));
+            Assert.Equal(new double?[] { 190, 95.3, 96 }, plans.GetPlanByDay(Day, new[] { typeA }, new[] { station }).Select(n => n.Value));
             List<IGenObject> roots = ModesAggregateApiFactory.GetAggregateApi().GetGenObjectsForDay(Day, 0, false).GenTree.ToList();
             Assert.Equal(new[] { 1001, 1011, 1011, 1021 }, plans.GetPlanByDay(Day, new[] { typeA }, roots).Select(n => n.IdInner));
 

@@ -7,7 +7,7 @@ INSERT INTO MODES_Plans (id, day, type, [inner], clientId, version) VALUES
  (4, '2024-01-14 21:00:00', 1, 1002, 'ST_B', '2024-01-14 11:00:00'),
  (5, '2024-01-15 21:00:00', 1, 1001, 'ST_A', '2024-01-15 10:00:00');
 INSERT INTO MODES_PlanValues (idPlan, [inner], idFactor, point, value) VALUES
- (1, 1011, 1, 0, 90), (2, 1001, 1, 0, 190), (2, 1011, 1, 0, 95), (2, 1011, 1, 1, 96), (3, 1011, 1, 0, 70), (4, 1021, 1, 0, 50), (5, 1011, 1, 0, 99);
+ (1, 1011, 1, 0, 90), (2, 1001, 1, 0, 190), (2, 1011, 1, 0, 95.3), (2, 1011, 1, 1, 96), (3, 1011, 1, 0, 70), (4, 1021, 1, 0, 50), (5, 1011, 1, 0, 99);
 -- ГЭС-П (3001) and its unit (3011): hourly parameters, as the power plans need a parameter step
 INSERT INTO MODES_Params (id, name, idValueType, xmlTag) VALUES (5, 'Pплан', 1, 'Pplan'), (6, 'Вкл', 2, 'On');
 INSERT INTO MODES_ObjectTypes (id, name, description, infrangible) VALUES (3, 'ges', 'ГЭС', 1), (4, 'ga', 'Гидроагрегат', 0);

@@ -26,8 +26,8 @@ CREATE TABLE MODES_ObjectTypeParamAreas (idObjectTypeParam INT NOT NULL, idArea 
 CREATE TABLE MODES_ObjectTypeParamTasks (idObjectTypeParam INT NOT NULL, idTask INT NOT NULL);
 CREATE TABLE MODES_Objects ([inner] INT PRIMARY KEY, name TEXT, description TEXT, idObjectType INT NOT NULL, idArea INT, idOwner INT, ord INT NOT NULL DEFAULT 0, dt1 DATETIME NOT NULL, dt2 DATETIME);
 CREATE TABLE MODES_ConstValues (idObject INT NOT NULL, idParam INT NOT NULL, value TEXT);
-CREATE TABLE MODES_VarVal (idObject INT NOT NULL, idParam INT NOT NULL, dt DATETIME NOT NULL, point INT NOT NULL, idLayer INT NOT NULL, idSource INT NOT NULL, value REAL, user INT, dtWrite DATETIME, PRIMARY KEY (idObject, idParam, dt, point, idLayer));
-CREATE TABLE [dbo.MODES_VarValHistory] (idObject INT NOT NULL, idParam INT NOT NULL, dt DATETIME NOT NULL, point INT NOT NULL, idLayer INT NOT NULL, idSource INT NOT NULL, value REAL, user INT, dtWrite DATETIME NOT NULL, action INT NOT NULL, comment TEXT, inHistory BIT NOT NULL DEFAULT 1);
+CREATE TABLE MODES_VarVal (idObject INT NOT NULL, idParam INT NOT NULL, dt DATETIME NOT NULL, point INT NOT NULL, idLayer INT NOT NULL, idSource INT NOT NULL, value FLOAT, user INT, dtWrite DATETIME, PRIMARY KEY (idObject, idParam, dt, point, idLayer));
+CREATE TABLE [dbo.MODES_VarValHistory] (idObject INT NOT NULL, idParam INT NOT NULL, dt DATETIME NOT NULL, point INT NOT NULL, idLayer INT NOT NULL, idSource INT NOT NULL, value FLOAT, user INT, dtWrite DATETIME NOT NULL, action INT NOT NULL, comment TEXT, inHistory BIT NOT NULL DEFAULT 1);
 CREATE TABLE MODES_Comments (idObject INT NOT NULL, idParam INT NOT NULL, dt DATETIME NOT NULL, idLayer INT NOT NULL, comment TEXT, user INT, dtWrite DATETIME, PRIMARY KEY (idObject, idParam, dt, idLayer));
 CREATE TABLE MODES_StationLocks (idObject INT NOT NULL, dt DATETIME NOT NULL, login TEXT NOT NULL, lockTime DATETIME NOT NULL, PRIMARY KEY (idObject, dt));
 
@@ -35,7 +35,7 @@ CREATE TABLE MODES_StationLocks (idObject INT NOT NULL, dt DATETIME NOT NULL, lo
 -- kind: 0 - макет 53500, 1 - макет автономной работы; state: StatePosted + 10 * StateProceed
 CREATE TABLE MODES_Makets (mrid GUID PRIMARY KEY, kind INT NOT NULL DEFAULT 0, dtTarget DATETIME NOT NULL, idArea INT NOT NULL, idTask INT NOT NULL, idLayer INT NOT NULL, state INT NOT NULL DEFAULT 0, sender TEXT, comment TEXT, MPPMReply TEXT, MPPMComment TEXT, dtCreated DATETIME, dtReceived DATETIME, dtSent DATETIME, dtChanged DATETIME, crossMrid GUID);
 CREATE TABLE MODES_MaketObjects (maketMrid GUID NOT NULL, idObject INT NOT NULL, infrangible BIT NOT NULL DEFAULT 0, idLayerAccept INT, PRIMARY KEY (maketMrid, idObject));
-CREATE TABLE MODES_MaketValues (maketMrid GUID NOT NULL, idObject INT NOT NULL, idParam INT NOT NULL, point INT NOT NULL, idSource INT NOT NULL DEFAULT 0, value REAL, oldValue REAL, oldSource INT, PRIMARY KEY (maketMrid, idObject, idParam, point));
+CREATE TABLE MODES_MaketValues (maketMrid GUID NOT NULL, idObject INT NOT NULL, idParam INT NOT NULL, point INT NOT NULL, idSource INT NOT NULL DEFAULT 0, value FLOAT, oldValue FLOAT, oldSource INT, PRIMARY KEY (maketMrid, idObject, idParam, point));
 CREATE TABLE MODES_Originals (id INTEGER PRIMARY KEY AUTOINCREMENT, dtTarget DATETIME NOT NULL, type INT NOT NULL, idGate INT NOT NULL, dt DATETIME NOT NULL, data BLOB, soResponse BLOB, sender TEXT, importer GUID, author GUID, authorNumber INT);
 
 -- == modules
@@ -47,15 +47,15 @@ CREATE TABLE MODES_LocalEnumValues (idType INT NOT NULL, id INT NOT NULL, name T
 -- day: сутки плана (системное время начала суток); version: время получения версии; clientId: клиент шлюза (станция)
 CREATE TABLE MODES_PlanFactors (id INT PRIMARY KEY, name TEXT);
 CREATE TABLE MODES_Plans (id INT PRIMARY KEY, day DATETIME NOT NULL, type INT NOT NULL, [inner] INT NOT NULL, clientId TEXT, version DATETIME NOT NULL);
-CREATE TABLE MODES_PlanValues (idPlan INT NOT NULL, [inner] INT NOT NULL, idFactor INT NOT NULL, point INT NOT NULL, value REAL, PRIMARY KEY (idPlan, [inner], idFactor, point));
+CREATE TABLE MODES_PlanValues (idPlan INT NOT NULL, [inner] INT NOT NULL, idFactor INT NOT NULL, point INT NOT NULL, value FLOAT, PRIMARY KEY (idPlan, [inner], idFactor, point));
 -- планы установки мощности; time - минуты от начала плана
 CREATE TABLE MODES_PowerPlans (id INT PRIMARY KEY, mainObj INT NOT NULL, comment TEXT, ord INT NOT NULL DEFAULT 0, stateControlFrom INT NOT NULL, stateControlTo INT, stateDescription TEXT, valueParamsStep INT NOT NULL, type INT NOT NULL, analyzeParam INT NOT NULL);
-CREATE TABLE MODES_PowerPlanAnalyzeValues (idPlan INT NOT NULL, value REAL NOT NULL);
-CREATE TABLE MODES_PowerPlanValues (idPlan INT NOT NULL, [inner] INT NOT NULL, idParam INT NOT NULL, time INT NOT NULL, value REAL NOT NULL);
+CREATE TABLE MODES_PowerPlanAnalyzeValues (idPlan INT NOT NULL, value FLOAT NOT NULL);
+CREATE TABLE MODES_PowerPlanValues (idPlan INT NOT NULL, [inner] INT NOT NULL, idParam INT NOT NULL, time INT NOT NULL, value FLOAT NOT NULL);
 
 -- == users' rights, ZVK, SDC, business processes
 CREATE TABLE MODES_Roles (name TEXT PRIMARY KEY, description TEXT);
-CREATE TABLE ZVK_Requests (id INTEGER PRIMARY KEY AUTOINCREMENT, idZVKEquipment INT, repairType INT, dtCreate DATETIME, selfNumber INT, alienNumber INT, userState TEXT, workState TEXT, deviceState TEXT, createDate DATETIME, planDateBegin DATETIME, planDateEnd DATETIME, needRepairDateBegin DATETIME, needRepairDateEnd DATETIME, permitRepairDateBegin DATETIME, permitRepairDateEnd DATETIME, factRepairDateBegin DATETIME, factRepairDateEnd DATETIME, enterpriseName TEXT, category INT, condConstruction TEXT, deviceTypeId INT, contentWorks TEXT, secureInstructions TEXT, relayInstructions TEXT, operationalInstructions TEXT, remainInWork TEXT, derivedFromWork TEXT, power REAL, powerDown REAL, gtpgValues TEXT, childDeviceId INT, idZvkHost INT);
+CREATE TABLE ZVK_Requests (id INTEGER PRIMARY KEY AUTOINCREMENT, idZVKEquipment INT, repairType INT, dtCreate DATETIME, selfNumber INT, alienNumber INT, userState TEXT, workState TEXT, deviceState TEXT, createDate DATETIME, planDateBegin DATETIME, planDateEnd DATETIME, needRepairDateBegin DATETIME, needRepairDateEnd DATETIME, permitRepairDateBegin DATETIME, permitRepairDateEnd DATETIME, factRepairDateBegin DATETIME, factRepairDateEnd DATETIME, enterpriseName TEXT, category INT, condConstruction TEXT, deviceTypeId INT, contentWorks TEXT, secureInstructions TEXT, relayInstructions TEXT, operationalInstructions TEXT, remainInWork TEXT, derivedFromWork TEXT, power FLOAT, powerDown FLOAT, gtpgValues TEXT, childDeviceId INT, idZvkHost INT);
 CREATE TABLE ZVK_Dictionary (kind TEXT NOT NULL, id INT NOT NULL, name TEXT, PRIMARY KEY (kind, id));
 CREATE TABLE ZVK_ParamsMap (name TEXT NOT NULL, address TEXT, idParam INT NOT NULL);
 CREATE TABLE ZVK_ObjectsMap (id INT PRIMARY KEY, name TEXT, idInner INT);
