@@ -25,14 +25,17 @@ namespace Modes.NetAccess
             foreach (string table in tables)
             {
                 string name = "[" + table.Replace("]", "]]") + "]";
-                DataTable rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from " + name)).Tables[0];
+                DataTable rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from " + name + " where 0")).Tables[0];
                 if (rows.Columns.Contains("value"))
                 {
                     // значение читается как хранится (число или текст строкового параметра), как его читает ManagerData (+value)
-                    rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from " + name + " where 0")).Tables[0];
                     rows.Columns["value"].DataType = typeof(object);
                     DataUtil.Fill(Db, Db.GetSqlStringCommand("select " + string.Join(", ", rows.Columns.Cast<DataColumn>()
                         .Select(n => n.ColumnName == "value" ? "+value as value" : "[" + n.ColumnName + "]")) + " from " + name), rows);
+                }
+                else
+                {
+                    rows = Db.ExecuteDataSet(Db.GetSqlStringCommand("select * from " + name)).Tables[0];
                 }
                 rows.TableName = table;
                 rows.DataSet.Tables.Remove(rows);
