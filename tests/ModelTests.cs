@@ -164,6 +164,18 @@ namespace Modes.Tests
         }
 
         [Fact]
+        public void EquipmentTreeFollowsTheDayAsked()
+        {
+            Connect();
+            new ModesAggregateApi.NsiStorage().ResetCache();
+            Func<DateTime, IEnumerable<int>> tree = dt => new ModesAggregateApi.NsiStorage().GetEquipmentTree(dt, 1, 0, 1).GenTree.SelectMany(n => n.GetFlatList()).Select(n => n.IdInner);
+
+            Assert.Contains(1012, tree(Day));
+            // ГА-2 is out of service from March on
+            Assert.DoesNotContain(1012, tree(new DateTime(2024, 3, 4, 21, 0, 0, DateTimeKind.Utc)));
+        }
+
+        [Fact]
         public void StationsAreLockedAndReleased()
         {
             IAggregateApi api = Connect();
@@ -197,7 +209,9 @@ namespace Modes.Tests
             IGenObject unit = api.GetGenObjectsForDay(Day, 0, true).FindGenObjectByIdInner(1011);
             unit.GetVarParam("Pмакс_общ").SetValue(5, 55.0, false);
 
-            Assert.True(api.SaveData53500(new[] { new QuerySaveData { date = Day, objList = new[] { unit }, LayerOffset = 600, modesSource = ValueSource.Manual } }).Completed);
+            // the same unit in two queries of other layers
+            Assert.True(api.SaveData53500(new[] { new QuerySaveData { date = Day, objList = new[] { unit }, LayerOffset = 600, modesSource = ValueSource.Manual },
+                new QuerySaveData { date = Day, objList = new[] { unit }, LayerOffset = -420, modesSource = ValueSource.Manual } }).Completed);
 
             Assert.Equal(55.0, Pmax(api).GetValue(5));
             // offline the station is only checked: planning of a past day is over
@@ -207,25 +221,6 @@ namespace Modes.Tests
         private string[] ServerLocks(int idObject)
         {
             return ServerSql("select login from MODES_StationLocks where idObject = " + idObject).ToArray();
-        }
-
-        private List<string> ServerSql(string sql)
-        {
-            var result = new List<string>();
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(ServerData, "srv.db")))
-            {
-                connection.Open();
-                var cmd = connection.CreateCommand();
-                cmd.CommandText = sql;
-                using (var reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        result.Add(reader.GetString(0));
-                    }
-                }
-            }
-            return result;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Modes.Tests
             return CheckGenObjects(new[] { genObj });
         }
 
-        /// <summary>Reports every negative value.</summary>
+        /// <summary>Reports every negative value; none: null.</summary>
         public IList<CheckResult> CheckGenObjects(IEnumerable<IGenObject> rootObjects, bool ignoreCheckFlags = false, CancellationToken? cTocken = null)
         {
             var result = new List<CheckResult>();
@@ -42,7 +42,7 @@ namespace Modes.Tests
                 }
                 GenObjectChecked?.Invoke(this, new CheckEventArgs());
             }
-            return result;
+            return result.Count > 0 ? result : null;
         }
     }
 
@@ -166,6 +166,9 @@ namespace Modes.Tests
             IList<CheckResult> localResults = slice.LocalChecker.CheckGenObjects(new[] { station });
             Assert.Equal(new[] { "7 1011 Pмин_общ 0", "7 1011 Pлок 0" }, localResults.Select(Describe));
             Assert.All(localResults, r => Assert.Equal(CheckResultExType.Local, r.ExCheckType));
+            // nothing found: no results
+            Assert.Empty(slice.LocalChecker.CheckGenObject(slice.GenTree[1]));
+            Assert.Empty(slice.LocalChecker.CheckGenObjects(new[] { slice.GenTree[1] }));
 
             slice.Calculator.Calculate(new[] { station });
             Assert.Equal(120.0, unit.GetVarParam("Pмакс_общ").GetValue(0));

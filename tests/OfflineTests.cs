@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Modes.BusinessLogic;
 using Modes.DataAccess;
+using Modes.NetAccess;
 using Xunit;
 
 namespace Modes.Tests
@@ -51,6 +52,12 @@ namespace Modes.Tests
             Assert.True(ModesAggregateApiFactory.OfflineWork);
             Assert.Null(api.serviceClient);
             Assert.Equal("ГДП 1", api.GetLayerDescription(2));
+            Assert.Equal("tester", api.UserInfoRoles.Login);
+
+            // the OS login of an Active Directory connection goes offline with it
+            ModesAggregateApiFactory.Initialize("srv", CommunicationType.ActiveDirectory, null, null, false);
+            ModesAggregateApiFactory.SwithToOffLine();
+            Assert.Equal(OsLogin, ModesAggregateApiFactory.GetAggregateApi().UserInfoRoles.Login);
         }
 
         [Theory]

@@ -119,13 +119,17 @@ namespace Modes.Tests
             station.Children[0].GetVarParam("Pмакс_общ").SetValue(5, 55.0, false);
             Assert.True(api.SaveData53500(new[] { new QuerySaveData { date = Day, objList = new[] { station.Children[0] }, LayerOffset = 600, modesSource = ValueSource.Manual } }).Completed);
             System.Collections.Generic.List<Guid> uids;
+            station.Children[1].GetVarParam("Pмакс_общ").SetValue(5, 44.0, false);
             Assert.True(api.SetMaket53500(new[] { new QuerySaveMaket { objList = new[] { station }, date = Day, idLayer = 3, comment = "автоном" } }, out uids, ValueSource.Manual).Completed);
+            // ГА-2 is renamed on the server meanwhile: its values have no server object to go to
+            ServerSql("update MODES_Objects set name = '9' where [inner] = 1012");
 
             api = Online();
             api.SynchronizeCache = true;
 
             IMaketHeader maket = Assert.Single(api.GetMaketHeaders(uids[0]));
             Assert.Equal("АВТ: автоном", maket.Comment);
+            Assert.DoesNotContain(api.GetMaketEquipment(uids), n => n.IdInner == 1012);
             IMaketHeader data = Assert.Single(api.GetMaketOffLineHeaders(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1)));
             Assert.Equal("Станции: Станция А", data.Comment);
             Assert.Equal(3, data.IdLayer);
@@ -141,6 +145,24 @@ namespace Modes.Tests
                     return cache.GetStartOffline() == null && new ManagerMaketList(cache.DatabaseStorage, ModelType.OfflineModel, "tester").GetMaketHeaders(data.Mrid).MODES_Makets.Rows.Count == 1;
                 }
             });
+        }
+
+        [Fact]
+        public void OfflineWorkThatCannotBeReadIsKept()
+        {
+            Synchronize(Online());
+            Offline();
+            using (var cache = new ManagerLocalCash())
+            {
+                ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, "DROP TABLE MODES_Objects;");
+            }
+            IAggregateApi api = Online();
+
+            Assert.ThrowsAny<Exception>(() => api.SynchronizeCache = true);
+            using (var cache = new ManagerLocalCash())
+            {
+                Assert.NotNull(cache.GetStartOffline());
+            }
         }
 
         [Fact]
@@ -200,7 +222,7 @@ namespace Modes.Tests
                 if (userMissing)
                     ManagerLocalCash.ExecuteScript(cache.DatabaseStorage, "DELETE FROM MODES_Users WHERE login = 'tester';");
                 if (newerMetadata)
-                    cache.SetVersionNSI("db.model_sz0", new DateTime(2024, 1, 1));
+                    cache.SetVersionNSI("db.model_sz0", new DateTime(2019, 1, 1));
             }
 
             Assert.Equal(expected, Online().CanEnableChash());

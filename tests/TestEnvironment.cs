@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -62,6 +63,26 @@ namespace Modes.Tests
                 sql.AppendLine(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file)));
             }
             return sql.ToString().Replace("{oslogin}", OsLogin.Replace("'", "''"));
+        }
+
+        /// <summary>Runs SQL on the database of the server "srv"; gives the first column of the rows.</summary>
+        protected List<string> ServerSql(string sql)
+        {
+            var result = new List<string>();
+            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(ServerData, "srv.db")))
+            {
+                connection.Open();
+                var cmd = connection.CreateCommand();
+                cmd.CommandText = sql;
+                using (var reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        result.Add(reader.GetString(0));
+                    }
+                }
+            }
+            return result;
         }
 
         public virtual void Dispose()

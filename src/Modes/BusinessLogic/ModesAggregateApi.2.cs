@@ -73,15 +73,15 @@
         }
 
         /// <summary>
-        /// Raises with no subscribers do nothing. The field is read twice, so a handler removed on
-        /// another thread between the check and the call can leave the call made on null; copying
-        /// ad to a local first keeps the check and the call on one snapshot.
+        /// Raises with no subscribers do nothing. ad is copied to a local first, so the check and
+        /// the call are made on one snapshot.
         /// </summary>
         private void RaiseEventRefreshData53500(object sender, EventRefreshData53500 e)
         {
-            if (ad != null)
+            var handler = ad;
+            if (handler != null)
             {
-                ad(sender, e);
+                handler(sender, e);
             }
         }
 

@@ -156,7 +156,10 @@ namespace Modes.BusinessLogic
                                     _serviceClient_OnServiceEvent(null, toServer);
                                 }
                             }
-                            catch { }
+                            catch (Exception ex)
+                            {
+                                Logger.LogWrite(ELevel.Error, ETaskType.Maket53500, "Автоакцепт макета 53500: " + ex.ToString());
+                            }
                         }
                     };
                     backgroundWorker1.RunWorkerAsync(mrid);
@@ -696,7 +699,7 @@ namespace Modes.BusinessLogic
 
         /// <summary>
         /// Offline, if the layout is not found, nothing changes, no event is raised, and the call
-        /// still reports success.
+        /// reports no success.
         /// </summary>
         public ResultOperation ChangeMaketStatePosted53500(Guid maketUid, StatePosted newStatePosted, string causeChangeState = "")
         {
@@ -757,8 +760,8 @@ namespace Modes.BusinessLogic
                     mEvent.Layer = 0;//Сдвиг смещения слоя, совпадает с актуальным смещением слоя
 
                     _serviceClient_OnServiceEvent(null, mEvent);
+                    result = new ResultOperation() { Completed = true };
                 }
-                result = new ResultOperation() { Completed = true };
             }
             Modes.Logger.LogWrite(ELevel.Message, ETaskType.System, string.Format("Обработка запроса на установку нового состояния макета завершена. Результат : {0}", result.Completed));
             return result;

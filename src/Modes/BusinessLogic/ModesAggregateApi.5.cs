@@ -101,10 +101,9 @@ namespace Modes.BusinessLogic
                             {
                                 objs2.AddRange(queries[i].objList);
                             }
-                            // ToDictionary throws on a duplicate key. The same IdInner may appear
-                            // only once across the objList of all queries, or the save completes
-                            // but no lock event is sent.
-                            Dictionary<int, IGenObject> dic = objs2.ToDictionary(new Func<IGenObject, int>(n => n.IdInner));
+                            // The same object may stand in several queries (other dates or
+                            // layers): it is looked up once.
+                            Dictionary<int, IGenObject> dic = objs2.GroupBy(n => n.IdInner).ToDictionary(g => g.Key, g => g.First());
 
                             List<int> objsToLock = new List<int>();
                             IGenObject obj = null;
@@ -230,13 +229,13 @@ namespace Modes.BusinessLogic
             {
                 try
                 {
-                    // Offline, a failed comment write is only logged. The caller gets no signal
-                    // that it failed.
+                    // Offline, a failed comment write is logged and passed on to the caller.
                     this._managerData53500.SetComment(objInner, idPar, dt, idLayer, comment, UserInfoRoles.UserId);
                 }
                 catch (Exception ex)
                 {
                     Logger.LogWrite(ELevel.error, ETaskType.Other, string.Format("SetComment53500 : {0}", ex.ToString()));
+                    throw;
                 }
                 return;
             }

@@ -257,6 +257,10 @@ namespace Modes.BusinessLogic
                                             {
                                                 MrV.idObject = iw;
                                             }
+                                            else
+                                            {
+                                                MaketSync.MODES_MaketValues.RemoveMODES_MaketValuesRow(MrV);
+                                            }
                                         }
 
                                         // Коррекция ИД объектов в таблице состава группы
@@ -272,6 +276,8 @@ namespace Modes.BusinessLogic
                                             int iw = -1;
                                             if (ObjectsInner.TryGetValue(ObjRw.idObject, out uIDv) && Maper.TryGetValue(uIDv, out iw))
                                                 ObjRw.idObject = iw;
+                                            else
+                                                MaketSync.MODES_MaketObjects.RemoveMODES_MaketObjectsRow(ObjRw);
                                         }
                                     }
 
@@ -526,6 +532,7 @@ namespace Modes.BusinessLogic
             catch (Exception Ex)
             {
                 Logger.LogWrite(ELevel.log_error, ETaskType.TS_SYNC, "Ошибка построения списков данных автономной работы: " + Ex.ToString());
+                throw;
             }
             Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, "Список построен");
         }

@@ -84,8 +84,9 @@ namespace Modes.BusinessLogic
                         _serviceClient_OnServiceEvent(null, meventMaket);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Logger.LogWrite(ELevel.Error, ETaskType.Maket53500, "Автоакцепт макета 53500: " + ex.ToString());
                 }
             }
         }
@@ -307,7 +308,7 @@ namespace Modes.BusinessLogic
                         result.AddRange(checkList);
                     }
 
-                    foreach (CheckResult res in checkList)
+                    foreach (CheckResult res in result)
                     {
                         res.ExCheckType = CheckResultExType.Local;
                     }
@@ -346,7 +347,7 @@ namespace Modes.BusinessLogic
                         result.AddRange(checkList);
                     }
 
-                    foreach (CheckResult res in checkList)
+                    foreach (CheckResult res in result)
                     {
                         res.ExCheckType = CheckResultExType.Local;
                     }

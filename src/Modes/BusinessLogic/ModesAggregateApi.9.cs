@@ -143,8 +143,8 @@ namespace Modes.BusinessLogic
         /// </summary>
         internal sealed class NsiStorage : INsiStorage
         {
-            private DateTime? _dtFrom;
-            private DateTime? _dtTo;
+            private static DateTime?[] _dtFrom = new DateTime?[2];
+            private static DateTime?[] _dtTo = new DateTime?[2];
 
             /// <summary>
             /// Получить метаданные оборудования
@@ -282,11 +282,10 @@ namespace Modes.BusinessLogic
 
                  _timeSlice[area] = timeSlCover;
 
-                 // The validity bounds are kept in instance fields, while the slices are static. A
-                 // fresh NsiStorage that has not built a slice has null bounds, so
-                 // IsActualTimeSlice then checks only the zone.
-                 _dtFrom = genObjTri.DtFrom;
-                 _dtTo = genObjTri.DtTo;
+                 // The validity bounds are kept per slot beside the static slices, so a fresh
+                 // NsiStorage checks the cached slice against its own dates.
+                 _dtFrom[area] = genObjTri.DtFrom;
+                 _dtTo[area] = genObjTri.DtTo;
 
                  return timeSlCover;
              }
@@ -307,11 +306,11 @@ namespace Modes.BusinessLogic
                      {
                          return false;
                      }
-                     if (_dtFrom.HasValue && _dtFrom.Value > dt)
+                     if (_dtFrom[area].HasValue && _dtFrom[area].Value > dt)
                      {
                          return false;
                      }
-                     if (_dtTo.HasValue && _dtTo.Value <= dt)
+                     if (_dtTo[area].HasValue && _dtTo[area].Value <= dt)
                      {
                          return false;
                      }
@@ -493,6 +492,8 @@ namespace Modes.BusinessLogic
                     {
                         // получаем объект для инициализации
                         genObjRow = model.FindGenObjectByIdInner(rowRequest.Key);
+                        if (genObjRow == null)
+                            continue;
 
                         // далее группируем запрос по параметрам, а точнее сразу целиком грузим параметр
                         var bulkLoadGroupByCol = rowRequest.GroupBy(n => n.IdParam);

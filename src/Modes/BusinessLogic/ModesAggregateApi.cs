@@ -160,11 +160,14 @@ namespace Modes.BusinessLogic {
 				_serviceClient.OnServiceEvent += _serviceClient_OnServiceEvent;
 				_serviceClient.OnClose += _serviceClient_OnClose;
 			}
-			// The timer is restarted here whatever the offline mode, and a further Elapsed handler
-			// is added on every call.
-			lockerEquipments53500Timer.Elapsed += new System.Timers.ElapsedEventHandler(lockerEquipments53500Timer_Elapsed);
-			lockerEquipments53500Timer.Interval = 60 * 1000;
-			lockerEquipments53500Timer.Start();
+			// As in the constructor the timer runs only online; its one Elapsed handler is attached again.
+			lockerEquipments53500Timer.Elapsed -= new System.Timers.ElapsedEventHandler(lockerEquipments53500Timer_Elapsed);
+			lockerEquipments53500Timer.Stop();
+			if (!ModesAggregateApiFactory.OfflineWork) {
+				lockerEquipments53500Timer.Elapsed += new System.Timers.ElapsedEventHandler(lockerEquipments53500Timer_Elapsed);
+				lockerEquipments53500Timer.Interval = 60 * 1000;
+				lockerEquipments53500Timer.Start();
+			}
 			// All sync flags are set again so everything is synchronized after reinitialization.
 			SyncNSI = SyncData = SyncMaket = SyncGate = UserInfo = PrepareCash = true;
 		}

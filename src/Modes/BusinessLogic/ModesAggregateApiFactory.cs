@@ -248,6 +248,7 @@ namespace Modes.BusinessLogic
                 Logger.LogWrite(ELevel.debug, ETaskType.modes,
                     string.Format("Пользователь: {0} (domain: {1}),ARM: {2}, Server: {3}", "AD", domain, Environment.MachineName, serverName));
                 ReAuthTypeAD = true;
+                ReUserLogin = (Environment.UserDomainName + "\\" + Environment.UserName).ToLower();
                 serviceClient = new ServiceClient();
                 serviceClient.LocalADConnect(serverName, client, useCompress);
             }
@@ -633,6 +634,7 @@ namespace Modes.BusinessLogic
             //проверка Кэша на целостность
             if (!mlc.CheckDB())
             {
+                mlc.Dispose();
                 throw new Exception("Локальная база данных не корректна");
             }
 
@@ -878,7 +880,9 @@ namespace Modes.BusinessLogic
                     {
                         lock (_locker)
                         {
-                            Monitor.Wait(_locker);
+                            // the reconnect may have pulsed before this thread came to wait
+                            if (!_isDispose && !ModesAggregateApiFactory.IsInitialized)
+                                Monitor.Wait(_locker);
                         }
                     }
 
@@ -919,7 +923,9 @@ namespace Modes.BusinessLogic
                     {
                         lock (_locker)
                         {
-                            Monitor.Wait(_locker);
+                            // the reconnect may have pulsed before this thread came to wait
+                            if (!_isDispose && !ModesAggregateApiFactory.IsInitialized)
+                                Monitor.Wait(_locker);
                         }
                     }
                     catch { }
