@@ -586,9 +586,8 @@ namespace Modes.DataAccess
         }
 
         /// <summary>
-        /// Non-station objects get type 0 and are named by object name. Any exception, such as a
-        /// missing daily parameter, is swallowed and yields an empty list, so the object simply has
-        /// no row.
+        /// Non-station objects get type 0 and are named by object name. An object without the daily
+        /// parameters yields an empty list, so the object simply has no row.
         /// </summary>
         List<IntegralOgranItem> get_IOI_notST(IGenObject obj)
         {
@@ -616,7 +615,7 @@ namespace Modes.DataAccess
                 list.Add(item);
             }
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
             }
             return list;
@@ -855,8 +854,6 @@ namespace Modes.DataAccess
             
             try
             {
-            // Any exception from reading or writing is swallowed silently, so a failure can leave
-            // some files written and others missing with no report.
             IModesTimeSlice areas = _api.GetGenObjectsForDay(dt, CSVConfig.IdArea, true, 0);
             IList<IGenObject> objList = areas.GetGenObjectFlatList();
             foreach (IGenObject obj in objList)
@@ -942,8 +939,9 @@ namespace Modes.DataAccess
             if (sFiles.Интегральные_ограничения)
                 CreateCSV_IOI(objectsIOI_File, FolderPatch, dt);
         }
-        catch (Exception)
+        catch
             {
+                throw;
             }
         }
     }
