@@ -8,8 +8,8 @@ using System.Linq;
 namespace ModesApi.PowerPlans
 {
     /// <summary>
-    /// Picks an interpolator per parameter and plan type, with overrides rebuilt at most once per
-    /// day.
+    /// Picks an interpolator per parameter and plan type, with overrides rebuilt when the day or
+    /// the model type changes.
     /// </summary>
     internal sealed class InterpolatorProvider : IInterpolatorProvider
     {
@@ -37,6 +37,11 @@ namespace ModesApi.PowerPlans
         /// Дата, на которую вычислены переопределения интерполяции
         /// </summary>
         private DateTime m_paramInterpolationsDate;
+
+        /// <summary>
+        /// Тип ПС, для которого вычислены переопределения интерполяции
+        /// </summary>
+        private ModelType m_paramInterpolationsModelType;
 
         public InterpolatorProvider(INsiStorage nsiStorage)
         {
@@ -81,9 +86,8 @@ namespace ModesApi.PowerPlans
         private void FillParamsInterpolationTypes(ModelType modelType)
         {
             var date = TimeProvider.Current.UtcNowDate;
-            // The cache is keyed by date only; a later call with another modelType on the same day
-            // reuses the first model's map.
-            if (date == m_paramInterpolationsDate)
+            // The cache is keyed by date and model type; another modelType rebuilds the map.
+            if (date == m_paramInterpolationsDate && modelType == m_paramInterpolationsModelType)
             {
                 return;
             }
@@ -116,6 +120,7 @@ namespace ModesApi.PowerPlans
             }
             // The date is stored only after all zones load, so a failed metadata read leaves the
             // next call to rebuild.
+            m_paramInterpolationsModelType = modelType;
             m_paramInterpolationsDate = date;
         }
         #endregion

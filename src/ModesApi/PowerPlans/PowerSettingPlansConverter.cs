@@ -344,11 +344,10 @@ namespace ModesApi.PowerPlans
                 tempLevel++;
             }
             // The level counts the object itself plus every owner above it, so a top-level object
-            // gets 1. The fraction order/maxOrder only ranks siblings within a level. For example,
-            // Order 3 with maxOrder 10 two owners deep gives 3 + 0.3 = 3.3. An object whose Order
-            // equals maxOrder gets a whole number that ties with an Order 0 object one level
-            // deeper.
-            double dblCustomOrder = tempLevel + ((double)tempOrder / (double)maxOrder);
+            // gets 1. The fraction order/(maxOrder + 1) stays below 1 and only ranks siblings
+            // within a level. For example, Order 3 with maxOrder 9 two owners deep gives
+            // 3 + 0.3 = 3.3.
+            double dblCustomOrder = tempLevel + ((double)tempOrder / (double)(maxOrder + 1));
             return dblCustomOrder;
         }
 

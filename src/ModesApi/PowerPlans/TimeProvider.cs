@@ -115,14 +115,14 @@ namespace ModesApi.PowerPlans
         }
 
         /// <summary>
-        /// Takes today's local date from the machine clock and converts that midnight to system
-        /// time, so it changes once per local day.
+        /// Takes today's headquarters date, as GetSystemDate does, and converts that midnight to
+        /// system time, so it changes once per headquarters day.
         /// </summary>
         public override DateTime UtcNowDate
         {
             get
             {
-                return TimeConverter.LocalHqToSystemEx(DateTime.Now.Date);
+                return GetSystemDate(DateTime.UtcNow);
             }
         }
 

@@ -311,7 +311,7 @@ namespace Renteza.Modes.Subsystem
                     {
                         #region Если план активен больше максимального интервала для плана
                         duration = startIdx;
-                        durationDesc = "Более " + ConvertToDurationDesc(endIntervalPlan, false);
+                        durationDesc = "Более " + ConvertToDurationDesc(plan.StateControlTo.Value, false);
                         return false;
                         #endregion
                     }
