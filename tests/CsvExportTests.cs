@@ -134,13 +134,7 @@ namespace Modes.Tests
             Assert.ThrowsAny<IOException>(() => Export(All(), c => c.FolderPath = Path.Combine(_folder, "missing")));
 
             // with rule one the unit's name must be a number, also for its daily limits alone
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(ServerData, "srv.db")))
-            {
-                connection.Open();
-                var cmd = connection.CreateCommand();
-                cmd.CommandText = "update MODES_Objects set name = 'ТГ-1' where [inner] = 112";
-                cmd.ExecuteNonQuery();
-            }
+            ServerSql("update MODES_Objects set name = 'ТГ-1' where [inner] = 112");
             Assert.Throws<FormatException>(() => Export(new SelectedCSV { Интегральные_ограничения = true }, c => c.isCheck_num1 = true));
         }
     }
