@@ -12,21 +12,21 @@ namespace Modes.DataAccess
     /// </summary>
     public class CSVConfiguration
     {
-        string XML_Patch = "";
+        string xmlFilePath = "";
 
         public CSVConfiguration()
         {
-            string namefile = "csvConfigurations.xml";
+            string fileName = "csvConfigurations.xml";
             // The folder must exist before writeXML opens its StreamWriter, or saving throws
             // DirectoryNotFoundException.
-            DirectoryInfo patch = new DirectoryInfo(string.Format("{0}\\Modes\\", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)));
-            if (!patch.Exists)
+            DirectoryInfo modesFolder = new DirectoryInfo(string.Format("{0}\\Modes\\", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)));
+            if (!modesFolder.Exists)
             {
-                patch.Create();
+                modesFolder.Create();
             }
             // The path repeats the folder built above with the file name added, so both point to
             // the same Modes folder.
-            XML_Patch = string.Format("{0}\\Modes\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), namefile);
+            xmlFilePath = string.Format("{0}\\Modes\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), fileName);
             readXML();
         }
 
@@ -50,14 +50,14 @@ namespace Modes.DataAccess
         /// </summary>
         private void readXML()
         {
-            FileInfo fileXML = new FileInfo(XML_Patch);
+            FileInfo fileXML = new FileInfo(xmlFilePath);
             if (fileXML.Exists)
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 // A null resolver stops Load from fetching external DTDs or entities named in the
                 // file.
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load(XML_Patch);
+                xmlDoc.Load(xmlFilePath);
 
                 // Flattens the whole tree breadth first: the list grows while the for loop runs,
                 // and Count is read again on each pass, so nested nodes get visited too.
@@ -206,13 +206,13 @@ namespace Modes.DataAccess
             XmlNode parent_node = doc.CreateElement("ConectionConfig");
             parent_node.Attributes.Append(ans);
             //Директория
-            XmlNode root_node = doc.CreateElement("Directory");
-            XmlAttribute patch = doc.CreateAttribute("Patch");
+            XmlNode directory_node = doc.CreateElement("Directory");
+            XmlAttribute pathAttribute = doc.CreateAttribute("Patch");
             // A null FolderPath leaves the attribute empty, which readXML turns back into the C
             // drive root.
-            patch.Value = FolderPath;
-            root_node.Attributes.Append(patch);
-            parent_node.AppendChild(root_node);
+            pathAttribute.Value = FolderPath;
+            directory_node.Attributes.Append(pathAttribute);
+            parent_node.AppendChild(directory_node);
             // Правило 1
             XmlNode rule1 = doc.CreateElement("RuleDecriment");
             XmlAttribute ischeck1 = doc.CreateAttribute("isChecked");
@@ -231,12 +231,12 @@ namespace Modes.DataAccess
                 station_minus.Value = this.Const_IDODU_ES_minus.ToString();
                 Station.Attributes.Append(station_minus);
                 rule1.AppendChild(Station);
-                // ETW
-                XmlNode etw = doc.CreateElement("EGO");
-                XmlAttribute etw_minus = doc.CreateAttribute("value");
-                etw_minus.Value = this.Const_IDODU_EGO_minus.ToString();
-                etw.Attributes.Append(etw_minus);
-                rule1.AppendChild(etw);
+                // ЕГО
+                XmlNode ego = doc.CreateElement("EGO");
+                XmlAttribute ego_minus = doc.CreateAttribute("value");
+                ego_minus.Value = this.Const_IDODU_EGO_minus.ToString();
+                ego.Attributes.Append(ego_minus);
+                rule1.AppendChild(ego);
 
             parent_node.AppendChild(rule1);
             // Правило 2
@@ -258,11 +258,11 @@ namespace Modes.DataAccess
             parent_node.AppendChild(rule3);
             // The declaration is written by hand because only OuterXml of the root is saved, not a
             // whole document.
-            string xm = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?> ";
+            string xmlDeclaration = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?> ";
             // false means overwrite. StreamWriter writes UTF-8 by default, which matches the
             // declared encoding.
-            StreamWriter sw = new StreamWriter(XML_Patch, false);
-            sw.WriteLine(xm + parent_node.OuterXml);
+            StreamWriter sw = new StreamWriter(xmlFilePath, false);
+            sw.WriteLine(xmlDeclaration + parent_node.OuterXml);
             sw.Close();
         }
 
