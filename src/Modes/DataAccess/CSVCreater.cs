@@ -638,13 +638,13 @@ namespace Modes.DataAccess
         /// Each writer deletes any same-named file first and then writes UTF-8 rows. The last field
         /// has no trailing semicolon and stays empty when its value is null.
         /// </summary>
-        void CreateCSV_GGI(List<object> list, String FolderPatch, DateTime date)
+        void CreateCSV_GGI(List<object> list, String folderPath, DateTime date)
         {
             {
-                FileInfo tmpFileInfo = new FileInfo(FolderPatch + "\\График агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
+                FileInfo tmpFileInfo = new FileInfo(folderPath + "\\График агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
                 if (tmpFileInfo.Exists)
                     tmpFileInfo.Delete();
-                StreamWriter sw = new StreamWriter(FolderPatch + "\\График агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString()+ ".csv", false, Encoding.UTF8);
+                StreamWriter sw = new StreamWriter(folderPath + "\\График агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString()+ ".csv", false, Encoding.UTF8);
                 foreach (object go in list)
                 {
                     // Each entry must be a List of the matching item type. A null entry from a
@@ -670,12 +670,12 @@ namespace Modes.DataAccess
             }
         }
 
-        void CreateCSV_OOI(List<object> list, String FolderPatch, DateTime date)
+        void CreateCSV_OOI(List<object> list, String folderPath, DateTime date)
         {
-            FileInfo tmpFileInfo = new FileInfo(FolderPatch + "\\Ограничения агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
+            FileInfo tmpFileInfo = new FileInfo(folderPath + "\\Ограничения агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
             if (tmpFileInfo.Exists)
                 tmpFileInfo.Delete();
-            StreamWriter sw = new StreamWriter(FolderPatch + "\\Ограничения агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
+            StreamWriter sw = new StreamWriter(folderPath + "\\Ограничения агрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
             foreach (object go in list)
             {try { 
                 List<OgranOgrItem> goList = (List<OgranOgrItem>)go;
@@ -725,12 +725,12 @@ namespace Modes.DataAccess
             sw.Close();
         }
 
-        void CreateCSV_OBI(List<object> list, String FolderPatch, DateTime date)
+        void CreateCSV_OBI(List<object> list, String folderPath, DateTime date)
         {
-            FileInfo tmpFileInfo = new FileInfo(FolderPatch + "\\Ограничения блоков " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
+            FileInfo tmpFileInfo = new FileInfo(folderPath + "\\Ограничения блоков " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
             if (tmpFileInfo.Exists)
                 tmpFileInfo.Delete();
-            StreamWriter sw = new StreamWriter(FolderPatch + "\\Ограничения блоков " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
+            StreamWriter sw = new StreamWriter(folderPath + "\\Ограничения блоков " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
             foreach (object go in list)
             {
                 List<OgranBlockItem> goList = (List<OgranBlockItem>)go;
@@ -771,12 +771,12 @@ namespace Modes.DataAccess
             sw.Close();
         }
 
-        void CreateCSV_OCI(List<object> list, String FolderPatch, DateTime date)
+        void CreateCSV_OCI(List<object> list, String folderPath, DateTime date)
         {
-            FileInfo tmpFileInfo = new FileInfo(FolderPatch + "\\Ограничения котлоагрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
+            FileInfo tmpFileInfo = new FileInfo(folderPath + "\\Ограничения котлоагрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
             if (tmpFileInfo.Exists)
                 tmpFileInfo.Delete();
-            StreamWriter sw = new StreamWriter(FolderPatch + "\\Ограничения котлоагрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
+            StreamWriter sw = new StreamWriter(folderPath + "\\Ограничения котлоагрегатов " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
             foreach (object go in list)
             {
                 List<OgranCotloagregatItem> goList = (List<OgranCotloagregatItem>)go;
@@ -797,15 +797,15 @@ namespace Modes.DataAccess
             sw.Close();
         }
 
-        void CreateCSV_IOI(List<object> list, String FolderPatch, DateTime date)
+        void CreateCSV_IOI(List<object> list, String folderPath, DateTime date)
         {
             
             {
-                FileInfo tmpFileInfo = new FileInfo(FolderPatch + "\\Интегральные ограничения " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
+                FileInfo tmpFileInfo = new FileInfo(folderPath + "\\Интегральные ограничения " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv");
                 if (tmpFileInfo.Exists)
                     tmpFileInfo.Delete();
 
-                StreamWriter sw = new StreamWriter(FolderPatch + "\\Интегральные ограничения " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
+                StreamWriter sw = new StreamWriter(folderPath + "\\Интегральные ограничения " + TimeConverter.SystemToLocalHqEx(date).ToShortDateString() + ".csv", false, Encoding.UTF8);
                 foreach (object go in list)
                 {
                     List<IntegralOgranItem> goList = (List<IntegralOgranItem>)go;
@@ -850,7 +850,7 @@ namespace Modes.DataAccess
         {
             SelectedCSV sFiles = selectedFiles;
             DateTime dt = Date;
-            String FolderPatch = CSVConfig.FolderPath;
+            String folderPath = CSVConfig.FolderPath;
             
             try
             {
@@ -929,15 +929,15 @@ namespace Modes.DataAccess
                 }
             }
             if (sFiles.График_агрегатов)
-                CreateCSV_GGI(objectsGGI_File, FolderPatch, dt);
+                CreateCSV_GGI(objectsGGI_File, folderPath, dt);
             if (sFiles.Ограничения_агрегатов)
-                CreateCSV_OOI(objectsOOI_File, FolderPatch, dt);
+                CreateCSV_OOI(objectsOOI_File, folderPath, dt);
             if (sFiles.Ограничения_блоков)
-                CreateCSV_OBI(objectsOBI_File, FolderPatch, dt);
+                CreateCSV_OBI(objectsOBI_File, folderPath, dt);
             if (sFiles.Ограничения_котлоагрегатов)
-                CreateCSV_OCI(objectsOCI_File, FolderPatch, dt);
+                CreateCSV_OCI(objectsOCI_File, folderPath, dt);
             if (sFiles.Интегральные_ограничения)
-                CreateCSV_IOI(objectsIOI_File, FolderPatch, dt);
+                CreateCSV_IOI(objectsIOI_File, folderPath, dt);
         }
         catch
             {
