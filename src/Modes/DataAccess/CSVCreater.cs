@@ -556,11 +556,11 @@ namespace Modes.DataAccess
         {
             List<IntegralOgranItem> list = new List<IntegralOgranItem>();
             IntegralOgranItem item = new IntegralOgranItem();
-            PointInfo tmppmax = obj.GetVarParam("Pогр_сут_мин").GetPointInfo(0);
-            // The variable names are crossed: tmppmax holds the minimum and tmppmin the maximum.
-            // The OR test does not depend on which is which.
-            PointInfo tmppmin = obj.GetVarParam("Pогр_сут_макс").GetPointInfo(0);
-            if(tmppmax.IsRealPoint || tmppmin.IsRealPoint)
+            PointInfo tmpPmin = obj.GetVarParam("Pогр_сут_мин").GetPointInfo(0);
+            // tmpPmin holds the daily minimum and tmpPmax the daily maximum; one real point in
+            // either is enough.
+            PointInfo tmpPmax = obj.GetVarParam("Pогр_сут_макс").GetPointInfo(0);
+            if(tmpPmin.IsRealPoint || tmpPmax.IsRealPoint)
             {
             if (obj.GetConstParam("num_mod") != null && obj.GetConstParam("num_mod").GetValue() != null)
             {
@@ -593,9 +593,9 @@ namespace Modes.DataAccess
         {
             List<IntegralOgranItem> list = new List<IntegralOgranItem>();try {
             IntegralOgranItem item = new IntegralOgranItem();
-            PointInfo tmppmax = obj.GetVarParam("Pогр_сут_мин").GetPointInfo(0);
-            PointInfo tmppmin = obj.GetVarParam("Pогр_сут_макс").GetPointInfo(0);
-            if (tmppmax.IsRealPoint || tmppmin.IsRealPoint)
+            PointInfo tmpPmin = obj.GetVarParam("Pогр_сут_мин").GetPointInfo(0);
+            PointInfo tmpPmax = obj.GetVarParam("Pогр_сут_макс").GetPointInfo(0);
+            if (tmpPmin.IsRealPoint || tmpPmax.IsRealPoint)
             {
                 if (CSVConfig.isCheck_num1)
                 {
