@@ -405,8 +405,8 @@ namespace Modes.DataAccess
                                     count++;
                                     if (boiler.GetVarParam("Состояние_ЕКО").GetValue(i) != null)
                                     {
-                                        string temp = boiler.GetVarParam("Состояние_ЕКО").GetValue(i).ToString();
-                                        if (temp == "ХР")
+                                        string boilerState = boiler.GetVarParam("Состояние_ЕКО").GetValue(i).ToString();
+                                        if (boilerState == "ХР")
                                             count_chr++;
                                     }
                                 }
