@@ -419,8 +419,8 @@ namespace Modes.DataAccess
                                 string val1 = obj.GetVarParam("Состояние_ЕГО").GetValue(i).ToString();
                                 if (val1 == "ХР")
                                 {
-                                    item.Pмин = (obj.GetConstParam("Pмин_ном") != null) ? (obj.GetConstParam("Pмин_ном").GetValue() != null) ? Convert.ToDouble(obj.GetConstParam("Pмин_ном").GetValue()) : (double?)null : (double?)null;
-                                    item.Pмакс = (obj.GetVarParam("Pхр") != null) ? (obj.GetVarParam("Pхр").GetValue(i) != null) ? Convert.ToDouble(obj.GetVarParam("Pхр").GetValue(i)) : (double?)null : (double?)null;
+                                    item.Pмин = (obj.GetConstParam("Pмин_ном") != null) ? (obj.GetConstParam("Pмин_ном").GetValue() != null) ? Convert.ToDouble(obj.GetConstParam("Pмин_ном").GetValue()) : (double?)null : null;
+                                    item.Pмакс = (obj.GetVarParam("Pхр") != null) ? (obj.GetVarParam("Pхр").GetValue(i) != null) ? Convert.ToDouble(obj.GetVarParam("Pхр").GetValue(i)) : (double?)null : null;
                                 }
                             }
                             // With two boilers, only Pмакс is replaced when both are ХР. Otherwise
@@ -429,9 +429,9 @@ namespace Modes.DataAccess
                             if (this.config.isCheck_num2 && count == 2)
                             {
                                 if (count_chr == 2)
-                                    item.Pмакс = (obj.GetVarParam("Pхр") != null) ? (obj.GetVarParam("Pхр").GetValue(i) != null) ? Convert.ToDouble(obj.GetVarParam("Pхр").GetValue(i)) : (double?)null : (double?)null;
+                                    item.Pмакс = (obj.GetVarParam("Pхр") != null) ? (obj.GetVarParam("Pхр").GetValue(i) != null) ? Convert.ToDouble(obj.GetVarParam("Pхр").GetValue(i)) : (double?)null : null;
                                 else
-                                    item.Pмин = (obj.GetConstParam("Pмакс_ном") != null) ? (obj.GetConstParam("Pмакс_ном").GetValue() != null) ? Convert.ToDouble(obj.GetConstParam("Pмакс_ном").GetValue()) : (double?)null : (double?)null;
+                                    item.Pмин = (obj.GetConstParam("Pмакс_ном") != null) ? (obj.GetConstParam("Pмакс_ном").GetValue() != null) ? Convert.ToDouble(obj.GetConstParam("Pмакс_ном").GetValue()) : (double?)null : null;
                             }
                         }
                     }
@@ -443,8 +443,8 @@ namespace Modes.DataAccess
                         string val1 = obj.GetVarParam("Состояние_ЕГО").GetValue(i).ToString();
                         if (val1 == "ХР")
                         {
-                            item.Pмин = (obj.GetConstParam("Pмин_ном") != null) ? (obj.GetConstParam("Pмин_ном").GetValue() != null) ? Convert.ToDouble(obj.GetConstParam("Pмин_ном").GetValue()) : (double?)null : (double?)null;
-                            item.Pмакс = (obj.GetVarParam("Pхр") != null) ? (obj.GetVarParam("Pхр").GetValue(i) != null) ? Convert.ToDouble(obj.GetVarParam("Pхр").GetValue(i)) : (double?)null : (double?)null;
+                            item.Pмин = (obj.GetConstParam("Pмин_ном") != null) ? (obj.GetConstParam("Pмин_ном").GetValue() != null) ? Convert.ToDouble(obj.GetConstParam("Pмин_ном").GetValue()) : (double?)null : null;
+                            item.Pмакс = (obj.GetVarParam("Pхр") != null) ? (obj.GetVarParam("Pхр").GetValue(i) != null) ? Convert.ToDouble(obj.GetVarParam("Pхр").GetValue(i)) : (double?)null : null;
                         }
                     }
                     list.Add(item);
