@@ -854,8 +854,8 @@ namespace Modes.DataAccess
             
             try
             {
-            IModesTimeSlice areas = _api.GetGenObjectsForDay(dt, CSVConfig.IdArea, true, 0);
-            IList<IGenObject> objList = areas.GetGenObjectFlatList();
+            IModesTimeSlice timeSlice = _api.GetGenObjectsForDay(dt, CSVConfig.IdArea, true, 0);
+            IList<IGenObject> objList = timeSlice.GetGenObjectFlatList();
             foreach (IGenObject obj in objList)
             {
                 switch (obj.GenObjType.Name)
