@@ -85,7 +85,7 @@ namespace Modes.DataAccess
                         item.NameRGE = obj.Name;
 
                     // The hour number in the file is 1-based, so point index 0 is written as 1.
-                    item.InteralNumber = i + 1;
+                    item.InternalNumber = i + 1;
                     if (obj.GetConstParam("Pдг_const") != null)
                         item.Pдг_const = Convert.ToInt32(Convert.ToBoolean(obj.GetConstParam("Pдг_const").GetValue()));
                     if (obj.GetVarParam("Pдг_заяв").GetValue(i) != null)
@@ -150,7 +150,7 @@ namespace Modes.DataAccess
                     }
                     else
                         item.NameRGE = obj.Name;
-                    item.InteralNumber = i + 1;
+                    item.InternalNumber = i + 1;
                     if ((obj.GetVarParam("Pмакс_общ") != null) && (obj.GetVarParam("Pмакс_общ").GetValue(i) != null))
                          item.Pмакс_общ = Convert.ToDouble(obj.GetVarParam("Pмакс_общ").GetValue(i));
                     if ((obj.GetVarParam("Pмин_общ") != null) && (obj.GetVarParam("Pмин_общ").GetValue(i) != null))
@@ -217,7 +217,7 @@ namespace Modes.DataAccess
                     }
                     else
                         item.NameRGE = obj.Name;
-                    item.InteralNumber = i + 1;
+                    item.InternalNumber = i + 1;
                     if ((obj.GetVarParam("Pмакс_общ") != null) && (obj.GetVarParam("Pмакс_общ").GetValue(i) != null))
                         item.Pмакс_общ = Convert.ToDouble(obj.GetVarParam("Pмакс_общ").GetValue(i));
                     if ((obj.GetVarParam("Pмин_общ") != null) && (obj.GetVarParam("Pмин_общ").GetValue(i) != null))
@@ -292,7 +292,7 @@ namespace Modes.DataAccess
                     }
                     else
                         item.NameEGO = obj.Name;
-                    item.InteralNumber = i + 1;
+                    item.InternalNumber = i + 1;
                     if (obj.GetVarParam("Pмакс").GetValue(i) != null)
                         item.Pмакс = Convert.ToDouble(obj.GetVarParam("Pмакс").GetValue(i));
                     if (obj.GetVarParam("Pмин").GetValue(i) != null)
@@ -480,7 +480,7 @@ namespace Modes.DataAccess
                     }
                     else
                         item.NameEGO = obj.Name;
-                    item.InteralNumber = i + 1;
+                    item.InternalNumber = i + 1;
                     if (obj.GetVarParam("Pмакс").GetValue(i) != null)
                         item.Pмакс = Convert.ToDouble(obj.GetVarParam("Pмакс").GetValue(i));
                     if (obj.GetVarParam("Pмин").GetValue(i) != null)
@@ -532,7 +532,7 @@ namespace Modes.DataAccess
                     }
                     else
                         item.NameEKO = obj.Name;
-                    item.InteralNumber = i + 1;
+                    item.InternalNumber = i + 1;
                     if ((obj.GetVarParam("Pмакс") != null) && (obj.GetVarParam("Pмакс").GetValue(i) != null))
                             item.Pмакс = Convert.ToDouble(obj.GetVarParam("Pмакс").GetValue(i));
                     if ((obj.GetVarParam("Pмин") != null) && (obj.GetVarParam("Pмин").GetValue(i) != null))
@@ -572,8 +572,8 @@ namespace Modes.DataAccess
                 else
                     item.Name = obj.GetConstParam("num_mod").GetValue().ToString();
             }
-            item.InteralNumberStart = 1;
-            item.InteralNumberFinish = 24;
+            item.InternalNumberStart = 1;
+            item.InternalNumberFinish = 24;
             item.OgrType = 1;
             if (obj.GetVarParam("Pогр_сут_мин").GetValue(0) != null)
                 item.Pогр_сут_мин = Convert.ToDouble(obj.GetVarParam("Pогр_сут_мин").GetValue(0));
@@ -604,8 +604,8 @@ namespace Modes.DataAccess
                 }
                 else
                     item.Name = obj.Name;
-                item.InteralNumberStart = 1;
-                item.InteralNumberFinish = 24;
+                item.InternalNumberStart = 1;
+                item.InternalNumberFinish = 24;
                 item.OgrType = 0;
                 if (obj.GetVarParam("Pогр_сут_мин").GetValue(0) != null)
                     item.Pогр_сут_мин = Convert.ToDouble(obj.GetVarParam("Pогр_сут_мин").GetValue(0));
@@ -654,7 +654,7 @@ namespace Modes.DataAccess
                     {
                         string records = "";
                         records = records + goItem.NameRGE + ";";
-                        records = records + goItem.InteralNumber.ToString() + ";";
+                        records = records + goItem.InternalNumber.ToString() + ";";
                         // Nullable values are written as an empty field, which keeps the column
                         // count fixed for every row.
                         if (goItem.Pдг_const == null)
@@ -683,7 +683,7 @@ namespace Modes.DataAccess
                 {
                     string records = "";
                     records = records + goItem.NameRGE + ";";
-                    records = records + goItem.InteralNumber.ToString() + ";";
+                    records = records + goItem.InternalNumber.ToString() + ";";
                     if (goItem.Pмакс_общ == null)
                         records = records + ";";
                     else
@@ -738,7 +738,7 @@ namespace Modes.DataAccess
                 {
                     string records = "";
                     records = records + goItem.NameEGO + ";";
-                    records = records + goItem.InteralNumber.ToString() + ";";
+                    records = records + goItem.InternalNumber.ToString() + ";";
                     if (goItem.Pмакс == null)
                         records = records + ";";
                     else
@@ -784,7 +784,7 @@ namespace Modes.DataAccess
                 {
                     string records = "";
                     records = records + goItem.NameEKO + ";";
-                    records = records + goItem.InteralNumber.ToString() + ";";
+                    records = records + goItem.InternalNumber.ToString() + ";";
                     if (goItem.Pмакс == null)
                         records = records + ";";
                     else
@@ -813,14 +813,14 @@ namespace Modes.DataAccess
                     {
                         string records = "";
                         records = records + goItem.Name + ";";
-                        if (goItem.InteralNumberStart == null)
+                        if (goItem.InternalNumberStart == null)
                             records = records + ";";
                         else
-                            records = records + goItem.InteralNumberStart.ToString() + ";";
-                        if (goItem.InteralNumberFinish == null)
+                            records = records + goItem.InternalNumberStart.ToString() + ";";
+                        if (goItem.InternalNumberFinish == null)
                             records = records + ";";
                         else
-                            records = records + goItem.InteralNumberFinish.ToString() + ";";
+                            records = records + goItem.InternalNumberFinish.ToString() + ";";
                         if (goItem.OgrType == null)
                             records = records + ";";
                         else

@@ -11,7 +11,7 @@ namespace Modes.DataAccess
     {
         public string NameRGE { get; set; }
 
-        public int InteralNumber { get; set; }
+        public int InternalNumber { get; set; }
 
         /// <summary>
         /// Both values are nullable, so a missing value stays null and is not turned into zero.
@@ -33,7 +33,7 @@ namespace Modes.DataAccess
         /// <summary>
         /// Внутренний номер
         /// </summary>
-        public int InteralNumber { get; set; }
+        public int InternalNumber { get; set; }
         /// <summary>
         /// Максимум общий
         /// </summary>
@@ -76,7 +76,7 @@ namespace Modes.DataAccess
     {
         public string NameEGO { get; set; }
 
-        public int InteralNumber { get; set; }
+        public int InternalNumber { get; set; }
 
         public double? Pмакс { get; set; }
         public double? Pмин { get; set; }
@@ -94,7 +94,7 @@ namespace Modes.DataAccess
     {
         public string NameEKO { get; set; }
 
-        public int InteralNumber { get; set; }
+        public int InternalNumber { get; set; }
 
         public double? Pмакс { get; set; }
         public double? Pмин { get; set; }
@@ -111,11 +111,11 @@ namespace Modes.DataAccess
         /// <summary>
         /// Внутренний номер Стартовый, если склеивание есть
         /// </summary>
-        public int? InteralNumberStart { get; set; }
+        public int? InternalNumberStart { get; set; }
         /// <summary>
         /// Внутренний номер Фиалньный, если склеивание есть
         /// </summary>
-        public int? InteralNumberFinish { get; set; }
+        public int? InternalNumberFinish { get; set; }
         /// <summary>
         /// Номер ограничения (ссылка на Stype)
         /// </summary>
