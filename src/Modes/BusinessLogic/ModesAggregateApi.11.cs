@@ -19,14 +19,14 @@ namespace Modes.BusinessLogic
         /// <summary>Изменились права пользователя</summary>
         private const int EventEquipmentPrmChanged = 501;
 
-        private EventHandler<EventRefreshData53500> ad;
-        private EventHandler<EventPlanDataChanged> ae;
-        private EventHandler<EventRefreshJournalMaket53500> af;
-        private EventHandler<EventUpdateNsi> ag;
-        private EventHandler<EventUpdateLayers> ah;
-        private EventHandler<EventConnection> ai;
-        private EventHandler<EventUserRigthChange> aj;
-        private EventHandler<EventNotifyGateClosing> ak;
-        private EventHandler<EventRefreshJournalMaketOffLine> al;
+        private EventHandler<EventRefreshData53500> onData53500Modified;
+        private EventHandler<EventPlanDataChanged> onPlanListDataChanged;
+        private EventHandler<EventRefreshJournalMaket53500> onMaketJournal53500Modified;
+        private EventHandler<EventUpdateNsi> onUpdateNsi;
+        private EventHandler<EventUpdateLayers> onUpdateLayers;
+        private EventHandler<EventConnection> onConnectionChange;
+        private EventHandler<EventUserRigthChange> onUserRightChange;
+        private EventHandler<EventNotifyGateClosing> onLayerNotify;
+        private EventHandler<EventRefreshJournalMaketOffLine> onMaketJournalOffLineModified;
     }
 }

@@ -33,7 +33,7 @@
         #region Обновяление 53500
 
         /// <summary>
-        /// Custom accessors keep the handler list in field ad and update it with a compare-and-swap
+        /// Custom accessors keep the handler list in field onData53500Modified and update it with a compare-and-swap
         /// loop, so subscribe and unsubscribe from several threads never lose a handler and need no
         /// lock. The same pattern repeats for every event in this class.
         /// </summary>
@@ -41,23 +41,23 @@
         {
             add
             {
-                EventHandler<EventRefreshData53500> tmp = ad;
+                EventHandler<EventRefreshData53500> tmp = onData53500Modified;
                 EventHandler<EventRefreshData53500> oldTmp;
                 EventHandler<EventRefreshData53500> newTmp;
 
-                // If another thread replaced ad between the read and the swap, CompareExchange
+                // If another thread replaced onData53500Modified between the read and the swap, CompareExchange
                 // returns that newer list; the loop then combines again onto it and retries until
                 // its own snapshot is the one replaced.
                 do
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventRefreshData53500>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ad, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onData53500Modified, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventRefreshData53500> tmp = ad;
+                EventHandler<EventRefreshData53500> tmp = onData53500Modified;
                 EventHandler<EventRefreshData53500> oldTmp;
                 EventHandler<EventRefreshData53500> newTmp;
 
@@ -67,18 +67,18 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventRefreshData53500>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ad, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onData53500Modified, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
 
         /// <summary>
-        /// Raises with no subscribers do nothing. ad is copied to a local first, so the check and
+        /// Raises with no subscribers do nothing. onData53500Modified is copied to a local first, so the check and
         /// the call are made on one snapshot.
         /// </summary>
         private void RaiseEventRefreshData53500(object sender, EventRefreshData53500 e)
         {
-            var handler = ad;
+            var handler = onData53500Modified;
             if (handler != null)
             {
                 handler(sender, e);
@@ -89,7 +89,7 @@
         {
             add
             {
-                EventHandler<EventPlanDataChanged> tmp = ae;
+                EventHandler<EventPlanDataChanged> tmp = onPlanListDataChanged;
                 EventHandler<EventPlanDataChanged> oldTmp;
                 EventHandler<EventPlanDataChanged> newTmp;
 
@@ -97,12 +97,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventPlanDataChanged>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ae, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onPlanListDataChanged, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventPlanDataChanged> tmp = ae;
+                EventHandler<EventPlanDataChanged> tmp = onPlanListDataChanged;
                 EventHandler<EventPlanDataChanged> oldTmp;
                 EventHandler<EventPlanDataChanged> newTmp;
 
@@ -110,7 +110,7 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventPlanDataChanged>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ae, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onPlanListDataChanged, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
@@ -121,14 +121,14 @@
         /// </summary>
         private void RaisePlanListDataChanged(MEventPG evtPG)
         {
-            if (ae != null)
+            if (onPlanListDataChanged != null)
             {
                 EventPlanDataChanged evt = new EventPlanDataChanged(evtPG.Type, evtPG.Day, evtPG.Version, evtPG.idGate, evtPG.clientId);
                 
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерируем событие получения ПГ...");
                 // Sender is always passed as null here, unlike the other raise methods, which
                 // forward the caller's sender.
-                ae(null, evt);
+                onPlanListDataChanged(null, evt);
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Сгенерировали событие");
             }
             
@@ -138,7 +138,7 @@
         {
             add
             {
-                EventHandler<EventRefreshJournalMaket53500> tmp = af;
+                EventHandler<EventRefreshJournalMaket53500> tmp = onMaketJournal53500Modified;
                 EventHandler<EventRefreshJournalMaket53500> oldTmp;
                 EventHandler<EventRefreshJournalMaket53500> newTmp;
 
@@ -146,12 +146,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventRefreshJournalMaket53500>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref af, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onMaketJournal53500Modified, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventRefreshJournalMaket53500> tmp = af;
+                EventHandler<EventRefreshJournalMaket53500> tmp = onMaketJournal53500Modified;
                 EventHandler<EventRefreshJournalMaket53500> oldTmp;
                 EventHandler<EventRefreshJournalMaket53500> newTmp;
 
@@ -159,7 +159,7 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventRefreshJournalMaket53500>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref af, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onMaketJournal53500Modified, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
@@ -170,7 +170,7 @@
         /// </summary>
         private void RaiseEventRefreshJournalMaket53500(object sender, EventRefreshJournalMaket53500 e)
         {
-            if (af != null)
+            if (onMaketJournal53500Modified != null)
             {
                 string message = "Генерация события по факту обновления макетов : '";
                 // Each id is appended followed by a semicolon, so two ids give "...: 'id1;id2;".
@@ -180,7 +180,7 @@
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, message);
                 
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерируем событие...");
-                af(sender, e);
+                onMaketJournal53500Modified(sender, e);
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Сгенерировали событие");
             }
 
@@ -195,7 +195,7 @@
 		{
 			add
 			{
-                EventHandler<EventUpdateNsi> tmp = ag;
+                EventHandler<EventUpdateNsi> tmp = onUpdateNsi;
                 EventHandler<EventUpdateNsi> oldTmp;
                 EventHandler<EventUpdateNsi> newTmp;
 
@@ -203,12 +203,12 @@
 				{
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventUpdateNsi>;
-					tmp = System.Threading.Interlocked.CompareExchange(ref ag, newTmp, oldTmp);
+					tmp = System.Threading.Interlocked.CompareExchange(ref onUpdateNsi, newTmp, oldTmp);
 				} while (!ReferenceEquals(tmp, oldTmp));
 			}
 			remove
 			{
-                EventHandler<EventUpdateNsi> tmp = ag;
+                EventHandler<EventUpdateNsi> tmp = onUpdateNsi;
                 EventHandler<EventUpdateNsi> oldTmp;
                 EventHandler<EventUpdateNsi> newTmp;
 
@@ -216,17 +216,17 @@
 				{
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventUpdateNsi>;
-					tmp = System.Threading.Interlocked.CompareExchange(ref ag, newTmp, oldTmp);
+					tmp = System.Threading.Interlocked.CompareExchange(ref onUpdateNsi, newTmp, oldTmp);
 				} while (!ReferenceEquals(tmp, oldTmp));
 			}
 		}
 
         private void RaiseEventUpdateNSI(object sender, EventUpdateNsi e)
 		{
-            if (ag != null)
+            if (onUpdateNsi != null)
 			{
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерация события по факту обновления НСИ Системы...");
-                ag(sender, e);
+                onUpdateNsi(sender, e);
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерация события по факту обновления НСИ Системы выполнено");
 			}
 		}
@@ -239,7 +239,7 @@
         {
             add
             {
-                EventHandler<EventUpdateLayers> tmp = ah;
+                EventHandler<EventUpdateLayers> tmp = onUpdateLayers;
                 EventHandler<EventUpdateLayers> oldTmp;
                 EventHandler<EventUpdateLayers> newTmp;
 
@@ -247,12 +247,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventUpdateLayers>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ah, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onUpdateLayers, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventUpdateLayers> tmp = ah;
+                EventHandler<EventUpdateLayers> tmp = onUpdateLayers;
                 EventHandler<EventUpdateLayers> oldTmp;
                 EventHandler<EventUpdateLayers> newTmp;
 
@@ -260,17 +260,17 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventUpdateLayers>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ah, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onUpdateLayers, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
 
         private void RaiseEventUpdateLayers(object sender, EventUpdateLayers e)
         {
-            if (ah != null)
+            if (onUpdateLayers != null)
             {
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерация события по факту обновления слоев Системы...");
-                ah(sender, e);
+                onUpdateLayers(sender, e);
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерация события по факту обновления слоев Системы выполнено");
             }
         }
@@ -283,7 +283,7 @@
         {
             add
             {
-                EventHandler<EventConnection> tmp = ai;
+                EventHandler<EventConnection> tmp = onConnectionChange;
                 EventHandler<EventConnection> oldTmp;
                 EventHandler<EventConnection> newTmp;
 
@@ -291,12 +291,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventConnection>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ai, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onConnectionChange, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventConnection> tmp = ai;
+                EventHandler<EventConnection> tmp = onConnectionChange;
                 EventHandler<EventConnection> oldTmp;
                 EventHandler<EventConnection> newTmp;
 
@@ -304,7 +304,7 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventConnection>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ai, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onConnectionChange, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
@@ -315,10 +315,10 @@
         /// </summary>
         internal void RaiseConnectionChange(object sender, EventConnection e)
         {
-            if (ai != null)
+            if (onConnectionChange != null)
             {
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерация события по факту изменения статуса подключения...");
-                ai(sender, e);
+                onConnectionChange(sender, e);
                 Logger.LogWrite(ELevel.INFORM, ETaskType.ReceiveV_53500, "Генерация события по факту изменения статуса подключения выполнено");
             }
 			// Runs whether or not anyone subscribed: any change of connection status marks the
@@ -334,7 +334,7 @@
         {
             add
             {
-                EventHandler<EventUserRigthChange> tmp = aj;
+                EventHandler<EventUserRigthChange> tmp = onUserRightChange;
                 EventHandler<EventUserRigthChange> oldTmp;
                 EventHandler<EventUserRigthChange> newTmp;
 
@@ -342,12 +342,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventUserRigthChange>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref aj, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onUserRightChange, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventUserRigthChange> tmp = aj;
+                EventHandler<EventUserRigthChange> tmp = onUserRightChange;
                 EventHandler<EventUserRigthChange> oldTmp;
                 EventHandler<EventUserRigthChange> newTmp;
 
@@ -355,7 +355,7 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventUserRigthChange>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref aj, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onUserRightChange, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
@@ -366,8 +366,8 @@
         /// </summary>
         private void RaiseEventUserRigthChange(object sender, EventUserRigthChange e)
         {
-            if (aj != null)
-                aj(sender, e);
+            if (onUserRightChange != null)
+                onUserRightChange(sender, e);
         }
 
         #endregion ПРАВА ПОЛЬЗОВАТЕЛЯ ИЗМЕНИЛИСЬ
@@ -378,7 +378,7 @@
         {
             add
             {
-                EventHandler<EventNotifyGateClosing> tmp = ak;
+                EventHandler<EventNotifyGateClosing> tmp = onLayerNotify;
                 EventHandler<EventNotifyGateClosing> oldTmp;
                 EventHandler<EventNotifyGateClosing> newTmp;
 
@@ -386,12 +386,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventNotifyGateClosing>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ak, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onLayerNotify, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventNotifyGateClosing> tmp = ak;
+                EventHandler<EventNotifyGateClosing> tmp = onLayerNotify;
                 EventHandler<EventNotifyGateClosing> oldTmp;
                 EventHandler<EventNotifyGateClosing> newTmp;
 
@@ -399,15 +399,15 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventNotifyGateClosing>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref ak, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onLayerNotify, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
 
         private void RaiseEventLayerNotify(object sender, EventNotifyGateClosing e)
         {
-            if (ak != null)
-                ak(sender, e);
+            if (onLayerNotify != null)
+                onLayerNotify(sender, e);
         }
         #endregion
 
@@ -421,7 +421,7 @@
         {
             add
             {
-                EventHandler<EventRefreshJournalMaketOffLine> tmp = al;
+                EventHandler<EventRefreshJournalMaketOffLine> tmp = onMaketJournalOffLineModified;
                 EventHandler<EventRefreshJournalMaketOffLine> oldTmp;
                 EventHandler<EventRefreshJournalMaketOffLine> newTmp;
 
@@ -429,12 +429,12 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Combine(oldTmp, value) as EventHandler<EventRefreshJournalMaketOffLine>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref al, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onMaketJournalOffLineModified, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
             remove
             {
-                EventHandler<EventRefreshJournalMaketOffLine> tmp = al;
+                EventHandler<EventRefreshJournalMaketOffLine> tmp = onMaketJournalOffLineModified;
                 EventHandler<EventRefreshJournalMaketOffLine> oldTmp;
                 EventHandler<EventRefreshJournalMaketOffLine> newTmp;
 
@@ -442,16 +442,16 @@
                 {
                     oldTmp = tmp;
                     newTmp = Delegate.Remove(oldTmp, value) as EventHandler<EventRefreshJournalMaketOffLine>;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref al, newTmp, oldTmp);
+                    tmp = System.Threading.Interlocked.CompareExchange(ref onMaketJournalOffLineModified, newTmp, oldTmp);
                 } while (!ReferenceEquals(tmp, oldTmp));
             }
         }
 
         private void RaiseEventRefreshJournalMaketOffLine(object sender, EventRefreshJournalMaketOffLine e)
         {
-            if (al != null)
+            if (onMaketJournalOffLineModified != null)
             {
-                al(sender, e);
+                onMaketJournalOffLineModified(sender, e);
             }
         }
 
