@@ -33,7 +33,7 @@ namespace Modes.BusinessLogic
         private static object _aggregateApi = null;
         private static ClientType clientType = ClientType.Full;
         private static bool offlineWork = false;
-        private static EventHandler dn;
+        private static EventHandler onClose;
 
         /// <summary>
         /// Получает признак инициализации фабрики
@@ -189,34 +189,34 @@ namespace Modes.BusinessLogic
             add
             {
                 EventHandler comparand;
-                EventHandler originalUnhandledException = dn;
+                EventHandler current = onClose;
                 do
                 {
-                    comparand = originalUnhandledException;
-                    EventHandler objB = (EventHandler)Delegate.Combine(comparand, value);
-                    originalUnhandledException = Interlocked.CompareExchange<EventHandler>(ref dn, objB, comparand);
+                    comparand = current;
+                    EventHandler updated = (EventHandler)Delegate.Combine(comparand, value);
+                    current = Interlocked.CompareExchange<EventHandler>(ref onClose, updated, comparand);
                 }
-                while (!ReferenceEquals(originalUnhandledException, comparand));
+                while (!ReferenceEquals(current, comparand));
             }
             remove
             {
                 EventHandler comparand;
-                EventHandler originalUnhandledException = dn;
+                EventHandler current = onClose;
                 do
                 {
-                    comparand = originalUnhandledException;
-                    EventHandler objB = (EventHandler)Delegate.Remove(comparand, value);
-                    originalUnhandledException = Interlocked.CompareExchange<EventHandler>(ref dn, objB, comparand);
+                    comparand = current;
+                    EventHandler updated = (EventHandler)Delegate.Remove(comparand, value);
+                    current = Interlocked.CompareExchange<EventHandler>(ref onClose, updated, comparand);
                 }
-                while (!ReferenceEquals(originalUnhandledException, comparand));
+                while (!ReferenceEquals(current, comparand));
             }
         }
 
         private static void _aggregateApi_OnClose(object sender, EventArgs e)
         {
-            if (dn != null)
+            if (onClose != null)
             {
-                dn(null, null);
+                onClose(null, null);
             }
             else
                 Logger.LogWrite(ELevel.Warn, ETaskType.modes, "!!!Не указаны обработчики события об отключении Сервиса 'MODES'");
