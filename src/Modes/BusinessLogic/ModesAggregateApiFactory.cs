@@ -315,34 +315,34 @@ namespace Modes.BusinessLogic
             var manMakets = new ManagerMaketListProxy(serviceClient, ModelType.ModelARM);
             var manOptions = new ManagerOptionsProxy(serviceClient);
             var managerEvents = new ManagerEventProxy(serviceClient);
-            var manOptions1 = new ManagerOptionsProxy(serviceClient);
+            var manScheduleOptions = new ManagerOptionsProxy(serviceClient);
             var adapterEvents = new AdapterEvents(managerEvents);
             var manModel = new ManagerModel(manMeta, manEquip, manData, manMakets, manOptions, serviceClient, null, ModelType.ModelARM);
-            var manModulesa = new ManagerModulesProxy(serviceClient, ModelType.ModelARM, false);
-            var manModulestmp = new ManagerModulesProxy(serviceClient, ModelType.ModelARM, true);
+            var manModules = new ManagerModulesProxy(serviceClient, ModelType.ModelARM, false);
+            var manModulesLocal = new ManagerModulesProxy(serviceClient, ModelType.ModelARM, true);
             var manPlans = new ManagerPlansProxy(serviceClient);
             var sdcManager = new ManagerSdcProxy(serviceClient);
-            var adpterModulesa = new AdapterModules(manModulesa);
-            var adpterModulestmp = new AdapterModules(manModulestmp);
-            var adpterOptions = new AdapterOptions(manOptions);
+            var adapterModules = new AdapterModules(manModules);
+            var adapterModulesLocal = new AdapterModules(manModulesLocal);
+            var adapterOptions = new AdapterOptions(manOptions);
             var adapterPlans = new AdapterPlan(manPlans);
-            var adapterSchedule = new AdapterSchedule(manOptions1);
+            var adapterSchedule = new AdapterSchedule(manScheduleOptions);
             var adapterSdc = new AdapterSdc(sdcManager);
-            var manModel1 = new ManagerModel(manMeta, manEquip, manData, new ManagerMaketListProxy(serviceClient, ModelType.ModelImport), manOptions, serviceClient, null, ModelType.ModelARM);
+            var manModelOffLine = new ManagerModel(manMeta, manEquip, manData, new ManagerMaketListProxy(serviceClient, ModelType.ModelImport), manOptions, serviceClient, null, ModelType.ModelARM);
 
             if (_aggregateApi != null)
             {
 
-                GetMAPI().ReInitialize(DataSource.Service, manModel, manMakets, manData, adpterOptions, adapterPlans, manEquip, manMeta,
-                    adapterEvents, adpterModulesa, adpterModulestmp, manOptions, manModulesa, manModulestmp, adapterSchedule, manModel1
+                GetMAPI().ReInitialize(DataSource.Service, manModel, manMakets, manData, adapterOptions, adapterPlans, manEquip, manMeta,
+                    adapterEvents, adapterModules, adapterModulesLocal, manOptions, manModules, manModulesLocal, adapterSchedule, manModelOffLine
                     , null, null, null, adapterSdc, null, null);
 
 
             }
             else
             {
-                _aggregateApi = new ModesAggregateApi(DataSource.Service, manModel, manMakets, manData, adpterOptions, adapterPlans, manEquip, manMeta,
-                    adapterEvents, adpterModulesa, adpterModulestmp, manOptions, manModulesa, manModulestmp, adapterSchedule, manModel1
+                _aggregateApi = new ModesAggregateApi(DataSource.Service, manModel, manMakets, manData, adapterOptions, adapterPlans, manEquip, manMeta,
+                    adapterEvents, adapterModules, adapterModulesLocal, manOptions, manModules, manModulesLocal, adapterSchedule, manModelOffLine
                     , null, null, null, adapterSdc, null, null);
                 GetMAPI().OnClose += _aggregateApi_OnClose;
 
@@ -645,35 +645,35 @@ namespace Modes.BusinessLogic
 
 
 
-            var mtMan = new ManagerMetadataCe(mlc.DatabaseStorage, ModelType.ModelARM);
-            var equpMan = new ManagerEquipmentsCe(mlc.DatabaseStorage, ModelType.ModelARM, login);
+            var manMeta = new ManagerMetadataCe(mlc.DatabaseStorage, ModelType.ModelARM);
+            var manEquip = new ManagerEquipmentsCe(mlc.DatabaseStorage, ModelType.ModelARM, login);
 
             IManagerData manData = new ManagerData(mlc.DatabaseStorage, ModelType.ModelARM);
              
 
-            var manSyp = new ManagerMaketList(mlc.DatabaseStorage, ModelType.ModelARM, login);
-            manSyp.GetMaketHeaders(DateTime.UtcNow.AddDays(-3),DateTime.UtcNow);
-            manSyp.GetMakets(new Guid[] { Guid.NewGuid() },true);
+            var manMakets = new ManagerMaketList(mlc.DatabaseStorage, ModelType.ModelARM, login);
+            manMakets.GetMaketHeaders(DateTime.UtcNow.AddDays(-3),DateTime.UtcNow);
+            manMakets.GetMakets(new Guid[] { Guid.NewGuid() },true);
 
-            var manOtions = new ManagerOptionsCe(mlc.DatabaseStorage);
+            var manOptions = new ManagerOptionsCe(mlc.DatabaseStorage);
 
             #region частично инициализируем манагеры ресурсов системы
-            var manModel = new ManagerModel(mtMan, equpMan, manData, manSyp, manOtions, null, mlc.DatabaseStorage, ModelType.ModelARM);
+            var manModel = new ManagerModel(manMeta, manEquip, manData, manMakets, manOptions, null, mlc.DatabaseStorage, ModelType.ModelARM);
             
             var manModules = new ManagerModulesCe(mlc.DatabaseStorage, ModelType.ModelARM, false);
-            var manModulestmp = new ManagerModulesCe(mlc.DatabaseStorage, ModelType.ModelARM, true);
+            var manModulesLocal = new ManagerModulesCe(mlc.DatabaseStorage, ModelType.ModelARM, true);
             
-            var adpterModulesa = new AdapterModules(manModules);
-            var adpterModulestmp = new AdapterModules(manModulestmp);
+            var adapterModules = new AdapterModules(manModules);
+            var adapterModulesLocal = new AdapterModules(manModulesLocal);
              
             var manPlans = new ManagerPlansCe(mlc.DatabaseStorage);
             var adapterPlans = new AdapterPlan(manPlans);
             var adapterSchedule = new AdapterSchedule(new ManagerOptionsCe(mlc.DatabaseStorage));
              
-            var adpterOptions = new AdapterOptions(manOtions);
-            var sbori = new AdapterImportSO(null, manSyp, manOtions, adpterModulesa, new Modes.DataAccess.OriginalsArchive.ManagerOriginalsArchiveCE(mlc.DatabaseStorage), null, equpMan, mtMan, manPlans, null);
+            var adapterOptions = new AdapterOptions(manOptions);
+            var adapterImportSO = new AdapterImportSO(null, manMakets, manOptions, adapterModules, new Modes.DataAccess.OriginalsArchive.ManagerOriginalsArchiveCE(mlc.DatabaseStorage), null, manEquip, manMeta, manPlans, null);
 
-            var newsMangersNews = new ManagerNews(true, mlc.DatabaseStorage);
+            var manNews = new ManagerNews(true, mlc.DatabaseStorage);
 
             var giManager=new Modes.DataAccess.GraphInitialization.ManagerGI(mlc.DatabaseStorage);
 
@@ -683,21 +683,21 @@ namespace Modes.BusinessLogic
             #endregion
             if (_aggregateApi != null)
             {
-                GetMAPI().ReInitialize(DataSource.LocalOflline, manModel, manSyp, manData, adpterOptions, adapterPlans
-                    , equpMan, mtMan, null, adpterModulesa, adpterModulestmp, manOtions, manModules, 
-                    manModulestmp, adapterSchedule, null, sbori,newsMangersNews,giManager,null,manGates,manBacks);
+                GetMAPI().ReInitialize(DataSource.LocalOflline, manModel, manMakets, manData, adapterOptions, adapterPlans
+                    , manEquip, manMeta, null, adapterModules, adapterModulesLocal, manOptions, manModules, 
+                    manModulesLocal, adapterSchedule, null, adapterImportSO,manNews,giManager,null,manGates,manBacks);
                 }
             else
             {
 
-                _aggregateApi = new ModesAggregateApi(DataSource.LocalOflline, manModel, manSyp, manData, adpterOptions, adapterPlans
-                    , equpMan, mtMan, null, adpterModulesa, adpterModulestmp, manOtions, manModules
-                    , manModulestmp, adapterSchedule, null, sbori,newsMangersNews, giManager,null, manGates, manBacks);
+                _aggregateApi = new ModesAggregateApi(DataSource.LocalOflline, manModel, manMakets, manData, adapterOptions, adapterPlans
+                    , manEquip, manMeta, null, adapterModules, adapterModulesLocal, manOptions, manModules
+                    , manModulesLocal, adapterSchedule, null, adapterImportSO,manNews, giManager,null, manGates, manBacks);
                 GetMAPI().OnClose += _aggregateApi_OnClose;
             }
             if (GateInteractionManager != null)
             {
-                GateInteractionManager.SetManagers(manPlans, manBacks, manOtions, newsMangersNews, giManager, equpMan, mtMan, manModules, manGates,null,_aggregateApi as IApiGateConnect);
+                GateInteractionManager.SetManagers(manPlans, manBacks, manOptions, manNews, giManager, manEquip, manMeta, manModules, manGates,null,_aggregateApi as IApiGateConnect);
             }
         }
 
