@@ -813,7 +813,7 @@ namespace Modes.BusinessLogic
                 MApi = mApi;
                 _locker = new object();
                 _dispatcher = dispatcher;
-                _frams = new List<DispatcherFrame>();
+                _frames = new List<DispatcherFrame>();
             }
 
             public static IEnumerable<Type> allInterfaces(Type target)
@@ -835,17 +835,17 @@ namespace Modes.BusinessLogic
 
             private Dispatcher _dispatcher;
             private object _locker;
-            private List<DispatcherFrame> _frams;
+            private List<DispatcherFrame> _frames;
 
             public IMethodReturn Invoke(IMethodInvocation input, GetNextInterceptionBehaviorDelegate getNext)
             {
                 int count = 0;
                 while (true)
                 {
-                    var resval = getNext()(input, getNext);
-                    if (resval.Exception == null)
+                    var result = getNext()(input, getNext);
+                    if (result.Exception == null)
                     {
-                        return resval;
+                        return result;
                     }
                     if (count == 0)
                     {
@@ -857,38 +857,38 @@ namespace Modes.BusinessLogic
                             sb.AppendFormat("\t\t\t\t\t{0}: {1}", input.Arguments.ParameterName(i), input.Arguments[i]);
                         }
                         sb.AppendLine();
-                        sb.Append(resval.Exception.ToString());
+                        sb.Append(result.Exception.ToString());
                         Logger.LogWrite(ELevel.Error, ETaskType.modes, sb.ToString());
                     }
                     if (ModesAggregateApiFactory.IsInitialized)
                     {
-                        return resval;
+                        return result;
                     }
                     if (count == 3)
                     {
                         Logger.LogWrite(ELevel.Error, ETaskType.modes, string.Format("Три попытки выполнения запроса. " + input.MethodBase.Name));
-                        return resval;
+                        return result;
                     }
 
                     if (_dispatcher.CheckAccess())
                     {
-                        var m = new DispatcherFrame();
-                        _frams.Add(m);
-                        Dispatcher.PushFrame(m);
+                        var frame = new DispatcherFrame();
+                        _frames.Add(frame);
+                        Dispatcher.PushFrame(frame);
                     }
                     else
                     {
                         lock (_locker)
                         {
                             // the reconnect may have pulsed before this thread came to wait
-                            if (!_isDispose && !ModesAggregateApiFactory.IsInitialized)
+                            if (!_isDisposed && !ModesAggregateApiFactory.IsInitialized)
                                 Monitor.Wait(_locker);
                         }
                     }
 
-                    if (_isDispose)
+                    if (_isDisposed)
                     {
-                        return resval;
+                        return result;
                     }
                     count++;
                 }
@@ -899,7 +899,7 @@ namespace Modes.BusinessLogic
                 get { return true; }
             }
 
-            protected void onException(long pNumber, System.Reflection.MethodInfo funct, object[] prsm, int count, Exception ex)
+            protected void onException(long pNumber, System.Reflection.MethodInfo method, object[] arguments, int count, Exception ex)
             {
                 if (ModesAggregateApiFactory.IsInitialized)
                 {
@@ -907,15 +907,15 @@ namespace Modes.BusinessLogic
                 }
                 if (count == 3)
                 {
-                    Logger.LogWrite(ELevel.Error, ETaskType.modes, string.Format("Три попытки выполнения запроса. " + funct.Name));
+                    Logger.LogWrite(ELevel.Error, ETaskType.modes, string.Format("Три попытки выполнения запроса. " + method.Name));
                     throw ex;
                 }
 
                 if (_dispatcher.CheckAccess())
                 {
-                    var m = new DispatcherFrame();
-                    _frams.Add(m);
-                    Dispatcher.PushFrame(m);
+                    var frame = new DispatcherFrame();
+                    _frames.Add(frame);
+                    Dispatcher.PushFrame(frame);
                 }
                 else
                 {
@@ -924,14 +924,14 @@ namespace Modes.BusinessLogic
                         lock (_locker)
                         {
                             // the reconnect may have pulsed before this thread came to wait
-                            if (!_isDispose && !ModesAggregateApiFactory.IsInitialized)
+                            if (!_isDisposed && !ModesAggregateApiFactory.IsInitialized)
                                 Monitor.Wait(_locker);
                         }
                     }
                     catch { }
                 }
 
-                if (_isDispose)
+                if (_isDisposed)
                 {
                     throw ex;
                 }
@@ -940,9 +940,9 @@ namespace Modes.BusinessLogic
 
             public void Dispose()
             {
-                if (!_isDispose)
+                if (!_isDisposed)
                 {
-                    _isDispose = true;
+                    _isDisposed = true;
                     ResumeExceptedExecution();
                 }
             }
@@ -964,14 +964,14 @@ namespace Modes.BusinessLogic
 
             private void releaseFrames()
             {
-                foreach (var item in _frams)
+                foreach (var item in _frames)
                 {
                     item.Continue = false;
                 }
-                _frams.Clear();
+                _frames.Clear();
             }
 
-            bool _isDispose;
+            bool _isDisposed;
 
             public ModesAggregateApi MApi
             {
