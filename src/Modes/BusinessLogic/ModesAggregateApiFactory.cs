@@ -23,11 +23,11 @@ namespace Modes.BusinessLogic
 {
     public static class ModesAggregateApiFactory
     {
-        private static string ReServerN;
+        private static string ReServerName;
         private static bool ReAuthTypeAD;
         internal static string ReUserLogin;
         private static bool UseCompress;
-        private static string ReUserP;
+        private static string ReUserPassword;
 
         private static bool isInitialized = false;
         private static object _aggregateApi = null;
@@ -233,7 +233,7 @@ namespace Modes.BusinessLogic
                 throw new ArgumentNullException(serverName, "Имя сервера не может быть пустым");
             }
             offlineWork = false;
-            ReServerN = serverName;
+            ReServerName = serverName;
             UseCompress = useCompress;
             clientType = client;
             if (GetMAPI() != null)
@@ -255,7 +255,7 @@ namespace Modes.BusinessLogic
             else if (communicationType == CommunicationType.MODES)
             {
                 ReUserLogin = userName;
-                ReUserP = password;
+                ReUserPassword = password;
                 ReAuthTypeAD = false;
                 string domain = (new WindowsPrincipal(WindowsIdentity.GetCurrent())).Identity.Name;
                 Logger.LogWrite(ELevel.debug, ETaskType.modes,
@@ -450,7 +450,7 @@ namespace Modes.BusinessLogic
                 PrepareCeDataSource(serverName, (Environment.UserDomainName + "\\" + Environment.UserName).ToLower());
                 offlineWork = true;
             }
-            ReServerN = serverName;
+            ReServerName = serverName;
             if (!isInitialized)
             {
                 isInitialized = true;
@@ -458,20 +458,19 @@ namespace Modes.BusinessLogic
             GetMAPI().RaiseConnectionChange(_aggregateApi, new EventConnection(true));
         }
 
-        public static void Initialize(string serverName, string userName, string password, bool Online, bool useCompress)
+        public static void Initialize(string serverName, string userName, string password, bool online, bool useCompress)
         {
             offlineWork = false;
             _Initialize(serverName);
-            var _userName = userName;
-            ReServerN = serverName;
+            ReServerName = serverName;
             ReUserLogin = userName;
-            ReUserP = password;
+            ReUserPassword = password;
             UseCompress = useCompress;
-            if (Online)
+            if (online)
             {
                 string domain = (new WindowsPrincipal(WindowsIdentity.GetCurrent())).Identity.Name;
                 Logger.LogWrite(ELevel.debug, ETaskType.modes,
-                    string.Format("Пользователь: {0} (domain: {1}),ARM: {2}, Server: {3}",_userName, domain, Environment.MachineName, serverName));
+                    string.Format("Пользователь: {0} (domain: {1}),ARM: {2}, Server: {3}",userName, domain, Environment.MachineName, serverName));
                 var serviceClient = new ServiceClient();
                 ReAuthTypeAD = false;
                 serviceClient.LocalMODESConnect(serverName, ClientType.Full, userName, password,UseCompress);
@@ -531,8 +530,8 @@ namespace Modes.BusinessLogic
                 string domain = (new WindowsPrincipal(WindowsIdentity.GetCurrent())).Identity.Name;
                 Logger.LogWrite(ELevel.debug, ETaskType.modes,
                     string.Format("Пользователь: {0} (domain: {1}),ARM: {2}, Server: {3}",
-                        "AD", domain, Environment.MachineName, ReServerN));
-                serviceClient.LocalADConnect(ReServerN, clientType, UseCompress);
+                        "AD", domain, Environment.MachineName, ReServerName));
+                serviceClient.LocalADConnect(ReServerName, clientType, UseCompress);
                 PrepareServiceDataSource(serviceClient);
             }
             else
@@ -540,8 +539,8 @@ namespace Modes.BusinessLogic
                 string domain = (new WindowsPrincipal(WindowsIdentity.GetCurrent())).Identity.Name;
                 Logger.LogWrite(ELevel.debug, ETaskType.modes,
                     string.Format("Пользователь: {0} (domain: {1}),ARM: {2}, Server: {3}",
-                        ReUserLogin, domain, Environment.MachineName, ReServerN));
-                serviceClient.LocalMODESConnect(ReServerN, clientType, ReUserLogin, ReUserP, UseCompress);
+                        ReUserLogin, domain, Environment.MachineName, ReServerName));
+                serviceClient.LocalMODESConnect(ReServerName, clientType, ReUserLogin, ReUserPassword, UseCompress);
                 PrepareServiceDataSource(serviceClient);
             }
             if (!isInitialized)
@@ -554,7 +553,7 @@ namespace Modes.BusinessLogic
 
         public static void SwithToOffLine()
         {
-            PrepareCeDataSource(ReServerN, ReUserLogin);
+            PrepareCeDataSource(ReServerName, ReUserLogin);
             if (!isInitialized)
             {
                 isInitialized = true;
@@ -568,9 +567,9 @@ namespace Modes.BusinessLogic
             //переводим строку в байт-массим  
             byte[] bytes = Encoding.Unicode.GetBytes(s);
             //создаем объект для получения средств шифрования  
-            var CSP = new MD5CryptoServiceProvider();
+            var md5 = new MD5CryptoServiceProvider();
             //вычисляем хеш-представление в байтах  
-            byte[] byteHash = CSP.ComputeHash(bytes);
+            byte[] byteHash = md5.ComputeHash(bytes);
             string hash = string.Empty;
             //формируем одну цельную строку из массива  
             foreach (byte b in byteHash)
@@ -601,16 +600,16 @@ namespace Modes.BusinessLogic
         }
         public static string LoopToOnLine()
         {
-            ICollection<string> _endPoins;
+            ICollection<string> endPoints;
             using (var mlc = new ManagerLocalCash())
             {
-                _endPoins = mlc.GetConnectionEndPoins();
+                endPoints = mlc.GetConnectionEndPoins();
             }
 
             var cli = new ServiceClient();
              do
             {
-                foreach (var item in _endPoins)
+                foreach (var item in endPoints)
                 {
                     if (!string.IsNullOrWhiteSpace(item) && cli.IsServerAlive(item,false))
                     {
@@ -701,9 +700,9 @@ namespace Modes.BusinessLogic
             }
         }
 
-        private static void InitializeTimeConv(ManagerLocalCash MLC)
+        private static void InitializeTimeConv(ManagerLocalCash mlc)
         {
-            var timeZoneInfo = MLC.GetSyncZoneConfig();
+            var timeZoneInfo = mlc.GetSyncZoneConfig();
             if (timeZoneInfo != null)
             {
                 if (timeZoneInfo.ContainsKey(SyncZone.Site))
@@ -762,8 +761,8 @@ namespace Modes.BusinessLogic
 
             public GateInteractionOptions GetGateOptions()
             {
-                var tmp = _serviceClient.GetModelData(new DataQueryIds { ModelType = DataModelType.GateOpts });
-                if (tmp == null || tmp.Length == 0)
+                var models = _serviceClient.GetModelData(new DataQueryIds { ModelType = DataModelType.GateOpts });
+                if (models == null || models.Length == 0)
                 {
                     return new GateInteractionOptions
                     {
@@ -775,7 +774,7 @@ namespace Modes.BusinessLogic
                         BackReset = 10,
                     };
                 }
-                return tmp.Cast<GateInteractionOptions>().ToArray()[0];
+                return models.Cast<GateInteractionOptions>().ToArray()[0];
             }
 
 
@@ -799,10 +798,10 @@ namespace Modes.BusinessLogic
 
         public static void SetWrapper(Dispatcher dispatcher)
         {
-            var _instance = _aggregateApi as ModesAggregateApi;
-            if (_instance != null && _instance._serviceClient != null)
+            var instance = _aggregateApi as ModesAggregateApi;
+            if (instance != null && instance._serviceClient != null)
             {
-                _aggregateApi = Intercept.ThroughProxy<uInterface>(_instance, new InterfaceInterceptor(), new[] { _interceptor = new interceptor(_instance, dispatcher) });
+                _aggregateApi = Intercept.ThroughProxy<uInterface>(instance, new InterfaceInterceptor(), new[] { _interceptor = new interceptor(instance, dispatcher) });
             }
         }
 
