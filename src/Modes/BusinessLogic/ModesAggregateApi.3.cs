@@ -502,7 +502,7 @@ namespace Modes.BusinessLogic
                 result = new ResultOperation();
                 try
                 {
-                    _managetMaketList53500.UpdateMakets(maketList, null, null);
+                    _managerMaketList53500.UpdateMakets(maketList, null, null);
                     // Events are collected first and sent only after every message is built. A
                     // failure while building them therefore sends none of them, although the
                     // layouts have already been saved.
@@ -669,7 +669,7 @@ namespace Modes.BusinessLogic
                 try
                 {
                     ((ManagerModel)_managerModel53500).RejectMaket53500(maketUid, Author);
-                    maketList = _managetMaketList53500.GetMaketHeaders(maketUid);
+                    maketList = _managerMaketList53500.GetMaketHeaders(maketUid);
 
 
                 }
@@ -712,7 +712,7 @@ namespace Modes.BusinessLogic
             }
             else
             {
-                var maketList = _managetMaketList53500.GetMaketHeaders(maketUid);
+                var maketList = _managerMaketList53500.GetMaketHeaders(maketUid);
                 if (maketList.MODES_Makets.Rows.Count != 0)
                 {
                     // The stored state packs both the posted state and the proceed state. The
@@ -745,7 +745,7 @@ namespace Modes.BusinessLogic
                         // The row is updated and written back before the event is raised. A failed
                         // write returns early and raises no event.
                         maketList.MODES_Makets[0].state = ManagerMaketList.ConvertMaketStateToInt(newStatePosted, IstateProceed);
-                        _managetMaketList53500.UpdateMakets(maketList, null, null);
+                        _managerMaketList53500.UpdateMakets(maketList, null, null);
                     }
                     catch (Exception ex)
                     {

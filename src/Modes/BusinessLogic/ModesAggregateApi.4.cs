@@ -29,7 +29,7 @@ namespace Modes.BusinessLogic
             else
             {
                 //740 получим макет с данными
-                MaketListDataSet ds = _managetMaketList53500.GetMaketHeaders(new Guid[] { maketUid });
+                MaketListDataSet ds = _managerMaketList53500.GetMaketHeaders(new Guid[] { maketUid });
 
                 //наполнение данными
                 if (ds.MODES_Makets.Rows.Count != 0)
@@ -65,7 +65,7 @@ namespace Modes.BusinessLogic
                         // unchanged, so only the processing category moves and the layout stays in
                         // its folder.
                         ds.MODES_Makets[0].state = ManagerMaketList.ConvertMaketStateToInt(Posted, newStateProceed);
-                        _managetMaketList53500.UpdateMakets(ds, null, null);
+                        _managerMaketList53500.UpdateMakets(ds, null, null);
                     }
                     catch (Exception exception)
                     {
@@ -125,7 +125,7 @@ namespace Modes.BusinessLogic
                 {
                     for (int i = 0; i < mridMakets.Length; i++)
                     {
-                        ((ManagerMaketList)_managetMaketList53500).SetMaketGateAnswer(mridMakets[i],
+                        ((ManagerMaketList)_managerMaketList53500).SetMaketGateAnswer(mridMakets[i],
                             Answers != null && i < Answers.Length ? Answers[i] : null,
                             comments != null && i < comments.Length ? comments[i] : null);
                     }

@@ -39,7 +39,7 @@ namespace Modes.BusinessLogic {
 		private GateWayManagerCe _managerGW;
 		private AdapterImportSO _adapterImportSO;
 		private ManagerBack53500Ce _managerBack;
-		private IManagerMaketList _managetMaketList53500;
+		private IManagerMaketList _managerMaketList53500;
 		private IManagerData _managerData53500;
 		private ModesApi.PowerPlans.PowerSettingPlansSubsystem m_powerPlansSubsystem;
 		private AdapterSchedule _adapterSchedule;
@@ -77,7 +77,7 @@ namespace Modes.BusinessLogic {
 			_managerModel53500 = managerModel53500;
 			_serviceClient = managerModel53500.ServiceClient;
 
-			_managetMaketList53500 = managerMaketList53500;
+			_managerMaketList53500 = managerMaketList53500;
 			_managerData53500 = managerData53500;
 			this.adapterOptions = adapterOptions;
 			_adapterPlans = adapterPlans;
@@ -133,7 +133,7 @@ namespace Modes.BusinessLogic {
 			_managerModel53500 = managerModel53500;
 			_serviceClient = managerModel53500.ServiceClient;
 
-			_managetMaketList53500 = managerMaketList53500;
+			_managerMaketList53500 = managerMaketList53500;
 			_managerData53500 = managerData53500;
 			this.adapterOptions = adapterOptions;
 			_adapterPlans = adapterPlans;
@@ -184,7 +184,7 @@ namespace Modes.BusinessLogic {
 			AdapterModules modulesAdapter53500, AdapterModules modulesAdapter53500Local, IManagerOptions managerOptions, AdapterOptions adapterOptions, AdapterSdc adapterSdc) {
 			_managerData53500 = managerData53500;
 			_managerModel53500 = managerModel53500;
-			_managetMaketList53500 = managerMaketList53500;
+			_managerMaketList53500 = managerMaketList53500;
 			_modulesAdapter53500 = modulesAdapter53500;
 			_modulesAdapter53500Local = modulesAdapter53500Local;
 			_managerOptions = managerOptions;
