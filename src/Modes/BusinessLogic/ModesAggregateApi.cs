@@ -66,8 +66,8 @@ namespace Modes.BusinessLogic {
 			IManagerModel managerModel53500, IManagerMaketList managerMaketList53500,
 			IManagerData managerData53500, AdapterOptions adapterOptions, AdapterPlan adapterPlans, IManagerEquipment managerEquipments53500,
 			IManagerMetadata managerMetadata53500, AdapterEvents adapterEvents, AdapterModules modulesAdapter53500, AdapterModules modulesAdapter53500Local,
-			IManagerOptions managerOptions, IManagerModules managerModules53500, IManagerModules managerModules53500Local, AdapterSchedule adapterSchedule_,
-			IManagerModel managerModelOffLine, AdapterImportSO adapterImportSO, ManagerNews ManagerNews, Modes.DataAccess.GraphInitialization.ManagerGI managerGI, AdapterSdc adapterSdc
+			IManagerOptions managerOptions, IManagerModules managerModules53500, IManagerModules managerModules53500Local, AdapterSchedule adapterSchedule,
+			IManagerModel managerModelOffLine, AdapterImportSO adapterImportSO, ManagerNews managerNews, Modes.DataAccess.GraphInitialization.ManagerGI managerGI, AdapterSdc adapterSdc
 			, GateWayManagerCe managerGW, ManagerBack53500Ce managerBack
 			) {
 				_managerBack = managerBack;
@@ -90,8 +90,8 @@ namespace Modes.BusinessLogic {
 			_managerModules53500 = managerModules53500;
 			_managerModules53500Local = managerModules53500Local;
 			this.dataSource = dataSource;
-						_adapterSchedule = adapterSchedule_;
-			_managerNews = ManagerNews;
+						_adapterSchedule = adapterSchedule;
+			_managerNews = managerNews;
 			_managerGI = managerGI;
 			adapterMetadata = new AdapterMetadata(managerMetadata53500);
 			_managerModelOffLine = managerModelOffLine;
@@ -124,7 +124,7 @@ namespace Modes.BusinessLogic {
 			AdapterModules modulesAdapter53500, AdapterModules modulesAdapter53500Local,
 			IManagerOptions managerOptions, IManagerModules managerModules53500, IManagerModules managerModules53500Local,
 			AdapterSchedule adapterSchedule, IManagerModel managerModelOffLine,
-			AdapterImportSO adapterImportSO, ManagerNews ManagerNews, ManagerGI managerGI, AdapterSdc adapterSdc
+			AdapterImportSO adapterImportSO, ManagerNews managerNews, ManagerGI managerGI, AdapterSdc adapterSdc
 			, GateWayManagerCe managerGW, ManagerBack53500Ce managerBack
 			) {	
 			 _managerGW = managerGW;
@@ -147,7 +147,7 @@ namespace Modes.BusinessLogic {
 			_managerModules53500Local = managerModules53500Local;
 			this.dataSource = dataSource;
 			_adapterSchedule = adapterSchedule;
-			_managerNews = ManagerNews;
+			_managerNews = managerNews;
 			_managerGI = managerGI;
 			_adapterSdc = adapterSdc;
 			adapterMetadata = new AdapterMetadata(managerMetadata53500);
@@ -457,15 +457,15 @@ namespace Modes.BusinessLogic {
 		/// into typed client events and mark the matching Sync* flag; every event, handled or not,
 		/// is still passed on through RaiseServiceEvent at the end.
 		/// </summary>
-		private void _serviceClient_OnServiceEvent(object self, MEvent AEvent) {
-			switch (AEvent.Id) {
+		private void _serviceClient_OnServiceEvent(object sender, MEvent serviceEvent) {
+			switch (serviceEvent.Id) {
 				#region Обновился 53500
 				case EventMaket53500Update:
 					// Only equipment in the current user's ControlledStations is kept; if none of
 					// the event's equipment is controlled, no refresh is raised and SyncData stays
 					// unchanged.
 					List<int> lstEquipment = new List<int>();
-					foreach (int idEquipment in ((MEventDataInfo)AEvent).Equipments) {
+					foreach (int idEquipment in ((MEventDataInfo)serviceEvent).Equipments) {
 						if (UserInfoRoles.ControlledStations.Contains(idEquipment)) {
 							lstEquipment.Add(idEquipment);
 						}
@@ -476,7 +476,7 @@ namespace Modes.BusinessLogic {
 						// gives one entry holding those two ids.
 						Dictionary<DateTime, List<int>> dict = new Dictionary<DateTime, List<int>>();
 					
-						MEventDataInfo mEventDataInfo = (MEventDataInfo)AEvent;
+						MEventDataInfo mEventDataInfo = (MEventDataInfo)serviceEvent;
 						dict.Add(mEventDataInfo.DTTarget, lstEquipment);
 						RaiseEventRefreshData53500(null, new EventRefreshData53500(dict, mEventDataInfo.User));
 						SyncData = true;
@@ -498,7 +498,7 @@ namespace Modes.BusinessLogic {
 				case 221:
 					// DTTarget is re-marked as UTC without converting the clock value, so the
 					// value from the event is taken as already being UTC.
-					RaiseEventRefreshJournalMaket53500(null, new EventRefreshJournalMaket53500(((MEventMaket)AEvent).Mrid, DateTime.SpecifyKind(((MEventMaket)AEvent).DTTarget, DateTimeKind.Utc), (ModesTaskType)((MEventMaket)AEvent).Task, AEvent.Id));
+					RaiseEventRefreshJournalMaket53500(null, new EventRefreshJournalMaket53500(((MEventMaket)serviceEvent).Mrid, DateTime.SpecifyKind(((MEventMaket)serviceEvent).DTTarget, DateTimeKind.Utc), (ModesTaskType)((MEventMaket)serviceEvent).Task, serviceEvent.Id));
 					SyncMaket = true;
 					break;
 				#endregion
@@ -512,13 +512,13 @@ namespace Modes.BusinessLogic {
 					#region Список заявок информационных оперативных
 					// These events refresh only the offline journal and, unlike the 201–221 group,
 					// do not set SyncMaket.
-					RaiseEventRefreshJournalMaketOffLine(null, new EventRefreshJournalMaketOffLine(new Guid[] { ((MEventMaket)AEvent).Mrid }));
+					RaiseEventRefreshJournalMaketOffLine(null, new EventRefreshJournalMaketOffLine(new Guid[] { ((MEventMaket)serviceEvent).Mrid }));
 					break;
 				#endregion
 				#endregion
 				#region Обновилась НСИ
 				case EventNSI:
-					MEventNSIInfo mEventNSIInfo = (MEventNSIInfo)AEvent;
+					MEventNSIInfo mEventNSIInfo = (MEventNSIInfo)serviceEvent;
 					// This is a separate if from the chain below, so a modUnit event resets both
 					// the module cache and the import cache before the switch resets the import
 					// cache again.
@@ -568,7 +568,7 @@ namespace Modes.BusinessLogic {
 					break;
 				#endregion
 				case EventNotifyGateClosing:
-					MEventLayerNotify mEventLayerNotify = AEvent as MEventLayerNotify;
+					MEventLayerNotify mEventLayerNotify = serviceEvent as MEventLayerNotify;
 					if (mEventLayerNotify != null) {
 						RaiseEventLayerNotify(null, new EventNotifyGateClosing(mEventLayerNotify.dtTarget, mEventLayerNotify.Task, mEventLayerNotify.Area, mEventLayerNotify.MinutesRemain,mEventLayerNotify.Date));
 					}
@@ -577,7 +577,7 @@ namespace Modes.BusinessLogic {
 				#region Плана: диаппроксимация СНЯБ, корректировка, синхронизация
 				case ModesPlanListDataChanged:
 					SyncGate = true;
-					RaisePlanListDataChanged((MEventPG)AEvent);
+					RaisePlanListDataChanged((MEventPG)serviceEvent);
 					break;
 				#endregion
 
@@ -587,7 +587,7 @@ namespace Modes.BusinessLogic {
 
 				#region Изменения Прав пользователя для конкретного  оборудования или Организации
 				case EventEquipmentPrmChanged:
-					MEventUserAccess eventUserAccess = AEvent as MEventUserAccess;
+					MEventUserAccess eventUserAccess = serviceEvent as MEventUserAccess;
 					// UserInfo is true only when the rights change concerns the logged-in user; a
 					// non-MEventUserAccess event sets it to false.
 					UserInfo = eventUserAccess != null && ModesAggregateApiFactory.GetAggregateApi().UserInfoRoles.Login.Equals(eventUserAccess.UserAffected);
@@ -604,7 +604,7 @@ namespace Modes.BusinessLogic {
 			}
 			// Runs after the switch for every event Id, including ones no case handles, so
 			// OnServiceEvent subscribers see the raw event after any typed event has been raised.
-			RaiseServiceEvent(AEvent);
+			RaiseServiceEvent(serviceEvent);
 		}
 		#endregion
 
