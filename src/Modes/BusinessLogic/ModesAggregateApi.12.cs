@@ -31,12 +31,12 @@ namespace Modes.BusinessLogic
             string[] users = args[0];
             string[] servers = args[1];
             IServiceClient client = _serviceClient;
-            int WaitTime = 1;
+            int waitTime = 1;
             try
             {
                 while (SyncConnected(client))
                 {
-                    if (PrepareCash || UserInfo || SyncNSI || SyncData || SyncMaket || SyncGate)
+                    if (PrepareCash || SyncUsers || SyncNSI || SyncData || SyncMaket || SyncGate)
                     {
                         Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, "Загрузка локального кэша");
                         using (ManagerLocalCash cash = new ManagerLocalCash())
@@ -47,14 +47,14 @@ namespace Modes.BusinessLogic
                             {
                                 // автономная работа выгружена на сервер (или кэш другого сервера): ее следы не нужны
                                 PrepareCash = false;
-                                if (!Sync(last => SyncPart("подготовка", last, cash.ClearOfflineWork), ref WaitTime))
+                                if (!Sync(last => SyncPart("подготовка", last, cash.ClearOfflineWork), ref waitTime))
                                     PrepareCash = true;
                             }
-                            if (UserInfo)
+                            if (SyncUsers)
                             {
-                                UserInfo = false;
-                                if (!Sync(last => SyncPart("пользователи", last, () => cash.ReplaceTables(SyncTablesUsers, sync.GetLocalCashUsers(users))), ref WaitTime))
-                                    UserInfo = true;
+                                SyncUsers = false;
+                                if (!Sync(last => SyncPart("пользователи", last, () => cash.ReplaceTables(SyncTablesUsers, sync.GetLocalCashUsers(users))), ref waitTime))
+                                    SyncUsers = true;
                             }
                             if (SyncNSI)
                             {
@@ -64,19 +64,19 @@ namespace Modes.BusinessLogic
                                     cash.ReplaceTables(SyncTablesNSI, sync.GetLocalCashTables(SyncTablesNSI));
                                     cash.SetVersionNSI("db.model_sz0", client.GetMetaDataVersion(0));
                                     cash.SetVersionNSI("db.model_sz1", client.GetMetaDataVersion(1));
-                                }), ref WaitTime))
+                                }), ref waitTime))
                                     SyncNSI = true;
                             }
                             if (SyncData)
                             {
                                 SyncData = false;
-                                if (!Sync(last => SyncPart("данные", last, () => cash.ReplaceTables(SyncTablesData, sync.GetLocalCashTables(SyncTablesData))), ref WaitTime))
+                                if (!Sync(last => SyncPart("данные", last, () => cash.ReplaceTables(SyncTablesData, sync.GetLocalCashTables(SyncTablesData))), ref waitTime))
                                     SyncData = true;
                             }
                             if (SyncMaket)
                             {
                                 SyncMaket = false;
-                                if (!Sync(last => SyncPart("макеты", last, () => cash.ReplaceTables(SyncTablesMaket, sync.GetLocalCashTables(SyncTablesMaket))), ref WaitTime))
+                                if (!Sync(last => SyncPart("макеты", last, () => cash.ReplaceTables(SyncTablesMaket, sync.GetLocalCashTables(SyncTablesMaket))), ref waitTime))
                                     SyncMaket = true;
                             }
                             if (SyncGate)
@@ -87,7 +87,7 @@ namespace Modes.BusinessLogic
                                     cash.ReplaceTables(SyncTablesGate, sync.GetLocalCashTables(SyncTablesGate));
                                     foreach (DataRow row in sync.GetLocalCashTables(new[] { "MODES_VersionNSI" }).Tables[0].Rows)
                                         cash.SetVersionNSI((string)row["name"], (DateTime)row["version"]);
-                                }), ref WaitTime))
+                                }), ref waitTime))
                                     SyncGate = true;
                             }
                             // Кэш готов: сервер, его база данных и адреса записываются последними
@@ -97,15 +97,15 @@ namespace Modes.BusinessLogic
                                 {
                                     cash.SetConnectionEndPoins(servers);
                                     cash.SetServer(client.ServerName, client.UserInfoRoles.SqlDataBaseUID.ToString().ToLower());
-                                }), ref WaitTime))
+                                }), ref waitTime))
                                     PrepareCash = true;
                             }
                         }
                         Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, "Загрузка локального кэша завершена");
                     }
-                    for (int i = 0; i < WaitTime && SyncConnected(client); i++)
+                    for (int i = 0; i < waitTime && SyncConnected(client); i++)
                         Thread.Sleep(1000);
-                    WaitTime = 1;
+                    waitTime = 1;
                 }
                 // переподключение (ReInitialize): синхронизация продолжается для нового подключения
                 if (CESyncThread == Thread.CurrentThread && _serviceClient != client && SyncConnected(_serviceClient))

@@ -56,7 +56,7 @@ namespace Modes.BusinessLogic {
 		private bool SyncData = true;
 		private bool SyncMaket = true;
 		private bool SyncGate = true;
-		private bool UserInfo = true;
+		private bool SyncUsers = true;
 		private bool PrepareCash = true;
 
 		/// <summary>
@@ -169,7 +169,7 @@ namespace Modes.BusinessLogic {
 				lockerEquipments53500Timer.Start();
 			}
 			// All sync flags are set again so everything is synchronized after reinitialization.
-			SyncNSI = SyncData = SyncMaket = SyncGate = UserInfo = PrepareCash = true;
+			SyncNSI = SyncData = SyncMaket = SyncGate = SyncUsers = PrepareCash = true;
 		}
 
 		/// <summary>
@@ -588,9 +588,9 @@ namespace Modes.BusinessLogic {
 				#region Изменения Прав пользователя для конкретного  оборудования или Организации
 				case EventEquipmentPrmChanged:
 					MEventUserAccess eventUserAccess = serviceEvent as MEventUserAccess;
-					// UserInfo is true only when the rights change concerns the logged-in user; a
+					// SyncUsers is true only when the rights change concerns the logged-in user; a
 					// non-MEventUserAccess event sets it to false.
-					UserInfo = eventUserAccess != null && ModesAggregateApiFactory.GetAggregateApi().UserInfoRoles.Login.Equals(eventUserAccess.UserAffected);
+					SyncUsers = eventUserAccess != null && ModesAggregateApiFactory.GetAggregateApi().UserInfoRoles.Login.Equals(eventUserAccess.UserAffected);
 					// Offline, the cached dispatch-centre info and roles are dropped so the next
 					// access reloads them from the local cache; online they stay cached, and the
 					// event below carries the existing roles.
