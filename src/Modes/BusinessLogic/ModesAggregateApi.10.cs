@@ -21,7 +21,7 @@ namespace Modes.BusinessLogic
             {
                 var api = (uInterface) ModesAggregateApiFactory.GetAggregateApi();
                 if (ModesAggregateApiFactory.OfflineWork) return api.GetManagerGI.GetPowerPlansByMainObject(idInners.ToArray()).ToArray();
-                var data = ((IAggregateApi)api).serviceClient.GetModelData(
+                var data = api.serviceClient.GetModelData(
                     new Modes.Common.DataQueryIds()
                     {
                         ModelType = Modes.Common.DataModelType.OrganizationPowerPlans, Ids = idInners.ToArray(), ParamA = true
@@ -39,7 +39,7 @@ namespace Modes.BusinessLogic
                 {
                     return api.GetManagerGI.GetPowerPlan(id);
                 }
-                var data = ((IAggregateApi)api).serviceClient.GetModelData(
+                var data = api.serviceClient.GetModelData(
                     new DataQueryIds()
                     {
                         ModelType = DataModelType.OrganizationPowerPlans, Ids = new Int32[] { id }, ParamA = false
