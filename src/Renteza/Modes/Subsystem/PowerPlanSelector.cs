@@ -89,15 +89,10 @@ namespace Renteza.Modes.Subsystem
                 return plans.FirstOrDefault(v => v.Id == idPlan);
             }
 
-            //Формирование списка планов, которые требуется отсеять из-за длительности
-            plansOriginalDuration.Where(v => v.Value >= 0)
-                                 .Select(n => n.Key)
-                                 .ToList();
-
             // Fallback when no plan passes: only plans with a known duration (>= 0) take part.
             int minIntervalValue, maxIntervalValue;
-            Dictionary<int, PowerPlan> intervalValuePtov = new Dictionary<int, PowerPlan>(); // Словарь разницы в длительности по возрастанию и самого плана
-            Dictionary<int, PowerPlan> intervalValuePtov1 = new Dictionary<int, PowerPlan>();
+            Dictionary<int, PowerPlan> plansBelowMinimum = new Dictionary<int, PowerPlan>(); // Словарь разницы в длительности по возрастанию и самого плана
+            Dictionary<int, PowerPlan> plansAboveMaximum = new Dictionary<int, PowerPlan>();
             foreach (var plan in plans)
             {
                 if (plansOriginalDuration.ContainsKey(plan.Id) && plansOriginalDuration[plan.Id] >= 0)
@@ -109,38 +104,38 @@ namespace Renteza.Modes.Subsystem
                         // gives 15. On equal gaps the plan with the lower Order is kept.
                         minIntervalValue = plan.StateControlFrom - plansOriginalDuration[plan.Id];
 
-                        if (!intervalValuePtov.ContainsKey(minIntervalValue))
-                            intervalValuePtov[minIntervalValue] = plan;
-                        else if (intervalValuePtov[minIntervalValue].Order > plan.Order)
-                            intervalValuePtov[minIntervalValue] = plan;
+                        if (!plansBelowMinimum.ContainsKey(minIntervalValue))
+                            plansBelowMinimum[minIntervalValue] = plan;
+                        else if (plansBelowMinimum[minIntervalValue].Order > plan.Order)
+                            plansBelowMinimum[minIntervalValue] = plan;
                     }
                     else if (plan.StateControlTo != null)
                     {
                         // Excess over the plan's maximum, e.g. measured 150 and StateControlTo 120
                         // gives 30. On equal excess the lower Order is kept.
                         maxIntervalValue = plansOriginalDuration[plan.Id] - plan.StateControlTo.Value;
-                        if (!intervalValuePtov1.ContainsKey(maxIntervalValue))
-                            intervalValuePtov1[maxIntervalValue] = plan;
-                        else if (intervalValuePtov1[maxIntervalValue].Order > plan.Order)
-                            intervalValuePtov1[maxIntervalValue] = plan;
+                        if (!plansAboveMaximum.ContainsKey(maxIntervalValue))
+                            plansAboveMaximum[maxIntervalValue] = plan;
+                        else if (plansAboveMaximum[maxIntervalValue].Order > plan.Order)
+                            plansAboveMaximum[maxIntervalValue] = plan;
                     }
                 }
             }
 
             // Выбираем Энергетический план с продолжительностью наиболее близкой к заданному
-            if (intervalValuePtov.Count > 0)
+            if (plansBelowMinimum.Count > 0)
             {
-                minIntervalValue = intervalValuePtov.Min(v => v.Key);
-                var plan = intervalValuePtov[minIntervalValue];
+                minIntervalValue = plansBelowMinimum.Min(v => v.Key);
+                var plan = plansBelowMinimum[minIntervalValue];
                 planDuration = plansDurationDesc[plan.Id];
                 isDefault = false;
                 return plan;
             }
 
-            if (intervalValuePtov1.Count > 0)
+            if (plansAboveMaximum.Count > 0)
             {
-                maxIntervalValue = intervalValuePtov1.Min(v => v.Key);
-                var plan = intervalValuePtov1[maxIntervalValue];
+                maxIntervalValue = plansAboveMaximum.Min(v => v.Key);
+                var plan = plansAboveMaximum[maxIntervalValue];
                 planDuration = plansDurationDesc[plan.Id];
                 isDefault = false;
                 return plan;
