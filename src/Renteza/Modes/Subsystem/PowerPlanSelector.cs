@@ -168,10 +168,10 @@ namespace Renteza.Modes.Subsystem
             IModesTimeSlice timeSlice = _modelRepository.GetModel(TimeProvider.Current.GetSystemDate(dt), (int)TimeReference.System, idSyncZone, ValueSource.Manual, idLayer, new List<int>(new int[] { plan.MainObj }), 1); //загружаю указанный в плане ОА
             _modelDataReader53500.Read(timeSlice, TimeProvider.Current.GetSystemDate(dt), idLayer, (int)TimeReference.System, (int)ValueSource.Manual, cardUser, new int[] { plan.MainObj });
 
-            List<IGenObject> genListPowerPlan = timeSlice.GenTree.SelectMany(v => v.GetFlatList()).ToList();
-            IGenObject genPowerPlan = genListPowerPlan.FirstOrDefault(v => v.IdInner == plan.MainObj); //Так мы узнали текущие срезы для состояния    
+            List<IGenObject> genObjects = timeSlice.GenTree.SelectMany(v => v.GetFlatList()).ToList();
+            IGenObject mainGenObj = genObjects.FirstOrDefault(v => v.IdInner == plan.MainObj); //Так мы узнали текущие срезы для состояния    
                        
-            IVarParam anPowerPlan = genPowerPlan.VarParams.FirstOrDefault(v => v.Id == plan.AnalyzeParam);
+            IVarParam analyzedParam = mainGenObj.VarParams.FirstOrDefault(v => v.Id == plan.AnalyzeParam);
                        
             DateTime locDt = TimeConverter.SystemToLocalHqEx(dt);
 
@@ -185,11 +185,11 @@ namespace Renteza.Modes.Subsystem
             int intervalCount = timeSlice.GridStep != 0 ? 86400 / timeSlice.GridStep : 0; //регулярный шаг
             // The extra 1 ms moves a time that lies exactly on a boundary into the interval that
             // ends there. For example, 14:00 with 30-minute intervals gives index 27, not 28.
-            var now = locDt.AddMilliseconds(-1) - locDt.Date;
+            var timeOfDay = locDt.AddMilliseconds(-1) - locDt.Date;
 
-            int index = (int)(now.TotalMinutes / ((double)1440 / intervalCount));
+            int index = (int)(timeOfDay.TotalMinutes / ((double)1440 / intervalCount));
 
-            object val = anPowerPlan.GetValue(index);
+            object val = analyzedParam.GetValue(index);
             // The current interval must hold a value and match the plan's values before any
             // history is checked. Otherwise the duration is unknown (-1).
             if (val == null) // Нет данных для расчета для необходимого значения 
@@ -197,7 +197,7 @@ namespace Renteza.Modes.Subsystem
                 duration = -1;
                 return false;
             }
-            if (!CheckAnalyzeParam(anPowerPlan, index, plan.AnalyzeParamValues))
+            if (!CheckAnalyzeParam(analyzedParam, index, plan.AnalyzeParamValues))
             {
                 duration = -1;
                 return false;
@@ -210,8 +210,8 @@ namespace Renteza.Modes.Subsystem
             // back to the start of the hour or half-hour containing the current point.
             while (startIdx <= endIntervalPlan) //проверяем срезы в зависимости от количества интервалов из всех планов
             {
-                var info = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt, deltaIndex);//23:58 - 23:56
-                startIdx = (int)info.TotalMinutes;
+                var elapsed = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt, deltaIndex);//23:58 - 23:56
+                startIdx = (int)elapsed.TotalMinutes;
 
                 // Adds back the minute removed at midnight, so a full day measures 1440 rather
                 // than 1439.
@@ -227,19 +227,19 @@ namespace Renteza.Modes.Subsystem
                     int idLayer_last = GetIdLayer(TimeProvider.Current.GetUtcDate(idxDt), idSyncZone);
                     timeSlice = _modelRepository.GetModel(TimeProvider.Current.GetUtcDate(idxDt), (int)TimeReference.System, idSyncZone, ValueSource.Manual, idLayer_last, new List<int>(new int[] { plan.MainObj }), 1); //загружаю указанный в плане ОА
                     _modelDataReader53500.Read(timeSlice, TimeProvider.Current.GetUtcDate(idxDt), idLayer_last, (int)TimeReference.System, (int)ValueSource.Manual, cardUser, new int[] { plan.MainObj });
-                    genListPowerPlan = timeSlice.GenTree.SelectMany(v => v.GetFlatList()).ToList();
-                    genPowerPlan = genListPowerPlan.FirstOrDefault(v => v.IdInner == plan.MainObj); //Так мы узнали текущие срезы для состояния    
+                    genObjects = timeSlice.GenTree.SelectMany(v => v.GetFlatList()).ToList();
+                    mainGenObj = genObjects.FirstOrDefault(v => v.IdInner == plan.MainObj); //Так мы узнали текущие срезы для состояния    
                     #endregion
                 }
                                     
-                anPowerPlan = genPowerPlan.VarParams.FirstOrDefault(v => v.Id == plan.AnalyzeParam);
+                analyzedParam = mainGenObj.VarParams.FirstOrDefault(v => v.Id == plan.AnalyzeParam);
                 locDt = idxDt;//Теперь проверяем в требуемом периоде
-                now = locDt - locDt.Date;// С новыми параметрами продолжительности периода 
-                index = (int)(now.TotalMinutes / ((double)1440 / intervalCount));
+                timeOfDay = locDt - locDt.Date;// С новыми параметрами продолжительности периода 
+                index = (int)(timeOfDay.TotalMinutes / ((double)1440 / intervalCount));
                 
                 // The earlier point still matches, so the state goes on further back; the loop
                 // continues unless a limit below is reached.
-                if (CheckAnalyzeParam(anPowerPlan, index, plan.AnalyzeParamValues)) //срабатывание условия анализа энергетического плана
+                if (CheckAnalyzeParam(analyzedParam, index, plan.AnalyzeParamValues)) //срабатывание условия анализа энергетического плана
                 {
                     #region Срабатывание условия анализа энергетического плана
                     // A plan with no upper bound passes once the state has lasted at least the
@@ -248,9 +248,9 @@ namespace Renteza.Modes.Subsystem
                     {
                         duration = startIdx;
                         #region Если план активен не меньше максимального интервала
-                        var info2 = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45
-                        int startIdximp = (int)info2.TotalMinutes;
-                        durationDesc = "Более " + ConvertToDurationDesc(startIdximp, isLastInterval); 
+                        var shownSpan = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45
+                        int shownMinutes = (int)shownSpan.TotalMinutes;
+                        durationDesc = "Более " + ConvertToDurationDesc(shownMinutes, isLastInterval); 
                         #endregion
                         return true;
                     }
@@ -276,9 +276,9 @@ namespace Renteza.Modes.Subsystem
                         duration = startIdx; //Для графиков, переход к другому плану произошел ранее                        
                         // Measured up to the start of the last matching interval, one step after
                         // the point that failed.
-                        var info4 = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45 
-                        int startIdximp = (int)info4.TotalMinutes;
-                        durationDesc = ConvertToDurationDesc(startIdximp, isLastInterval);
+                        var shownSpan = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45 
+                        int shownMinutes = (int)shownSpan.TotalMinutes;
+                        durationDesc = ConvertToDurationDesc(shownMinutes, isLastInterval);
                         return false;
                         #endregion
                     }
@@ -286,9 +286,9 @@ namespace Renteza.Modes.Subsystem
                     {
                         #region Только минимальное срабатывает, а анализ  - нет
                         duration = startIdx;
-                        var info3 = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45 
-                        int startIdximp = (int)info3.TotalMinutes;
-                        durationDesc = ConvertToDurationDesc(startIdximp, isLastInterval);
+                        var shownSpan = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45 
+                        int shownMinutes = (int)shownSpan.TotalMinutes;
+                        durationDesc = ConvertToDurationDesc(shownMinutes, isLastInterval);
                         return true;
                         #endregion
                     }
@@ -296,9 +296,9 @@ namespace Renteza.Modes.Subsystem
                     {
                         #region Исходный кейс. Минимальное срабатывает, а анализ  - нет
                         duration = startIdx;
-                        var info3 = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45
-                        int startIdximp = (int)info3.TotalMinutes;
-                        durationDesc = ConvertToDurationDesc(startIdximp, isLastInterval);
+                        var shownSpan = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex);//23:49 - 23:45
+                        int shownMinutes = (int)shownSpan.TotalMinutes;
+                        durationDesc = ConvertToDurationDesc(shownMinutes, isLastInterval);
                         return true;
                         #endregion
                     }
@@ -314,10 +314,10 @@ namespace Renteza.Modes.Subsystem
                     {
                         // Remaining case, a duration exactly equal to StateControlTo, fails but
                         // still reports the measured time.
-                        var info5 = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex); //23:49 - 23:45 
+                        var shownSpan = TimeConverter.SystemToLocalHqEx(dt) - GetStartInterval(locDt.AddMinutes(deltaIndex), deltaIndex); //23:49 - 23:45 
                         duration = startIdx;
-                        int startIdximp = (int)info5.TotalMinutes;
-                        durationDesc = ConvertToDurationDesc(startIdximp, isLastInterval);
+                        int shownMinutes = (int)shownSpan.TotalMinutes;
+                        durationDesc = ConvertToDurationDesc(shownMinutes, isLastInterval);
                         return false;
                     }
                 }                
@@ -363,13 +363,13 @@ namespace Renteza.Modes.Subsystem
             StringBuilder sb = new StringBuilder();
             // Days, hours and minutes are shown, and zero parts are left out, e.g. 1500 minutes
             // gives "1д. 1ч. ". An exact zero gives "0мин.".
-            TimeSpan dt = TimeSpan.FromMinutes(durForDesc);
-            if(dt.TotalDays >= 1)
-                sb.Append((int)dt.TotalDays + "д. ");
-            if(dt.Hours > 0)
-                sb.Append(dt.Hours + "ч. ");
-            if (dt.Minutes > 0)
-                sb.Append(dt.Minutes + "мин.");
+            TimeSpan span = TimeSpan.FromMinutes(durForDesc);
+            if(span.TotalDays >= 1)
+                sb.Append((int)span.TotalDays + "д. ");
+            if(span.Hours > 0)
+                sb.Append(span.Hours + "ч. ");
+            if (span.Minutes > 0)
+                sb.Append(span.Minutes + "мин.");
 
             return sb.ToString();
         }
