@@ -35,10 +35,10 @@ namespace ModesApi.PowerPlans
 			var nsiStorage = new NsiStorage();
 			var layerService = new LayerService();
 			var powerSettingPlansStore = new PowerPlansStore();
-			var modelRepository = new ModesEquipmentTreeRepository();
+			var equipmentTreeRepository = new ModesEquipmentTreeRepository();
 			var modesMetadataRepository = new ModesMetadataRepository();
 			var controlCenterRepository = new ControlCenterRepository();
-			var modelRepository1 = new ModelRepository();
+			var modelRepository = new ModelRepository();
 			var autoEditService = new AutoEditService();
 			var accessRightRepository = new AccessRightRepository();
 			var commonModelEditor = new CommonModelEditor();
@@ -47,17 +47,17 @@ namespace ModesApi.PowerPlans
 			m_interpolatorProvider = new InterpolatorProvider(nsiStorage);
 			m_powerSettingPlansStore = powerSettingPlansStore;
 			m_valuesStepper = new ValuesStepper(m_interpolatorProvider);
-			_powerSettingPlansConverter = new PowerSettingPlansConverter(modelRepository, modesMetadataRepository, controlCenterRepository);
+			_powerSettingPlansConverter = new PowerSettingPlansConverter(equipmentTreeRepository, modesMetadataRepository, controlCenterRepository);
 			// Assigns a process-wide static, so constructing any instance replaces the layer
 			// provider for all callers.
 			LayerProvider.Current = new DefaultLayerProvider(layerService);
-			var valuesProcessor = new ValuesProcessor(modelRepository1, autoEditService);
+			var valuesProcessor = new ValuesProcessor(modelRepository, autoEditService);
 			var valuesSaver = new ValuesSaver(accessRightRepository, commonModelEditor);
 			var powerPlanDataProcessor = new PowerPlanDataProcessor(m_valuesStepper);
 			// The filler and the stepper share the same NsiStorage-backed interpolator provider
 			// and plan store as this class.
 			m_objectsValuesFiller = new ObjectsValuesFiller(nsiStorage, powerSettingPlansStore, valuesProcessor, valuesSaver, powerPlanDataProcessor);
-			_powerPlanSelector = new PowerPlanSelector(modelRepository1, modelDataReader,accessRightRepository);
+			_powerPlanSelector = new PowerPlanSelector(modelRepository, modelDataReader,accessRightRepository);
 		}
 
 		#endregion
@@ -81,9 +81,7 @@ namespace ModesApi.PowerPlans
 						// form.
 						lstResult.Add(m_valuesStepper.Get(powerSettingPlan, step, ModelType.Application));
 					}
-					var aRes = _powerSettingPlansConverter.ConvertToPSPClient(lstResult);
-
-					return aRes;
+					return _powerSettingPlansConverter.ConvertToPSPClient(lstResult);
 				default:
 					throw new ArgumentOutOfRangeException("step", "Допустимые значения шага: 15, 30, 60.");
 			}
@@ -107,9 +105,7 @@ namespace ModesApi.PowerPlans
 						var powerSettingPlan = m_powerSettingPlansStore.GetPowerPlan(id);
 						lstResult.Add(m_valuesStepper.Get(powerSettingPlan, step, ModelType.Application));
 					}
-					var aRes = _powerSettingPlansConverter.ConvertToPSPClient(lstResult);
-
-					return aRes;
+					return _powerSettingPlansConverter.ConvertToPSPClient(lstResult);
 				default:
 					throw new ArgumentOutOfRangeException("step", "Допустимые значения шага: 15, 30, 60.");
 			}
@@ -148,9 +144,7 @@ namespace ModesApi.PowerPlans
 						{
 							// Uses the default model type of the stepper, while the other getters
 							// pass ModelType.Application explicitly.
-							var tmp = m_valuesStepper.Get(powerSettingPlan, step);
-
-							lstResult.Add(tmp);
+							lstResult.Add(m_valuesStepper.Get(powerSettingPlan, step));
 							var lstRes = _powerSettingPlansConverter.ConvertToPSPClient(lstResult);
 							// If the converter returns nothing, the result keeps a null PowerPlan
 							// and default StateDuration and IsDefault.
