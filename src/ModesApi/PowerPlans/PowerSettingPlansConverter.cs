@@ -29,7 +29,7 @@ namespace ModesApi.PowerPlans
         /// <summary>
         /// Дерево оборудования
         /// </summary>
-        private ModesEquipmentTreeRepository _equipmentTree;
+        private ModesEquipmentTreeRepository _equipmentTreeRepository;
 
         /// <summary>
         /// Метаданные параметров оборудования
@@ -52,13 +52,13 @@ namespace ModesApi.PowerPlans
         /// Конструктор
         /// </summary>
         public PowerSettingPlansConverter(
-            ModesEquipmentTreeRepository equipmentTree, 
+            ModesEquipmentTreeRepository equipmentTreeRepository, 
             ModesMetadataRepository metadataRepository,
             ControlCenterRepository controlCenterRepository
             )
         {
             _locker = new object();
-            _equipmentTree = equipmentTree;
+            _equipmentTreeRepository = equipmentTreeRepository;
             _metadataRepository = metadataRepository;
             _controlCenterRepository = controlCenterRepository;
         }
@@ -72,7 +72,7 @@ namespace ModesApi.PowerPlans
         {
             // Caches are cleared at the start of each call, so every conversion reads the tree and
             // metadata as of the current time.
-            ResetCash();
+            ResetCache();
 
             //Локальная конфигурация
             ControlCenterHeader config = _controlCenterRepository.GetControlCenterLocal();
@@ -149,13 +149,13 @@ namespace ModesApi.PowerPlans
                 // lookups. Access to the cache is serialized by _locker.
                 if (!_dicGenObjectNsi.ContainsKey(syncZone))
                 {
-                    var list = _equipmentTree.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, 1);
+                    var list = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, 1);
                     _dicGenObjectNsi[syncZone] = list.GenTree.SelectMany(n => n.GetFlatList()).ToList();
                 }
                 //формен список
-                var list1 = _dicGenObjectNsi[syncZone];
+                var zoneObjects = _dicGenObjectNsi[syncZone];
                 //ищем станцию по иннеру
-                var obj = list1.FirstOrDefault(v => v.IdInner == inner);
+                var obj = zoneObjects.FirstOrDefault(v => v.IdInner == inner);
                 if (obj != null)
                 {
                     desc = GetStationDescription(inner, obj);
@@ -188,7 +188,7 @@ namespace ModesApi.PowerPlans
         /// <summary>
         /// Сброс кэша
         /// </summary>
-        private void ResetCash()
+        private void ResetCache()
         {
             lock (_locker)
             {
@@ -226,11 +226,11 @@ namespace ModesApi.PowerPlans
             {
                 if (!_dicGenObjectNsi.ContainsKey(syncZone))
                 {
-                    var list = _equipmentTree.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, 1);
+                    var list = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, 1);
                     _dicGenObjectNsi[syncZone] = list.GenTree.SelectMany(n => n.GetFlatList()).ToList();
                 }
-                var list1 = _dicGenObjectNsi[syncZone];
-                var objFromTree = list1.FirstOrDefault(v => v.IdInner == inner);
+                var zoneObjects = _dicGenObjectNsi[syncZone];
+                var objFromTree = zoneObjects.FirstOrDefault(v => v.IdInner == inner);
                 if (objFromTree != null)
                 {
                     desc = objFromTree.Description;
@@ -277,14 +277,12 @@ namespace ModesApi.PowerPlans
         /// </summary>
         private IList<PowerPlanObj> SortObjects(IList<PowerPlanObj> listPSPObjects, List<SyncZoneInfo> syncZones)
         {
-            List<PowerPlanObj> col = new List<PowerPlanObj>();
             foreach (var item in syncZones)
 	        {
-                List<PowerPlanObj> col1 = new List<PowerPlanObj>();
-                if (SortForZone(listPSPObjects, item.Id, out col1))
+                List<PowerPlanObj> sorted = new List<PowerPlanObj>();
+                if (SortForZone(listPSPObjects, item.Id, out sorted))
                 {
-                    col = col1;
-                    return col;
+                    return sorted;
                 }
             }
             throw new Exception("Не удалось отсортировать объекты: " + string.Join(";", listPSPObjects.Select(v => v.IdInner).ToList<int>()));
@@ -297,7 +295,7 @@ namespace ModesApi.PowerPlans
         {
             col = new List<PowerPlanObj>();
             //получим текущее дерево
-            TimeSliceNsi tree = _equipmentTree.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, idZone, 1);
+            TimeSliceNsi tree = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, idZone, 1);
             var listTree = tree.GenTree.SelectMany(n => n.GetFlatList()).ToList();
             //если в деревне нет, то сразу метод отдает false
             if (listTree.Count(v => v.IdInner == listPSPObjects[0].IdInner) == 0)
@@ -347,7 +345,7 @@ namespace ModesApi.PowerPlans
             // gets 1. The fraction order/(maxOrder + 1) stays below 1 and only ranks siblings
             // within a level. For example, Order 3 with maxOrder 9 two owners deep gives
             // 3 + 0.3 = 3.3.
-            double dblCustomOrder = tempLevel + ((double)tempOrder / (double)(maxOrder + 1));
+            double dblCustomOrder = tempLevel + ((double)tempOrder / (maxOrder + 1));
             return dblCustomOrder;
         }
 
@@ -387,14 +385,12 @@ namespace ModesApi.PowerPlans
             //если список из одного элемента, не сортируем
             if (list.Count == 1) {return list;}
 
-            List<PowerPlanObjParam> col = new List<PowerPlanObjParam>();
             foreach (var item in syncZones)
             {
-                List<PowerPlanObjParam> col1 = new List<PowerPlanObjParam>();
-                if (SortParamsForZone(list, idEqType, item.Id, out col1))
+                List<PowerPlanObjParam> sorted = new List<PowerPlanObjParam>();
+                if (SortParamsForZone(list, idEqType, item.Id, out sorted))
                 {
-                    col = col1;
-                    return col;
+                    return sorted;
                 }
             }
             throw new Exception("Не удалось отсортировать параметры: " + string.Join(";", list.Select(v => v.Id).ToList<int>()));
@@ -421,11 +417,11 @@ namespace ModesApi.PowerPlans
                     //получим словарь с метаданными параметров
                     var dicMetaDataParams = eqType.VarParams.ToDictionary(v => v.Id);
                     //обходим метаданные, отбираем переданные параметры в том порядке, в котором они идут в метаданных
-                    foreach (var var in (from v in dicMetaDataParams orderby v.Value.Order select v))
+                    foreach (var metaParam in (from v in dicMetaDataParams orderby v.Value.Order select v))
                     {
-                        if (dicTransmittedParams.ContainsKey(var.Key))
+                        if (dicTransmittedParams.ContainsKey(metaParam.Key))
                         {
-                            col.Add(dicTransmittedParams[var.Key]);
+                            col.Add(dicTransmittedParams[metaParam.Key]);
                         }
                     }
                     // This returns true as soon as the equipment type exists in the zone, even if
