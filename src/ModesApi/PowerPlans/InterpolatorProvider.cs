@@ -96,8 +96,8 @@ namespace ModesApi.PowerPlans
             foreach (var syncZone in m_syncZones)
             {
                 var metadata = m_nsiStorage.GetEquipmentMetaData(date, (int)modelType, (int)syncZone);
-                var params_ = metadata.EquipmentTypes.SelectMany(n => n.VarParams);
-                foreach (var param in params_)
+                var varParams = metadata.EquipmentTypes.SelectMany(n => n.VarParams);
+                foreach (var param in varParams)
                 {
                     // A parameter found in several zones keeps the rules from the first zone that
                     // listed it.
