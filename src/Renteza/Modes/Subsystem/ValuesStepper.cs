@@ -58,7 +58,7 @@ namespace Renteza.Modes.Subsystem
         /// <returns></returns>
         private PowerPlanObjParam GetSteppedParam(PowerPlanObjParam param, int step, int powerPlanType, ModelType modelType)
         {
-            var wellStepValues = new List<PowerPlanObjParamValue>();
+            var steppedValues = new List<PowerPlanObjParamValue>();
             // Sorting makes input order irrelevant; an empty Values list throws on the next line.
             var sortedValues = param.Values.OrderBy(n => n.Time).ToArray();
             var curTime = sortedValues[0].Time;
@@ -81,11 +81,11 @@ namespace Renteza.Modes.Subsystem
                 while (curTime < rhs.Time)
                 {
                     var writeValue = interpolator.InterpolateValue(lhs, rhs, curTime, isLast);
-                    wellStepValues.Add(writeValue);
+                    steppedValues.Add(writeValue);
                     curTime += step;
                 }
             }
-            param.Values = wellStepValues;
+            param.Values = steppedValues;
             return param;
         }
     }
