@@ -97,10 +97,10 @@ namespace Renteza.Modes.Subsystem
 
             // Each group holds every supplied value of this object for one interval; derived
             // values are built and added per interval.
-            foreach (var var in dctValues)
+            foreach (var intervalValues in dctValues)
             {
-                Action<IDictionary<string, object>> func = null;
-                var paramValues = var.ToDictionary(n => n.IdParam);
+                Action<IDictionary<string, object>> fillDerived = null;
+                var paramValues = intervalValues.ToDictionary(n => n.IdParam);
                 var fillValues = new Dictionary<int, double>();
 
                 foreach (var vp in genObj.VarParams)
@@ -124,14 +124,14 @@ namespace Renteza.Modes.Subsystem
                         }
 
 
-                        var values1 = GetAutoFillValues(genObj, name, paramValue, false);
-                        var values2 = GetAutoFillValues(genObj, name, paramValue, true);
+                        var generalValues = GetAutoFillValues(genObj, name, paramValue, false);
+                        var localValues = GetAutoFillValues(genObj, name, paramValue, true);
 
-                        if (func == null)
+                        if (fillDerived == null)
                         {
                             // The closure is built once per interval and shared by both rule sets;
                             // it writes into fillValues for this interval only.
-                            func = processingValues =>
+                            fillDerived = processingValues =>
                                 {
                                     foreach (var pair in processingValues)
                                     {
@@ -156,8 +156,8 @@ namespace Renteza.Modes.Subsystem
 
                         // General rules run before local rules; swapping these calls changes which
                         // derived value is kept.
-                        func(values1);
-                        func(values2);
+                        fillDerived(generalValues);
+                        fillDerived(localValues);
 
                         sObj.Values.Add(paramValues[idParam]);
 
@@ -167,7 +167,7 @@ namespace Renteza.Modes.Subsystem
                 // derived parameter.
                 foreach (var kvPair in fillValues)
                 {
-                    sObj.Values.Add(new SavingValue{IdParam = kvPair.Key, Interval = var.Key, Value = kvPair.Value});
+                    sObj.Values.Add(new SavingValue{IdParam = kvPair.Key, Interval = intervalValues.Key, Value = kvPair.Value});
                 }
             }
             return sObj;
@@ -179,8 +179,7 @@ namespace Renteza.Modes.Subsystem
 			// explicit id applies to every zone.
 			if (!idLayer.HasValue)
 			{
-                var layer = m_layerProvider.GetCurrentLayer(dt, (int)syncZone);
-			    return layer;
+                return m_layerProvider.GetCurrentLayer(dt, (int)syncZone);
 			}
 		    return m_layerProvider.GetLayer(idLayer.Value);
 		}
