@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Modes;
 using Modes.BusinessLogic;
 using static Modes.BusinessLogic.ModesAggregateApi;
 using Modes.Common.PowerPlans;
@@ -149,7 +150,7 @@ namespace ModesApi.PowerPlans
                 // lookups. Access to the cache is serialized by _locker.
                 if (!_dicGenObjectNsi.ContainsKey(syncZone))
                 {
-                    var list = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, 1);
+                    var list = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, WorkModes.Plan);
                     _dicGenObjectNsi[syncZone] = list.GenTree.SelectMany(n => n.GetFlatList()).ToList();
                 }
                 //формен список
@@ -226,7 +227,7 @@ namespace ModesApi.PowerPlans
             {
                 if (!_dicGenObjectNsi.ContainsKey(syncZone))
                 {
-                    var list = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, 1);
+                    var list = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, syncZone, WorkModes.Plan);
                     _dicGenObjectNsi[syncZone] = list.GenTree.SelectMany(n => n.GetFlatList()).ToList();
                 }
                 var zoneObjects = _dicGenObjectNsi[syncZone];
@@ -295,7 +296,7 @@ namespace ModesApi.PowerPlans
         {
             col = new List<PowerPlanObj>();
             //получим текущее дерево
-            TimeSliceNsi tree = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, idZone, 1);
+            TimeSliceNsi tree = _equipmentTreeRepository.GetEquipmentTree(TimeProvider.Current.UtcNowDate, 1, idZone, WorkModes.Plan);
             var listTree = tree.GenTree.SelectMany(n => n.GetFlatList()).ToList();
             //если в деревне нет, то сразу метод отдает false
             if (listTree.Count(v => v.IdInner == listPSPObjects[0].IdInner) == 0)

@@ -1,6 +1,7 @@
 using ModesApi.PowerPlans;
 using System;
 using System.Linq;
+using Modes;
 using Modes.BusinessLogic;
 using Modes.Common;
 using Modes.DataAccess;
@@ -66,7 +67,7 @@ namespace Renteza.Modes.Subsystem
 
             var dctPowerPlanObjs = powerPlan.Objects.ToDictionary(n => n.IdInner);
 
-            var genTree = m_nsiStorage.GetEquipmentTree(dt, (int)modelType, request.SyncZone, 1).GenTree;
+            var genTree = m_nsiStorage.GetEquipmentTree(dt, (int)modelType, request.SyncZone, WorkModes.Plan).GenTree;
 
             // Built the same way as processingObjects; ToDictionary throws if an IdInner appears
             // twice in the flattened tree.

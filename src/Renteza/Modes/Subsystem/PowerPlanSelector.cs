@@ -165,7 +165,7 @@ namespace Renteza.Modes.Subsystem
 
             // Only the plan's main object is loaded, and its analysed parameter is looked up on
             // that object.
-            IModesTimeSlice timeSlice = _modelRepository.GetModel(TimeProvider.Current.GetSystemDate(dt), (int)TimeReference.System, idSyncZone, ValueSource.Manual, idLayer, new List<int>(new int[] { plan.MainObj }), 1); //загружаю указанный в плане ОА
+            IModesTimeSlice timeSlice = _modelRepository.GetModel(TimeProvider.Current.GetSystemDate(dt), (int)TimeReference.System, idSyncZone, ValueSource.Manual, idLayer, new List<int>(new int[] { plan.MainObj }), WorkModes.Plan); //загружаю указанный в плане ОА
             _modelDataReader53500.Read(timeSlice, TimeProvider.Current.GetSystemDate(dt), idLayer, (int)TimeReference.System, (int)ValueSource.Manual, cardUser, new int[] { plan.MainObj });
 
             List<IGenObject> genObjects = timeSlice.GenTree.SelectMany(v => v.GetFlatList()).ToList();
@@ -225,7 +225,7 @@ namespace Renteza.Modes.Subsystem
                 {
                     #region Смена группы срезов по сутками выше
                     int idLayer_last = GetIdLayer(TimeProvider.Current.GetUtcDate(idxDt), idSyncZone);
-                    timeSlice = _modelRepository.GetModel(TimeProvider.Current.GetUtcDate(idxDt), (int)TimeReference.System, idSyncZone, ValueSource.Manual, idLayer_last, new List<int>(new int[] { plan.MainObj }), 1); //загружаю указанный в плане ОА
+                    timeSlice = _modelRepository.GetModel(TimeProvider.Current.GetUtcDate(idxDt), (int)TimeReference.System, idSyncZone, ValueSource.Manual, idLayer_last, new List<int>(new int[] { plan.MainObj }), WorkModes.Plan); //загружаю указанный в плане ОА
                     _modelDataReader53500.Read(timeSlice, TimeProvider.Current.GetUtcDate(idxDt), idLayer_last, (int)TimeReference.System, (int)ValueSource.Manual, cardUser, new int[] { plan.MainObj });
                     genObjects = timeSlice.GenTree.SelectMany(v => v.GetFlatList()).ToList();
                     mainGenObj = genObjects.FirstOrDefault(v => v.IdInner == plan.MainObj); //Так мы узнали текущие срезы для состояния    

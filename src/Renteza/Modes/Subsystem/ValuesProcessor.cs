@@ -68,7 +68,7 @@ namespace Renteza.Modes.Subsystem
             var ids = processingGenObjects.Select(n=>n.Equipment.IdInner).ToList();
             // ToDictionary throws if the same equipment appears twice within a zone.
             var dctObjs = processingGenObjects.ToDictionary(n => n.Equipment.IdInner);
-            var model = m_modelRepository.GetModel(dt, (int)m_modelType, (int)syncZone, m_valueSource, layer.Id, ids, 1);
+            var model = m_modelRepository.GetModel(dt, (int)m_modelType, (int)syncZone, m_valueSource, layer.Id, ids, WorkModes.Plan);
             // Only objects found in the loaded model tree are processed; supplied objects missing
             // from the model are skipped.
             var genObjects = model.GenTree.SelectMany(n => n.GetFlatList()).Where(n => dctObjs.ContainsKey(n.IdInner));
