@@ -22,12 +22,12 @@ namespace Modes.BusinessLogic
         /// <summary>
         /// Получить ключ объекта группы
         /// </summary>
-        /// <param name="Name">Имя объекта</param>
-        /// <param name="Type">Тип объекта</param>
+        /// <param name="name">Имя объекта</param>
+        /// <param name="type">Тип объекта</param>
         /// <returns></returns>
-        private string ObjectKey(string Name, int Type)
+        private string ObjectKey(string name, int type)
         {
-            return String.Format("{0}_{1}", Name, Type.ToString());
+            return String.Format("{0}_{1}", name, type.ToString());
         }
 
         #region Синхронизация локального хранилища
@@ -49,34 +49,34 @@ namespace Modes.BusinessLogic
                     List<string> Servers = new List<string>();
                     List<Tuple<DateTime, OriginalStorageType, int, DateTime, byte[], byte[]>> OriginalsList = null;
 
-                    bool NotNeedSL = false;
+                    bool reloadCache = false;
 
-                    using (ManagerLocalCash Sync = new ManagerLocalCash())
+                    using (ManagerLocalCash localCache = new ManagerLocalCash())
                     {
                         /// Список пользователей для рассылки
-                        string MyUid = Sync.GetSqlUid();
+                        string cacheUid = localCache.GetSqlUid();
                         // Only a cache created by the same SQL database as the logged-in user's is
-                        // uploaded. On a mismatch nothing is uploaded, but NotNeedSL is still set
+                        // uploaded. On a mismatch nothing is uploaded, but reloadCache is still set
                         // so the local cache gets reloaded from the server.
-                        if (string.Equals(MyUid, serviceClient.UserInfoRoles.SqlDataBaseUID.ToString().ToLower()))
+                        if (string.Equals(cacheUid, serviceClient.UserInfoRoles.SqlDataBaseUID.ToString().ToLower()))
                         {
-                            Servers.AddRange(Sync.GetConnectionEndPoins());
-                            Users.AddRange(Sync.GetUsers().Keys);
+                            Servers.AddRange(localCache.GetConnectionEndPoins());
+                            Users.AddRange(localCache.GetUsers().Keys);
                             // Получить журнал старта автономного режима
-                            DateTime? dtStartAuto = Sync.GetStartOffline();
+                            DateTime? dtStartAuto = localCache.GetStartOffline();
 
                             // Upload data is prepared only when an offline-start record exists.
-                            // Without it, lists stay null, NotNeedSL stays false and the cache is
+                            // Without it, lists stay null, reloadCache stays false and the cache is
                             // not reloaded.
                             if (dtStartAuto != null)
                             {
-                                PrepareUpSyncData(Sync, out DataSync, out MaketSync, out ObjectsInner, out OriginalsList);
-                                NotNeedSL = true;
+                                PrepareUpSyncData(localCache, out DataSync, out MaketSync, out ObjectsInner, out OriginalsList);
+                                reloadCache = true;
                             }
                         }
                         else
                         {
-                            NotNeedSL = true;
+                            reloadCache = true;
                         }
                     }
                     // The local cache manager has been disposed by this point. Prepared datasets
@@ -88,12 +88,12 @@ namespace Modes.BusinessLogic
                         // Выгрузка хранилища имеет приоритет
                         if (OriginalsList != null && OriginalsList.Count > 0)
                         {
-                            foreach (var O in OriginalsList)
+                            foreach (var original in OriginalsList)
                             {
                                 // Each original is tagged with the "AВТ" prefix plus the user's
                                 // description, falling back to the login when the description is
                                 // blank.
-                                serviceClient.SaveOriginal(O.Item1, (int)O.Item2, O.Item3, O.Item4, O.Item5, O.Item6,
+                                serviceClient.SaveOriginal(original.Item1, (int)original.Item2, original.Item3, original.Item4, original.Item5, original.Item6,
                                     string.Format("AВТ: {0}", (string.IsNullOrWhiteSpace(UserInfoRoles.Description) ? UserInfoRoles.Login : UserInfoRoles.Description)));
                             }
                         }
@@ -134,37 +134,37 @@ namespace Modes.BusinessLogic
                                 }
 
                                 // Заполняем для каждой даты мап локальный ИД объекта в id на сервере с учетом возможного отсутствия станции
-                                foreach (KeyValuePair<DateTime, Dictionary<string, int>> De in ObjectsMapper)
+                                foreach (KeyValuePair<DateTime, Dictionary<string, int>> dateObjects in ObjectsMapper)
                                 {
-                                    foreach (DataAccess.EquipmentsDataSet.MODES_ObjectsRow EqRowW in serviceClient.GetEquipmentsByDay(De.Key, Modes.WorkModes.AutoGraph).MODES_Objects)
+                                    foreach (DataAccess.EquipmentsDataSet.MODES_ObjectsRow autoGraphRow in serviceClient.GetEquipmentsByDay(dateObjects.Key, Modes.WorkModes.AutoGraph).MODES_Objects)
                                     {
                                         // Objects are matched by name and type, not by id, because
                                         // local and server ids differ. Two server objects with the
                                         // same name and type on one date collapse to the first.
-                                        string uID = ObjectKey(EqRowW.name, EqRowW.idObjectType);
-                                        if (!De.Value.ContainsKey(uID))
+                                        string objectKey = ObjectKey(autoGraphRow.name, autoGraphRow.idObjectType);
+                                        if (!dateObjects.Value.ContainsKey(objectKey))
                                         {
-                                            De.Value.Add(uID, EqRowW.inner);
+                                            dateObjects.Value.Add(objectKey, autoGraphRow.inner);
                                         }
                                     }
-                                    foreach (DataAccess.EquipmentsDataSet.MODES_ObjectsRow EqRowD in serviceClient.GetEquipmentsByDay(De.Key, Modes.WorkModes.Plan).MODES_Objects)
+                                    foreach (DataAccess.EquipmentsDataSet.MODES_ObjectsRow planRow in serviceClient.GetEquipmentsByDay(dateObjects.Key, Modes.WorkModes.Plan).MODES_Objects)
                                     {
-                                        string uID = ObjectKey(EqRowD.name, EqRowD.idObjectType);
-                                        if (!De.Value.ContainsKey(uID))
+                                        string objectKey = ObjectKey(planRow.name, planRow.idObjectType);
+                                        if (!dateObjects.Value.ContainsKey(objectKey))
                                         {
-                                            De.Value.Add(uID, EqRowD.inner);
+                                            dateObjects.Value.Add(objectKey, planRow.inner);
                                         }
                                     }
                                 }
 
                                 // Получить состав таблицы параметров
-                                HashSet<int> Ph = new HashSet<int>();
-                                foreach (DataRow Dr in serviceClient.GetMetadata().MODES_Params.Select())
+                                HashSet<int> knownParams = new HashSet<int>();
+                                foreach (DataRow row in serviceClient.GetMetadata().MODES_Params.Select())
                                 {
-                                    DataAccess.MetadataDataSet.MODES_ParamsRow Prm = (DataAccess.MetadataDataSet.MODES_ParamsRow)Dr;
-                                    if (!Ph.Contains(Prm.id))
+                                    DataAccess.MetadataDataSet.MODES_ParamsRow paramRow = (DataAccess.MetadataDataSet.MODES_ParamsRow)row;
+                                    if (!knownParams.Contains(paramRow.id))
                                     {
-                                        Ph.Add(Prm.id);
+                                        knownParams.Add(paramRow.id);
                                     }
                                 }
 
@@ -175,27 +175,27 @@ namespace Modes.BusinessLogic
                                     foreach (MaketListDataSet MainMaket in DataSync)
                                     {
                                         // Мапинг локально к удаленному
-                                        Dictionary<string, int> Maper = ObjectsMapper[MainMaket.MODES_Makets[0].dtTarget];
+                                        Dictionary<string, int> mapper = ObjectsMapper[MainMaket.MODES_Makets[0].dtTarget];
                                         bool ValChangedExist = false;
                                         foreach (DataRow DrValue in MainMaket.MODES_MaketValues.Select())
                                         {
-                                            MaketListDataSet.MODES_MaketValuesRow MrV = (MaketListDataSet.MODES_MaketValuesRow)DrValue;
+                                            MaketListDataSet.MODES_MaketValuesRow valueRow = (MaketListDataSet.MODES_MaketValuesRow)DrValue;
 
                                             // Обновление ИД станций в изменениях
-                                            string uIDv = null;
-                                            int iw = -1;
+                                            string objectKey = null;
+                                            int serverInner = -1;
                                             // A value is kept only if its local object has a key,
                                             // that key exists on the server for the date, and the
                                             // parameter is known. Anything else is removed so no
                                             // local id reaches the server.
-                                            if (ObjectsInner.TryGetValue(MrV.idObject, out uIDv) && Maper.TryGetValue(uIDv, out iw) && Ph.Contains(MrV.idParam))
+                                            if (ObjectsInner.TryGetValue(valueRow.idObject, out objectKey) && mapper.TryGetValue(objectKey, out serverInner) && knownParams.Contains(valueRow.idParam))
                                             {
                                                 ValChangedExist = true;
-                                                MrV.idObject = iw;
+                                                valueRow.idObject = serverInner;
                                             }
                                             else
                                             {
-                                                MainMaket.MODES_MaketValues.RemoveMODES_MaketValuesRow(MrV);
+                                                MainMaket.MODES_MaketValues.RemoveMODES_MaketValuesRow(valueRow);
                                             }
                                         }
 
@@ -204,32 +204,32 @@ namespace Modes.BusinessLogic
                                         {
                                             foreach (DataRow DrObj in MainMaket.MODES_MaketObjects.Select())
                                             {
-                                                MaketListDataSet.MODES_MaketObjectsRow ObjRw = (MaketListDataSet.MODES_MaketObjectsRow)DrObj;
+                                                MaketListDataSet.MODES_MaketObjectsRow objectRow = (MaketListDataSet.MODES_MaketObjectsRow)DrObj;
 
                                                 // Обновление ИД станций в изменениях
-                                                string uIDv = null;
-                                                int iw = -1;
+                                                string objectKey = null;
+                                                int serverInner = -1;
                                                 // Group members with no server counterpart are
                                                 // removed. Values that stay always point to mapped
                                                 // objects.
-                                                if (ObjectsInner.TryGetValue(ObjRw.idObject, out uIDv) && Maper.TryGetValue(uIDv, out iw))
+                                                if (ObjectsInner.TryGetValue(objectRow.idObject, out objectKey) && mapper.TryGetValue(objectKey, out serverInner))
                                                 {
-                                                    ObjRw.idObject = iw;
+                                                    objectRow.idObject = serverInner;
                                                 }
                                                 else
                                                 {
-                                                    MainMaket.MODES_MaketObjects.RemoveMODES_MaketObjectsRow(ObjRw);
+                                                    MainMaket.MODES_MaketObjects.RemoveMODES_MaketObjectsRow(objectRow);
                                                 }
                                             }
 
-                                            string Str = string.Format("Зона {0}, слой {1}, на дату {2}",
+                                            string maketTitle = string.Format("Зона {0}, слой {1}, на дату {2}",
                                                 MainMaket.MODES_Makets[0].idArea, MainMaket.MODES_Makets[0].idLayer,
                                                 MainMaket.MODES_Makets[0].dtTarget);
 
                                             // Upload failures are logged per layout and do not
                                             // stop the remaining layouts.
-                                            ResultOperation Ro = serviceClient.SetMaketOffLine(MainMaket);
-                                            Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, Ro.Completed ? "Выгружен макет: " + Str : String.Format("Ошибка выгрузки макета {0}: {1}", Str, Ro.CompletedMessage));
+                                            ResultOperation result = serviceClient.SetMaketOffLine(MainMaket);
+                                            Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, result.Completed ? "Выгружен макет: " + maketTitle : String.Format("Ошибка выгрузки макета {0}: {1}", maketTitle, result.CompletedMessage));
                                         }
                                     }
                                 }
@@ -240,44 +240,44 @@ namespace Modes.BusinessLogic
                                     // Привести ИД объектов к серверным
                                     foreach (DataRow DrMaket in MaketSync.MODES_Makets.Select())
                                     {
-                                        MaketListDataSet.MODES_MaketsRow Mrw = (MaketListDataSet.MODES_MaketsRow)DrMaket;
+                                        MaketListDataSet.MODES_MaketsRow maketRow = (MaketListDataSet.MODES_MaketsRow)DrMaket;
 
                                         // Коррекция ИД объектов в таблице значений
-                                        foreach (DataRow DrValue in MaketSync.MODES_MaketValues.Select("maketMrid = '" + Mrw.mrid.ToString() + "' "))
+                                        foreach (DataRow DrValue in MaketSync.MODES_MaketValues.Select("maketMrid = '" + maketRow.mrid.ToString() + "' "))
                                         {
-                                            MaketListDataSet.MODES_MaketValuesRow MrV = (MaketListDataSet.MODES_MaketValuesRow)DrValue;
+                                            MaketListDataSet.MODES_MaketValuesRow valueRow = (MaketListDataSet.MODES_MaketValuesRow)DrValue;
 
                                             // Мапинг локально к удаленному
-                                            Dictionary<string, int> Maper = ObjectsMapper[Mrw.dtTarget];
+                                            Dictionary<string, int> mapper = ObjectsMapper[maketRow.dtTarget];
 
                                             // Обновление ИД станций в изменениях
-                                            string uIDv = null;
-                                            int iw = -1;
-                                            if (ObjectsInner.TryGetValue(MrV.idObject, out uIDv) && Maper.TryGetValue(uIDv, out iw) && Ph.Contains(MrV.idParam))
+                                            string objectKey = null;
+                                            int serverInner = -1;
+                                            if (ObjectsInner.TryGetValue(valueRow.idObject, out objectKey) && mapper.TryGetValue(objectKey, out serverInner) && knownParams.Contains(valueRow.idParam))
                                             {
-                                                MrV.idObject = iw;
+                                                valueRow.idObject = serverInner;
                                             }
                                             else
                                             {
-                                                MaketSync.MODES_MaketValues.RemoveMODES_MaketValuesRow(MrV);
+                                                MaketSync.MODES_MaketValues.RemoveMODES_MaketValuesRow(valueRow);
                                             }
                                         }
 
                                         // Коррекция ИД объектов в таблице состава группы
-                                        foreach (DataRow DrObj in MaketSync.MODES_MaketObjects.Select("maketMrid = '" + Mrw.mrid.ToString() + "' "))
+                                        foreach (DataRow DrObj in MaketSync.MODES_MaketObjects.Select("maketMrid = '" + maketRow.mrid.ToString() + "' "))
                                         {
                                             // Мапинг локально к удаленному
-                                            Dictionary<string, int> Maper = ObjectsMapper[Mrw.dtTarget];
+                                            Dictionary<string, int> mapper = ObjectsMapper[maketRow.dtTarget];
 
-                                            MaketListDataSet.MODES_MaketObjectsRow ObjRw = (MaketListDataSet.MODES_MaketObjectsRow)DrObj;
+                                            MaketListDataSet.MODES_MaketObjectsRow objectRow = (MaketListDataSet.MODES_MaketObjectsRow)DrObj;
 
                                             // Обновление ИД станций в изменениях
-                                            string uIDv = null;
-                                            int iw = -1;
-                                            if (ObjectsInner.TryGetValue(ObjRw.idObject, out uIDv) && Maper.TryGetValue(uIDv, out iw))
-                                                ObjRw.idObject = iw;
+                                            string objectKey = null;
+                                            int serverInner = -1;
+                                            if (ObjectsInner.TryGetValue(objectRow.idObject, out objectKey) && mapper.TryGetValue(objectKey, out serverInner))
+                                                objectRow.idObject = serverInner;
                                             else
-                                                MaketSync.MODES_MaketObjects.RemoveMODES_MaketObjectsRow(ObjRw);
+                                                MaketSync.MODES_MaketObjects.RemoveMODES_MaketObjectsRow(objectRow);
                                         }
                                     }
 
@@ -287,19 +287,19 @@ namespace Modes.BusinessLogic
                                         Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, "Выгрузка макетов");
                                         // The whole current-mode dataset is sent in one call, so
                                         // one failure covers every layout.
-                                        ResultOperation Ro = serviceClient.SetMaket53500(MaketSync);
+                                        ResultOperation result = serviceClient.SetMaket53500(MaketSync);
                                         List<Guid> mrids = new List<Guid>();
-                                        List<string> reply = new List<string>();
+                                        List<string> replies = new List<string>();
 
-                                        foreach (MaketListDataSet.MODES_MaketsRow root in MaketSync.MODES_Makets.Rows)
+                                        foreach (MaketListDataSet.MODES_MaketsRow maketRow in MaketSync.MODES_Makets.Rows)
                                         {
                                             // Gate replies stored locally on a layout are
                                             // forwarded separately after the upload, as parallel
                                             // arrays of mrid and reply text.
-                                            if (!root.IsMPPMReplyNull())
+                                            if (!maketRow.IsMPPMReplyNull())
                                             {
-                                                mrids.Add(root.mrid);
-                                                reply.Add(root.MPPMReply);
+                                                mrids.Add(maketRow.mrid);
+                                                replies.Add(maketRow.MPPMReply);
                                             }
                                         }
 
@@ -307,10 +307,10 @@ namespace Modes.BusinessLogic
                                         {
                                             // This is sent even when SetMaket53500 reports
                                             // failure; the result is not checked first.
-                                            serviceClient.SetGateMaketAnswers(mrids.ToArray(), reply.ToArray(), null);
+                                            serviceClient.SetGateMaketAnswers(mrids.ToArray(), replies.ToArray(), null);
                                         }
 
-                                        Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, Ro.Completed ? "Макеты выгружены." : "Ошибка выгрузки макетов: " + Ro.CompletedMessage);
+                                        Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, result.Completed ? "Макеты выгружены." : "Ошибка выгрузки макетов: " + result.CompletedMessage);
                                     }
                                 }
                             }
@@ -335,7 +335,7 @@ namespace Modes.BusinessLogic
                     {
                         // The cache is reloaded only after a user mismatch or after offline data
                         // was prepared, so the server state replaces local edits.
-                        if (NotNeedSL)
+                        if (reloadCache)
                         {
                             serviceClient.IApiSynchronize.ReloadLocalCash();
                         }
@@ -362,10 +362,10 @@ namespace Modes.BusinessLogic
         /// <summary>
         /// Подготовить список изменений загрузки для информационного сервиса
         /// </summary>
-        /// <param name="Sync">Кэш</param>
+        /// <param name="localCache">Кэш</param>
         /// <param name="MaketSync">Макеты синхронизации</param>
         /// <param name="ObjectsInner">Состав объектов синхронизации</param>
-        private void PrepareUpSyncData(ManagerLocalCash Sync, out List<MaketListDataSet> DataSync, out MaketListDataSet MaketSync, out Dictionary<int, string> ObjectsInner,
+        private void PrepareUpSyncData(ManagerLocalCash localCache, out List<MaketListDataSet> DataSync, out MaketListDataSet MaketSync, out Dictionary<int, string> ObjectsInner,
             out List<Tuple<DateTime, OriginalStorageType, int, DateTime, byte[], byte[]>> OriginalsList)
         {
             Logger.LogWrite(ELevel.log_info, ETaskType.TS_SYNC, "Построение списка синхронизации на сервер");
@@ -374,157 +374,157 @@ namespace Modes.BusinessLogic
 
             ObjectsInner = new Dictionary<int, string>(150);
             //// Изменения основного хранилища
-            OriginalsList = new ManagerOriginalsArchiveCE(Sync.DatabaseStorage).GetAll();
+            OriginalsList = new ManagerOriginalsArchiveCE(localCache.DatabaseStorage).GetAll();
             
             try
             {
                 // Получить журнал старта автономного режима
-                DateTime? dtStartAuto = Sync.GetStartOffline();
+                DateTime? dtStartAuto = localCache.GetStartOffline();
 
                 if (dtStartAuto != null)
                 {
                     // Получение макетов после даты начала
-                    ManagerMaketList MM = new ManagerMaketList(Sync.DatabaseStorage, ModelType.Local, serviceClient.UserInfoRoles.Login);
-                    ManagerData MD = new ManagerData(Sync.DatabaseStorage, ModelType.Local);
-                    ManagerOptionsCe MO = new ManagerOptionsCe(Sync.DatabaseStorage);
-                    AdapterOptions AO = new AdapterOptions(MO);
-                    ManagerEquipmentsCe MQ = new ManagerEquipmentsCe(Sync.DatabaseStorage, ModelType.Local, serviceClient.UserInfoRoles.Login);
+                    ManagerMaketList maketListManager = new ManagerMaketList(localCache.DatabaseStorage, ModelType.Local, serviceClient.UserInfoRoles.Login);
+                    ManagerData dataManager = new ManagerData(localCache.DatabaseStorage, ModelType.Local);
+                    ManagerOptionsCe optionsManager = new ManagerOptionsCe(localCache.DatabaseStorage);
+                    AdapterOptions optionsAdapter = new AdapterOptions(optionsManager);
+                    ManagerEquipmentsCe equipmentsManager = new ManagerEquipmentsCe(localCache.DatabaseStorage, ModelType.Local, serviceClient.UserInfoRoles.Login);
 
-                    ManagerModel MMClient = new ManagerModel(new ManagerMetadataCe(Sync.DatabaseStorage, ModelType.Local), MQ, MD, MM, MO, null, Sync.DatabaseStorage, ModelType.Local);
+                    ManagerModel modelManager = new ManagerModel(new ManagerMetadataCe(localCache.DatabaseStorage, ModelType.Local), equipmentsManager, dataManager, maketListManager, optionsManager, null, localCache.DatabaseStorage, ModelType.Local);
 
-                    AdapterModules StationM = new AdapterModules(new ManagerModulesCe(Sync.DatabaseStorage, ModelType.Local, false));
-                    AdapterModules EquipM = new AdapterModules(new ManagerModulesCe(Sync.DatabaseStorage, ModelType.Local, true));
-                    AdapterSdc MSyp = null;
+                    AdapterModules stationModules = new AdapterModules(new ManagerModulesCe(localCache.DatabaseStorage, ModelType.Local, false));
+                    AdapterModules equipmentModules = new AdapterModules(new ManagerModulesCe(localCache.DatabaseStorage, ModelType.Local, true));
+                    AdapterSdc sdcAdapter = null;
 
                     // Адаптер для построения состава раздела данных
-                    ModesAggregateApi Api = new ModesAggregateApi(MD, MMClient, MM, StationM, EquipM, MO, AO, MSyp);
+                    ModesAggregateApi localApi = new ModesAggregateApi(dataManager, modelManager, maketListManager, stationModules, equipmentModules, optionsManager, optionsAdapter, sdcAdapter);
 
                     // Выставить все как текущий режим
-                    var opt = new Dictionary<string, string> { { "CurentStation", "-1" } };
-                    Api.SetSystemOptions(opt);
+                    var options = new Dictionary<string, string> { { "CurentStation", "-1" } };
+                    localApi.SetSystemOptions(options);
 
                     // Заполняем ObjectsInner для последующей операции маппинга
-                    foreach (EquipmentsDataSet.MODES_ObjectsRow EqRow in MQ.GetEquipments().MODES_Objects)
+                    foreach (EquipmentsDataSet.MODES_ObjectsRow equipmentRow in equipmentsManager.GetEquipments().MODES_Objects)
                     {
-                        string uID = ObjectKey(EqRow.name, EqRow.idObjectType);
-                        if (!ObjectsInner.ContainsKey(EqRow.inner))
-                            ObjectsInner.Add(EqRow.inner, uID);
+                        string objectKey = ObjectKey(equipmentRow.name, equipmentRow.idObjectType);
+                        if (!ObjectsInner.ContainsKey(equipmentRow.inner))
+                            ObjectsInner.Add(equipmentRow.inner, objectKey);
                     }
 
                     // Получить макеты из локального кэша
-                    MaketSync = MM.GetMaketForSync(dtStartAuto.Value);
+                    MaketSync = maketListManager.GetMaketForSync(dtStartAuto.Value);
 
                     // Идет выгрузка данных на сервер
                     // Деактивировать макеты, не выгружаемые или Передать типовой список на сервера
 
-                    foreach (MaketListDataSet.MODES_MaketsRow RMain in MaketSync.MODES_Makets)
+                    foreach (MaketListDataSet.MODES_MaketsRow maketRow in MaketSync.MODES_Makets)
                     {
                         // Rows are marked Added so the server inserts them as new records rather
                         // than treating them as unchanged.
-                        RMain.SetAdded();
+                        maketRow.SetAdded();
 
                         // Коррекция темы
-                        if (RMain.IscommentNull())
-                            RMain.comment = "АВТ:";
+                        if (maketRow.IscommentNull())
+                            maketRow.comment = "АВТ:";
                         else
-                            RMain.comment = "АВТ: " + RMain.comment;
+                            maketRow.comment = "АВТ: " + maketRow.comment;
                     }
-                    foreach (var RTab in MaketSync.MODES_MaketObjects)
+                    foreach (var row in MaketSync.MODES_MaketObjects)
                     {
-                        RTab.SetAdded();
+                        row.SetAdded();
                     }
-                    foreach (var RTab in MaketSync.MODES_MaketValues)
+                    foreach (var row in MaketSync.MODES_MaketValues)
                     {
-                        RTab.SetAdded();
+                        row.SetAdded();
                     }
 
                     DataSync = new List<MaketListDataSet>();
                     // Заполняем данные состояний изменений для точек
-                    DbCommand Cmd = Sync.DatabaseStorage.GetSqlStringCommand("select VV.[idLayer] as [idLayer], L.[offset] as [offset], VV.[idObject] as [inner], VV.[dt] as [dt], L.[idArea] as [idArea], L.[idTask] as [idTask], L.[name] as [LrName] from [dbo.MODES_VarValHistory] as VV join [dbo.MODES_Layers] as L on VV.[idLayer] = L.[id] Where VV.dtWrite >=@dtStart ");
-                    Sync.DatabaseStorage.AddInParameter(Cmd, "dtStart", DbType.DateTime, dtStartAuto);
-                    DataSet Ds = Sync.DatabaseStorage.ExecuteDataSet(Cmd);
+                    DbCommand command = localCache.DatabaseStorage.GetSqlStringCommand("select VV.[idLayer] as [idLayer], L.[offset] as [offset], VV.[idObject] as [inner], VV.[dt] as [dt], L.[idArea] as [idArea], L.[idTask] as [idTask], L.[name] as [LrName] from [dbo.MODES_VarValHistory] as VV join [dbo.MODES_Layers] as L on VV.[idLayer] = L.[id] Where VV.dtWrite >=@dtStart ");
+                    localCache.DatabaseStorage.AddInParameter(command, "dtStart", DbType.DateTime, dtStartAuto);
+                    DataSet history = localCache.DatabaseStorage.ExecuteDataSet(command);
 
                     // Получить список объектов с изменениями и формируем суррогатный список дат слоев
                     // Для сортировки найденных по ключу объектов
-                    SortedDictionary<string, SyncObjKey> Objects = new SortedDictionary<string, SyncObjKey>();
-                    foreach (DataRow Dr in Ds.Tables[0].Select())
+                    SortedDictionary<string, SyncObjKey> syncKeys = new SortedDictionary<string, SyncObjKey>();
+                    foreach (DataRow historyRow in history.Tables[0].Select())
                     {
                         // Группировка по ключю
-                        string Key = SyncObjKey.GetKey(Dr);
-                        SyncObjKey FirstO = null;
-                        if (!Objects.TryGetValue(Key, out FirstO))
+                        string key = SyncObjKey.GetKey(historyRow);
+                        SyncObjKey syncKey = null;
+                        if (!syncKeys.TryGetValue(key, out syncKey))
                         {
-                            Objects.Add(Key, FirstO = new SyncObjKey(Dr));
+                            syncKeys.Add(key, syncKey = new SyncObjKey(historyRow));
                         }
 
-                        int idInner = (int)Dr["inner"];
+                        int idInner = (int)historyRow["inner"];
                         // Only membership of changed inner ids matters. The dictionary value is
                         // always 0.
-                        if (!FirstO.Objects.ContainsKey(idInner))
+                        if (!syncKey.Objects.ContainsKey(idInner))
                         {
-                            FirstO.Objects.Add(idInner, 0);
+                            syncKey.Objects.Add(idInner, 0);
                         }
                     }
 
                     // Cохраняем как будто изменения есть и мы создали макет на момент перехода в автоном
                     // Для каждого отобранного идем по жерархии родителей, если родитель станция того же слоя на ту же дату то его пропускаем, иначе добавляем
                     // в список без дублирования
-                    IModesTimeSlice CurTS = null;
-                    foreach (var r in Objects)
+                    IModesTimeSlice timeSlice = null;
+                    foreach (var entry in syncKeys)
                     {
                         // The cached time slice is reused while the area matches and the date is
                         // before DtTo. A null DtTo means it never expires by date.
-                        if (CurTS == null || CurTS.IdArea != r.Value.idArea || (CurTS.DtTo != null && CurTS.DtTo.Value <= r.Value.dt))
+                        if (timeSlice == null || timeSlice.IdArea != entry.Value.idArea || (timeSlice.DtTo != null && timeSlice.DtTo.Value <= entry.Value.dt))
                         {
-                            CurTS = Api.GetGenObjectsForDay(r.Value.dt, r.Value.idArea, false, Modes.WorkModes.Plan, null);
+                            timeSlice = localApi.GetGenObjectsForDay(entry.Value.dt, entry.Value.idArea, false, Modes.WorkModes.Plan, null);
                         }
                         // Date is reassigned even on reuse, so the slice follows the current key's
                         // date.
-                        CurTS.Date = r.Value.dt;
+                        timeSlice.Date = entry.Value.dt;
 
                         // Заполнить объекты через копирование
-                        var tree = CurTS.GenTree.ToArray();
+                        var tree = timeSlice.GenTree.ToArray();
 
                         // These are the top-level indivisible objects containing at least one
                         // changed object. Their flat lists contain every descendant that is
                         // uploaded.
-                        List<IGenObject> ChStations = GetChStations(null, tree, r.Value.Objects);
-                        List<IGenObject> List2Sync = new List<IGenObject>();
-                        foreach (IGenObject IGO in ChStations)
+                        List<IGenObject> changedStations = GetChangedStations(null, tree, entry.Value.Objects);
+                        List<IGenObject> objectsToSync = new List<IGenObject>();
+                        foreach (IGenObject genObj in changedStations)
                         {
-                            List2Sync.AddRange(IGO.GetFlatList());
+                            objectsToSync.AddRange(genObj.GetFlatList());
                         }
-                        if (List2Sync.Count > 0)
+                        if (objectsToSync.Count > 0)
                         {
                             // Обновить значения в Mi так как свойства состояния не отображают реальных данных
-                            Api.RefreshGenObjects(List2Sync, 0, 0, r.Value.dt);
+                            localApi.RefreshGenObjects(objectsToSync, 0, 0, entry.Value.dt);
 
                             // Зачистить состояния
-                            foreach (IGenObject IGO in List2Sync)
+                            foreach (IGenObject genObj in objectsToSync)
                             {
                                 // Values are reset to the layer's offset with source Calculated,
                                 // so the layout carries the stored layer values.
-                                IGO.ResetValuesToLayer(r.Value.offset, ValueSource.Calculated);
+                                genObj.ResetValuesToLayer(entry.Value.offset, ValueSource.Calculated);
                             }
 
                             // Перезаписать
-                            StringBuilder StBRem = new StringBuilder();
-                            foreach (IGenObject IGO in ChStations)
+                            StringBuilder stationNames = new StringBuilder();
+                            foreach (IGenObject genObj in changedStations)
                             {
-                                StBRem.AppendFormat("{0}{1}", StBRem.Length == 0 ? "Станции: " : "; ", IGO.Description);
+                                stationNames.AppendFormat("{0}{1}", stationNames.Length == 0 ? "Станции: " : "; ", genObj.Description);
                             }
 
                             // Создать макет слоя слой на эту дату
-                            MaketListDataSet MLD = _managerModel53500.CreateMaket(r.Value.idLayer, r.Value.idArea, r.Value.dt, (string.IsNullOrWhiteSpace(Api.UserInfoRoles.Description) ? Api.UserInfoRoles.Login : Api.UserInfoRoles.Description) + " Слой: " +
-                                r.Value.Name, null, StBRem.ToString(), ChStations, true, true, Api.UserInfoRoles.UserId, ValueSource.Calculated, false);
+                            MaketListDataSet maketList = _managerModel53500.CreateMaket(entry.Value.idLayer, entry.Value.idArea, entry.Value.dt, (string.IsNullOrWhiteSpace(localApi.UserInfoRoles.Description) ? localApi.UserInfoRoles.Login : localApi.UserInfoRoles.Description) + " Слой: " +
+                                entry.Value.Name, null, stationNames.ToString(), changedStations, true, true, localApi.UserInfoRoles.UserId, ValueSource.Calculated, false);
 
-                            foreach (MaketListDataSet.MODES_MaketsRow rm in MLD.MODES_Makets)
+                            foreach (MaketListDataSet.MODES_MaketsRow maketRow in maketList.MODES_Makets)
                             {
                                 // Receive time is unknown, so it is taken as the creation time.
-                                rm.dtReceived = rm.dtCreated; // Запрос неизвестно когда получен
-                                rm.state = (int)MaketState.Edit; // Макет в редакторе
+                                maketRow.dtReceived = maketRow.dtCreated; // Запрос неизвестно когда получен
+                                maketRow.state = (int)MaketState.Edit; // Макет в редакторе
                             }
-                            DataSync.Add(MLD);
+                            DataSync.Add(maketList);
                         }
                     }
                 }
@@ -540,25 +540,25 @@ namespace Modes.BusinessLogic
         /// <summary>
         /// Группа измененных объектов
         /// </summary>
-        /// <param name="OutList"></param>
-        /// <param name="IGO"></param>
-        /// <param name="Objects"></param>
+        /// <param name="stations"></param>
+        /// <param name="genObjects"></param>
+        /// <param name="changedInners"></param>
         /// <returns></returns>
-        private List<IGenObject> GetChStations(List<IGenObject> OutList, IEnumerable<IGenObject> IGO, Dictionary<int, int> Objects)
+        private List<IGenObject> GetChangedStations(List<IGenObject> stations, IEnumerable<IGenObject> genObjects, Dictionary<int, int> changedInners)
         {
             // The first call passes null; recursion passes the same list so all results gather in
             // one place.
-            if (OutList == null) OutList = new List<IGenObject>();
+            if (stations == null) stations = new List<IGenObject>();
 
-            // Есть ли в IGO состав объектов Objects
-            foreach (IGenObject vIGO in IGO)
+            // Есть ли в genObjects состав объектов changedInners
+            foreach (IGenObject genObj in genObjects)
             {
                 // Инфранезависимые в дальнейшей переборке не нуждаются, есть автоматическое формирования префиксов и правил
-                if (vIGO.GenObjType.IsInfrangible)
+                if (genObj.GenObjType.IsInfrangible)
                 {
-                    if (HasChanges(vIGO, Objects))
+                    if (HasChanges(genObj, changedInners))
                     {
-                        OutList.Add(vIGO);
+                        stations.Add(genObj);
                     }
                 }
                 else
@@ -566,29 +566,29 @@ namespace Modes.BusinessLogic
                     // Other objects are only containers. The search descends until indivisible
                     // objects are reached, and changed objects outside any such object are never
                     // collected.
-                    GetChStations(OutList, vIGO.Children, Objects);
+                    GetChangedStations(stations, genObj.Children, changedInners);
                 }
             }
 
-            return OutList;
+            return stations;
         }
 
         /// <summary>
         /// Есть ли изменения в объекте или его потомках
         /// </summary>
-        /// <param name="IGO"></param>
-        /// <param name="Objects"></param>
+        /// <param name="genObj"></param>
+        /// <param name="changedInners"></param>
         /// <returns></returns>
-        private bool HasChanges(IGenObject IGO, Dictionary<int, int> Objects)
+        private bool HasChanges(IGenObject genObj, Dictionary<int, int> changedInners)
         {
             // Depth-first search that returns on the first match. It never returns true on a
             // subtree with no changed inner id.
-            if (Objects.ContainsKey(IGO.IdInner))
+            if (changedInners.ContainsKey(genObj.IdInner))
                 return true;
 
-            foreach (IGenObject vIGO in IGO.Children)
+            foreach (IGenObject child in genObj.Children)
             {
-                if (HasChanges(vIGO, Objects))
+                if (HasChanges(child, changedInners))
                     return true;
             }
 
@@ -609,7 +609,7 @@ namespace Modes.BusinessLogic
         {
             if (ModesAggregateApiFactory.OfflineWork)
             {
-                List<BPStationState> Sb = new List<BPStationState>();
+                List<BPStationState> states = new List<BPStationState>();
 
                 // Steps one day in headquarters local time, converting back to system time, so day
                 // boundaries follow local calendar days. dtTo is inclusive.
@@ -620,12 +620,12 @@ namespace Modes.BusinessLogic
                         // Offline, every controlled station with the target-task role is reported
                         // as sendable each day, with stage -1.
                         if (UserInfoRoles.IsRoles(inner, TargetTask))
-                            Sb.Add(new BPStationState(inner, -1, dt));
+                            states.Add(new BPStationState(inner, -1, dt));
                     }
                 }
 
 
-                return Sb.ToArray();
+                return states.ToArray();
             }
 
             return serviceClient.GetSendAbleProcesses(dtFrom, dtTo, TargetTask);
@@ -717,10 +717,10 @@ namespace Modes.BusinessLogic
             }
             // Only changed processes are sent, and with none changed the server is not called. A
             // null BPs throws here.
-            var v = BPs.Where(R => R.IsChanged());
-            if (v.Count() == 0)
+            var changed = BPs.Where(process => process.IsChanged());
+            if (changed.Count() == 0)
                 return new ResultOperation { Completed = true };
-            return serviceClient.SetModel(v.ToList());
+            return serviceClient.SetModel(changed.ToList());
         }
 
         /// <summary>
