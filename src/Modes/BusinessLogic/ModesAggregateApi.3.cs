@@ -29,18 +29,18 @@ namespace Modes.BusinessLogic
         /// </summary>
         public ResultOperation SaveOriginal(DateTime DtTarget, OriginalStorageType Type, Int32 IdGate, DateTime dt, XmlDocument data, XmlDocument soResponse, String sender)
         {
-            byte[] _data, _soResponse;
+            byte[] packedData, packedResponse;
             ResultOperation result;
             // Both documents are compressed the same way, as UTF-16 text through GZip, so the
             // remote service and the local importers get identical byte arrays. A null document
             // stays null and is never compressed.
-            _data = (data == null) ? null : GZipCompressor.Compress(Encoding.Unicode.GetBytes(data.OuterXml));
-            _soResponse = (soResponse == null) ? null : GZipCompressor.Compress(Encoding.Unicode.GetBytes(soResponse.OuterXml));
+            packedData = (data == null) ? null : GZipCompressor.Compress(Encoding.Unicode.GetBytes(data.OuterXml));
+            packedResponse = (soResponse == null) ? null : GZipCompressor.Compress(Encoding.Unicode.GetBytes(soResponse.OuterXml));
 
             // Online, the compressed bytes are sent unchanged and nothing below runs, so no local
             // events are raised and no auto-accept is started.
             if (ModesAggregateApiFactory.OfflineWork == false)
-                return this.serviceClient.SaveOriginal(DtTarget, (int)Type, IdGate, dt, _data, _soResponse, sender);
+                return this.serviceClient.SaveOriginal(DtTarget, (int)Type, IdGate, dt, packedData, packedResponse, sender);
             try
             {
 
@@ -48,10 +48,10 @@ namespace Modes.BusinessLogic
                 // decompressed back to text so it can be searched for the gateway's rejection
                 // phrase, and a match is only logged as a warning. Any failure in this check is
                 // swallowed so it cannot stop the import.
-                if (Type == OriginalStorageType.PlanGraphAccept && _soResponse != null)
+                if (Type == OriginalStorageType.PlanGraphAccept && packedResponse != null)
                 {
-                    var result1 = Encoding.Unicode.GetString(GZipCompressor.Decompress(_soResponse));
-                    if (result1.Contains("Полученные данные не удовлетворяют заданным правилам"))
+                    var responseText = Encoding.Unicode.GetString(GZipCompressor.Decompress(packedResponse));
+                    if (responseText.Contains("Полученные данные не удовлетворяют заданным правилам"))
                     {
                         Modes.Logger.LogWrite(ELevel.Warning, ETaskType.LogClient, "Выявлен факт отклонения макета на шлюзе СО.");
 
@@ -66,7 +66,7 @@ namespace Modes.BusinessLogic
                 if ((int)Type >= 0 && (int)Type <= 24)
                 {
                     Modes.PlanType pType = default(Modes.PlanType);
-                    result = _adapterImportSO.importPBR(DtTarget, Type, IdGate, dt, _data, _soResponse, null, null, ref pType, true);
+                    result = _adapterImportSO.importPBR(DtTarget, Type, IdGate, dt, packedData, packedResponse, null, null, ref pType, true);
 
                     if (result.Completed)
                     {
@@ -93,7 +93,7 @@ namespace Modes.BusinessLogic
                     Guid mrid = Guid.Empty;
                     ModesTaskType itask = default(ModesTaskType);
                     Int32 layer = 0;
-                    result = _adapterImportSO.importMaket(DtTarget, Type, IdGate, dt, _data, _soResponse, null, null, sender, ref mrid, ref itask, ref layer, true);
+                    result = _adapterImportSO.importMaket(DtTarget, Type, IdGate, dt, packedData, packedResponse, null, null, sender, ref mrid, ref itask, ref layer, true);
 
                     if (result.Completed)
                     {
@@ -118,8 +118,8 @@ namespace Modes.BusinessLogic
                     // be Guid.Empty, and the lookups below then fail inside the swallowed catch.
                     // Because the worker is fire-and-forget, its result never reaches the returned
                     // ResultOperation.
-                    var backgroundWorker1 = new BackgroundWorker();
-                    backgroundWorker1.DoWork += (workerSender, e) =>
+                    var autoAcceptWorker = new BackgroundWorker();
+                    autoAcceptWorker.DoWork += (workerSender, e) =>
                     {
                         if (e.Argument is Guid)
                         {
@@ -128,29 +128,29 @@ namespace Modes.BusinessLogic
                                 // The accept covers every piece of equipment in the layout. Only
                                 // the first header and the first equipment entry are read, because
                                 // exactly one uid is passed in.
-                                var heard = _managerModel53500.GetMaketHeaders(new[] { (Guid)e.Argument });
+                                var headers = _managerModel53500.GetMaketHeaders(new[] { (Guid)e.Argument });
                                 var inners = new List<int>();
-                                var mMails = _managerModel53500.GetMaketEquipmentInfo(new[] { (Guid)e.Argument });
-                                foreach (var k in mMails[0].EquipmentInfo)
+                                var equipmentInfos = _managerModel53500.GetMaketEquipmentInfo(new[] { (Guid)e.Argument });
+                                foreach (var equipment in equipmentInfos[0].EquipmentInfo)
                                 {
-                                    inners.Add(k.IdInner);
+                                    inners.Add(equipment.IdInner);
                                 }
-                                var layers = adapterOptions.GetLayersByArea(heard[0].IdArea);
+                                var layers = adapterOptions.GetLayersByArea(headers[0].IdArea);
                                 // The layer used is the one current for the layout's target day
                                 // within its area. The date is marked UTC first. If no current
                                 // layer is found, nothing is accepted and no event is sent.
-                                ModesLayer cl = CurrentLayerUtil.GetCurrentLayer(DateTime.SpecifyKind(heard[0].DtTarget, DateTimeKind.Utc), layers, LayerOffset.Current);
-                                if (cl != null)
+                                ModesLayer currentLayer = CurrentLayerUtil.GetCurrentLayer(DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc), layers, LayerOffset.Current);
+                                if (currentLayer != null)
                                 {
                                     Guid[] updatedMaketsUids;
-                                    ((ManagerModel)_managerModel53500).AcceptMaket53500((Guid)e.Argument, inners.ToArray(), DateTime.SpecifyKind(heard[0].DtTarget, System.DateTimeKind.Utc), cl.Id, out updatedMaketsUids, UserInfoRoles.UserId, true);
+                                    ((ManagerModel)_managerModel53500).AcceptMaket53500((Guid)e.Argument, inners.ToArray(), DateTime.SpecifyKind(headers[0].DtTarget, System.DateTimeKind.Utc), currentLayer.Id, out updatedMaketsUids, UserInfoRoles.UserId, true);
                                     string message = string.Format("Автоакцепт макета 53500 на {0}. {1} : слой - {2}. Пользователь - {3}",
-                                        TimeConverter.SystemToLocalHqEx(heard[0].DtTarget).Date.ToString("dd.MM.yyyy"), ModesUtils.ModesTaskToString((ModesTaskType)heard[0].Id_Task), cl.ToString(), UserInfoRoles.Description);
+                                        TimeConverter.SystemToLocalHqEx(headers[0].DtTarget).Date.ToString("dd.MM.yyyy"), ModesUtils.ModesTaskToString((ModesTaskType)headers[0].Id_Task), currentLayer.ToString(), UserInfoRoles.Description);
                                     var toServer = new MEventMaket(202) { Message = message };
                                     toServer.Mrid = (Guid)e.Argument;
-                                    toServer.DTTarget = DateTime.SpecifyKind(heard[0].DtTarget, DateTimeKind.Utc);
-                                    toServer.Task = heard[0].Id_Task;
-                                    toServer.Layer = cl.Id;
+                                    toServer.DTTarget = DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc);
+                                    toServer.Task = headers[0].Id_Task;
+                                    toServer.Layer = currentLayer.Id;
                                     // Event 202 is passed straight to the local service-event
                                     // handler rather than through GenerateEvent.
                                     _serviceClient_OnServiceEvent(null, toServer);
@@ -162,21 +162,21 @@ namespace Modes.BusinessLogic
                             }
                         }
                     };
-                    backgroundWorker1.RunWorkerAsync(mrid);
+                    autoAcceptWorker.RunWorkerAsync(mrid);
                 }
                 else
                 {
                     // Any type code outside both ranges is only stored as raw data, and no event
                     // is raised.
-                    result = _adapterImportSO.SaveOriginal(DtTarget, (Int32)Type, IdGate, dt, _data, _soResponse);
+                    result = _adapterImportSO.SaveOriginal(DtTarget, (Int32)Type, IdGate, dt, packedData, packedResponse);
                 }
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
                 result = new ResultOperation()
                 {
                     Completed = false,
-                    CompletedMessage = "SaveOriginal: " + ee.Message
+                    CompletedMessage = "SaveOriginal: " + ex.Message
                 };
             }
             return result;
@@ -279,8 +279,8 @@ namespace Modes.BusinessLogic
                     PGReset = 5,
                     BackReset = 10
                 };
-            var b = this.serviceClient.GetModelData(new DataQueryIds() { ModelType = DataModelType.GateInteractionOptions });
-            if (b == null || b.Length == 0)
+            var modelData = this.serviceClient.GetModelData(new DataQueryIds() { ModelType = DataModelType.GateInteractionOptions });
+            if (modelData == null || modelData.Length == 0)
                 return new GateInteractionOptions()
                 {
                     SendType = SendType.Send,
@@ -291,7 +291,7 @@ namespace Modes.BusinessLogic
                     BackReset = 10
                 };
             // If the service returns more than one options record, only the first is used.
-            return b.Cast<GateInteractionOptions>().ToArray()[0];
+            return modelData.Cast<GateInteractionOptions>().ToArray()[0];
         }
 
         public ResultOperation SetGateOptions(GateInteractionOptions value)
@@ -320,11 +320,11 @@ namespace Modes.BusinessLogic
                     Boolean[] zones = new Boolean[2];
                     ModesCCInfo cc = this.GetLocalCCInfo();
 
-                    foreach (var k in cc.Areas)
+                    foreach (var area in cc.Areas)
                     {
-                        if (k.Id == SyncZone.Central | k.Id == SyncZone.Inner)
+                        if (area.Id == SyncZone.Central | area.Id == SyncZone.Inner)
                         {
-                            zones[(int)k.Id] = true;
+                            zones[(int)area.Id] = true;
                         }
                     }
 
@@ -336,30 +336,30 @@ namespace Modes.BusinessLogic
                     result.Add(new GateTaskVersion() { GateTask = GateTasks.Em, ClientId = "AutoFill", Description = "Библиотека автозаполнения", Version = this.GetVersionModule(ModesModule.AutoFillDll) });
                     result.Add(new GateTaskVersion() { GateTask = GateTasks.Em, ClientId = "Check", Description = "Библиотека проверок", Version = this.GetVersionModule(ModesModule.CheckDll) });
 
-                    var curr = string.Empty;
+                    var station = string.Empty;
                     // The "CurentStation" option may hold several ids separated by ';', and only
                     // the last one is used. For example, "A;B;C" gives "C". If the option is
                     // missing or blank, an empty id is looked up.
                     var opts = this.GetSystemOptions(new string[] { "CurentStation" });
                     if (opts.Count == 1)
                     {
-                        curr = opts.First().Value;
+                        station = opts.First().Value;
                     }
-                    if (!String.IsNullOrWhiteSpace(curr))
+                    if (!String.IsNullOrWhiteSpace(station))
                     {
-                        var ids = curr.Split(new char[] { ';' });
-                        curr = ids[ids.Length - 1];
+                        var ids = station.Split(new char[] { ';' });
+                        station = ids[ids.Length - 1];
                     }
 
-                    var equips = ((ManagerEquipments)((ManagerEquipmentsCe)_managerEquipments53500)).GetEquipmentsVersion(new string[] { curr });
-                    DateTime[] equipsDesc_version;
+                    var stationVersions = ((ManagerEquipments)((ManagerEquipmentsCe)_managerEquipments53500)).GetEquipmentsVersion(new string[] { station });
+                    DateTime[] versions;
                     // A station that is not found gets DateTime.MinValue as its version, so one
                     // station entry is always added.
-                    if (!(equips.TryGetValue(curr, out equipsDesc_version)))
-                        equipsDesc_version = new DateTime[] { DateTime.MinValue };
+                    if (!(stationVersions.TryGetValue(station, out versions)))
+                        versions = new DateTime[] { DateTime.MinValue };
 
 
-                    result.Add(new GateTaskVersion() { GateTask = GateTasks.Em, ClientId = (curr), Description = (curr), Version = equipsDesc_version[0] });
+                    result.Add(new GateTaskVersion() { GateTask = GateTasks.Em, ClientId = (station), Description = (station), Version = versions[0] });
                     
 
                     Modes.Logger.LogWrite(ELevel.Message, ETaskType.LogClient, "Обработка запроса GetActualVersion завершена");
@@ -377,17 +377,17 @@ namespace Modes.BusinessLogic
             {
                 // Offline, a failed lookup gives an empty array and is logged at Message level
                 // rather than Error.
-                GateTaskVersion[] balance = null;
+                GateTaskVersion[] versions = null;
                 try
                 {
-                    balance = _managerBack.GetCurrentBackVersionByDay(dt, ClientId, UserInfoRoles.Login);
+                    versions = _managerBack.GetCurrentBackVersionByDay(dt, ClientId, UserInfoRoles.Login);
                 }
                 catch (Exception e)
                 {
-                    balance = new GateTaskVersion[0];
+                    versions = new GateTaskVersion[0];
                     Modes.Logger.LogWrite(ELevel.Message, ETaskType.LogClient, "Ошибка обработки" + e.ToString());
                 }
-                return balance;
+                return versions;
             }
             else
                 return this.serviceClient.GetBackVersionByDay(dt, ClientId);
@@ -415,17 +415,17 @@ namespace Modes.BusinessLogic
 
             store.Open(OpenFlags.ReadOnly);
 
-            List<CertificateDescriptor> lcert = new List<CertificateDescriptor>(10);
+            List<CertificateDescriptor> certificates = new List<CertificateDescriptor>(10);
 
-            X509Certificate2 cert2;
-            var enum1 = store.Certificates.GetEnumerator();
-            while (enum1.MoveNext())
+            X509Certificate2 certificate;
+            var enumerator = store.Certificates.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                cert2 = enum1.Current;
-                lcert.Add(new CertificateDescriptor(cert2));
+                certificate = enumerator.Current;
+                certificates.Add(new CertificateDescriptor(certificate));
             }
 
-            return lcert.ToArray();
+            return certificates.ToArray();
 
 
         }
@@ -718,8 +718,8 @@ namespace Modes.BusinessLogic
                     // The stored state packs both the posted state and the proceed state. The
                     // proceed part is kept so that only the posted part changes when the state is
                     // written back.
-                    var IstatePosted = ManagerMaketList.ConvertMaketStateToStatePosted(maketList.MODES_Makets[0].state);
-                    var IstateProceed = ManagerMaketList.ConvertMaketStateToStateProceed(maketList.MODES_Makets[0].state);
+                    var oldStatePosted = ManagerMaketList.ConvertMaketStateToStatePosted(maketList.MODES_Makets[0].state);
+                    var stateProceed = ManagerMaketList.ConvertMaketStateToStateProceed(maketList.MODES_Makets[0].state);
                     // 123 is only the fallback id. It is kept for Draft and for any other value
                     // the switch does not handle.
                     var mEvent = new MEventMaket(123);//Редактрование макета
@@ -744,12 +744,12 @@ namespace Modes.BusinessLogic
                     {
                         // The row is updated and written back before the event is raised. A failed
                         // write returns early and raises no event.
-                        maketList.MODES_Makets[0].state = ManagerMaketList.ConvertMaketStateToInt(newStatePosted, IstateProceed);
+                        maketList.MODES_Makets[0].state = ManagerMaketList.ConvertMaketStateToInt(newStatePosted, stateProceed);
                         _managerMaketList53500.UpdateMakets(maketList, null, null);
                     }
                     catch (Exception ex)
                     {
-                        result.CompletedMessage = string.Format("Ошибка перевода макета 53500 из состояния {0} в состояние {1} : {2}", ModesUtils.StatePostedToString(IstatePosted), ModesUtils.StatePostedToString(newStatePosted), ex.Message);
+                        result.CompletedMessage = string.Format("Ошибка перевода макета 53500 из состояния {0} в состояние {1} : {2}", ModesUtils.StatePostedToString(oldStatePosted), ModesUtils.StatePostedToString(newStatePosted), ex.Message);
                         Modes.Logger.LogWrite(ELevel.Error, ETaskType.LogClient, result.CompletedMessage);
                         return result;
                     }
