@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using Modes.DataAccess;
 using System.Linq;
-using Modes.DataAccess;
 using System.Xml;
 using System.ComponentModel;
 using Modes.Common;
@@ -75,7 +74,7 @@ namespace Modes.BusinessLogic
                         // If the result lists no stations, no event is raised.
                         foreach (var st in resultPBR.Statinos)
                         {
-                            var ev = new Modes.NetAccess.MEventPG((Modes.EventType)851);//851 - Событие в Центр журнала "Получен плановый график"
+                            var ev = new Modes.NetAccess.MEventPG((Modes.EventType)ModesPlanListDataChanged);//851 - Событие в Центр журнала "Получен плановый график"
                             ev.Type = pType;
                             ev.Day = DtTarget;
                             ev.Version = resultPBR.Version;
@@ -146,7 +145,7 @@ namespace Modes.BusinessLogic
                                     ((ManagerModel)_managerModel53500).AcceptMaket53500((Guid)e.Argument, inners.ToArray(), DateTime.SpecifyKind(headers[0].DtTarget, System.DateTimeKind.Utc), currentLayer.Id, out updatedMaketsUids, UserInfoRoles.UserId, true);
                                     string message = string.Format("Автоакцепт макета 53500 на {0}. {1} : слой - {2}. Пользователь - {3}",
                                         TimeConverter.SystemToLocalHqEx(headers[0].DtTarget).Date.ToString("dd.MM.yyyy"), ModesUtils.ModesTaskToString((ModesTaskType)headers[0].Id_Task), currentLayer.ToString(), UserInfoRoles.Description);
-                                    var toServer = new MEventMaket(202) { Message = message };
+                                    var toServer = new MEventMaket(Subject.MAKET_ACCEPT) { Message = message };
                                     toServer.Mrid = (Guid)e.Argument;
                                     toServer.DTTarget = DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc);
                                     toServer.Task = headers[0].Id_Task;
@@ -351,7 +350,7 @@ namespace Modes.BusinessLogic
                         station = ids[ids.Length - 1];
                     }
 
-                    var stationVersions = ((ManagerEquipments)((ManagerEquipmentsCe)_managerEquipments53500)).GetEquipmentsVersion(new string[] { station });
+                    var stationVersions = ((ManagerEquipmentsCe)_managerEquipments53500).GetEquipmentsVersion(new string[] { station });
                     DateTime[] versions;
                     // A station that is not found gets DateTime.MinValue as its version, so one
                     // station entry is always added.
@@ -631,7 +630,7 @@ namespace Modes.BusinessLogic
                     return result;
                 }
 
-                MEventMaket toServer = new MEventMaket(202);//202 - Событие в Центр журнала "Акцепт макета (автоматический)";
+                MEventMaket toServer = new MEventMaket(Subject.MAKET_ACCEPT);//202 - Событие в Центр журнала "Акцепт макета (автоматический)";
                 toServer.Mrid = maketUid;
                 // Unlike the auto-accept path, dt is passed through as given, without being marked
                 // UTC.
