@@ -36,10 +36,10 @@ namespace Modes.BusinessLogic
                 {
 
                     //740 макеты 53500 при перемещении не могут менять папку
-                    var Posted = ManagerMaketList.ConvertMaketStateToStatePosted(ds.MODES_Makets[0].state);
+                    var statePosted = ManagerMaketList.ConvertMaketStateToStatePosted(ds.MODES_Makets[0].state);
                     // The current category is read only so the error message can name the category
                     // the layout is being moved from.
-                    var StateProceed = ManagerMaketList.ConvertMaketStateToStateProceed(ds.MODES_Makets[0].state);
+                    var oldStateProceed = ManagerMaketList.ConvertMaketStateToStateProceed(ds.MODES_Makets[0].state);
 
                     //формируем тело события
                     MEventMaket mEvent = new MEventMaket((int)EEventGenerationServiceMessage.egsmOffIlmmediatelyStart);
@@ -64,7 +64,7 @@ namespace Modes.BusinessLogic
                         // The posted part of the state is taken from the existing row and put back
                         // unchanged, so only the processing category moves and the layout stays in
                         // its folder.
-                        ds.MODES_Makets[0].state = ManagerMaketList.ConvertMaketStateToInt(Posted, newStateProceed);
+                        ds.MODES_Makets[0].state = ManagerMaketList.ConvertMaketStateToInt(statePosted, newStateProceed);
                         _managerMaketList53500.UpdateMakets(ds, null, null);
                     }
                     catch (Exception exception)
@@ -75,7 +75,7 @@ namespace Modes.BusinessLogic
                         Result.CompletedMessage =
                             string.Format(
                                 "Ошибка перевода макета 53500 из категории {0} в категорию {1} : {2}",
-                                ModesUtils.StateProceedToString(StateProceed),
+                                ModesUtils.StateProceedToString(oldStateProceed),
                                 ModesUtils.StateProceedToString(newStateProceed),
                                 exception.Message);
                         Logger.LogWrite(ELevel.levError, ETaskType.tskDataAccess, Result.CompletedMessage);
@@ -173,15 +173,15 @@ namespace Modes.BusinessLogic
         public Guid? GetLastMaketByParam(string ClientId, ModesTaskType Task, DateTime dtTarget, StatePosted MaketFolder)
         {
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Обработка запроса GetLastMaketByParam ");
-            Guid? _result = null;
+            Guid? result = null;
                     // Offline there is nothing to search, and the result stays null, meaning no
                     // layout found.
                     if (!ModesAggregateApiFactory.OfflineWork)
                     {
-                        _result = _serviceClient.GetLastMaketByParam(ClientId, (int)Task, dtTarget, (int)MaketFolder);
+                        result = _serviceClient.GetLastMaketByParam(ClientId, (int)Task, dtTarget, (int)MaketFolder);
                     }   
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Обработка запроса GetLastMaketByParam");
-            return _result;
+            return result;
         } 
 
         public ResultOperation DeleteMakets(Guid[] makets)
@@ -235,12 +235,12 @@ namespace Modes.BusinessLogic
 
             // ToDictionary throws if the service returns two cross records with the same offline
             // layout id. A header with no cross record keeps its CrossMaket unchanged.
-            Dictionary<Guid, MaketMaketOffLineCross> dc = serviceClient.GetMaketMaketOffLineCross(maketsUid).ToDictionary(RRR => RRR.MaketOffline);
+            Dictionary<Guid, MaketMaketOffLineCross> crossByMaket = serviceClient.GetMaketMaketOffLineCross(maketsUid).ToDictionary(cross => cross.MaketOffline);
             
             foreach (var item in result)
             {
-                if (dc.ContainsKey(item.Mrid))
-                    item.CrossMaket = dc[item.Mrid].Cross;
+                if (crossByMaket.ContainsKey(item.Mrid))
+                    item.CrossMaket = crossByMaket[item.Mrid].Cross;
             }
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Получение списка заголовков макетов данных автономной работы по идентификаторам завершено..");            
             return result;
@@ -262,12 +262,12 @@ namespace Modes.BusinessLogic
 
             // The lookup is keyed by the offline layout uid, which is matched against each
             // header's Mrid.
-            Dictionary<Guid, MaketMaketOffLineCross> dc = serviceClient.GetMaketMaketOffLineCross(result.Select(RRR => RRR.Mrid).ToArray()).ToDictionary(RRR => RRR.MaketOffline);
+            Dictionary<Guid, MaketMaketOffLineCross> crossByMaket = serviceClient.GetMaketMaketOffLineCross(result.Select(header => header.Mrid).ToArray()).ToDictionary(cross => cross.MaketOffline);
 
             foreach (var item in result)
             {
-                if (dc.ContainsKey(item.Mrid))
-                    item.CrossMaket = dc[item.Mrid].Cross;
+                if (crossByMaket.ContainsKey(item.Mrid))
+                    item.CrossMaket = crossByMaket[item.Mrid].Cross;
             }
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Получение списка заголовков макетов данных автономной работы в интервале времени от " + dt1.ToString() + " до " + dt2.ToString() + " завершено.");
             return result;
@@ -374,7 +374,7 @@ namespace Modes.BusinessLogic
 
             // Local modules are wrapped in their own covers and kept apart from the remote ones,
             // so both sets can be run on the same slice.
-            result.LocalChecker = (ICheck)LocalCheckCover.GetCover(_modulesAdapter53500Local.GetModuleICheckByDay(dt));
+            result.LocalChecker = LocalCheckCover.GetCover(_modulesAdapter53500Local.GetModuleICheckByDay(dt));
             result.LocalCalculator = LocalCalcCover.GetCover(_modulesAdapter53500Local.GetModuleICalcByDay(dt));
             result.LocalAutoFill = LocalAutoFillCover.GetCover(_modulesAdapter53500Local.GetModuleIAutoFillByDay(dt));      
 
@@ -393,10 +393,10 @@ namespace Modes.BusinessLogic
         {
             // The tree is cut in place when ByRight is set. The returned list is the same list
             // instance, with the nodes the user has no right to see removed.
-            IList<HeaderEquipments> _res = _managerModel53500.GetObjectsTreeForDay(dtStart, idArea, out dtFrom, out dtTo, treeKind);
+            IList<HeaderEquipments> tree = _managerModel53500.GetObjectsTreeForDay(dtStart, idArea, out dtFrom, out dtTo, treeKind);
             if (ByRight)
-                CutByRight(_res);
-            return _res;
+                CutByRight(tree);
+            return tree;
         }
 
         /// <summary>
@@ -406,24 +406,24 @@ namespace Modes.BusinessLogic
         /// For example, a group with two infrangible children, of which the user accepts only one,
         /// keeps that one child. A group with no children is removed, since its count is 0.
         /// </summary>
-        private int CutByRight(IList<HeaderEquipments> Items)
+        private int CutByRight(IList<HeaderEquipments> items)
         {
             int i = 0;
             // The index advances only when an item is kept. After RemoveAt, the next item shifts
             // into position i and must be checked in turn.
-            while (Items.Count > i)
+            while (items.Count > i)
             {
                 if (
-                    (Items[i].Infrangible && !UserInfoRoles.IsRoles( Items[i].IdInner, AuthRoles.Acceptor))
+                    (items[i].Infrangible && !UserInfoRoles.IsRoles( items[i].IdInner, AuthRoles.Acceptor))
                      || 
-                    (!Items[i].Infrangible && CutByRight(Items[i].Children) == 0)
+                    (!items[i].Infrangible && CutByRight(items[i].Children) == 0)
                     )
-                    Items.RemoveAt(i);
+                    items.RemoveAt(i);
                 else
                     i++;
             }
             // A zero returned here tells the caller to drop the parent group.
-            return Items.Count;
+            return items.Count;
         }
         #endregion
         /// <summary>
@@ -434,15 +434,15 @@ namespace Modes.BusinessLogic
         // Производственная дата -> Системное время            
         public ObjectDataSlice GetObjectData(IList<int> objInners, DateTime dtFromLocal, DateTime dtToLocal)
         {
-            List<DataDataSet> DTS = new List<DataDataSet>();
+            List<DataDataSet> dataSets = new List<DataDataSet>();
             // Both bounds are inclusive, and one dataset is added per calendar day. For example,
             // from the 1st to the 3rd gives 3 datasets. A start later than the end gives an empty
             // array.
             for (DateTime dt = dtFromLocal; dt <= dtToLocal; dt = dt.AddDays(1))
-                DTS.Add(_managerData53500.GetActualDataForObjects(objInners, TimeConverter.LocalHqToSystemEx(dt), 0, 0, null));
+                dataSets.Add(_managerData53500.GetActualDataForObjects(objInners, TimeConverter.LocalHqToSystemEx(dt), 0, 0, null));
             // The slice is keyed by the local start date, and the index of each dataset is its day
             // offset from that date.
-            return new ObjectDataSlice(dtFromLocal, DTS.ToArray());
+            return new ObjectDataSlice(dtFromLocal, dataSets.ToArray());
         }
 
         #region Методы для оборудования
@@ -550,10 +550,10 @@ namespace Modes.BusinessLogic
         {
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Предоставление версии модуля " + module.ToString() + "...");
 
-            DateTime _result = _managerModules53500.GetVersionModule(module);
+            DateTime result = _managerModules53500.GetVersionModule(module);
 
-            Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Предоставление версии модуля выполнено. Версия - " + _result.ToString());
-            return _result;
+            Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Предоставление версии модуля выполнено. Версия - " + result.ToString());
+            return result;
         }
 
         /// <summary>
@@ -565,9 +565,9 @@ namespace Modes.BusinessLogic
         public List<ModuleDate> GetModuleFromDate(ModesModule module, DateTime dt)
         {
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Предоставление модулей " + module.ToString() + ", на дату: " + dt.ToString() + "...");
-            List<ModuleDate> _result = _managerModules53500.GetModuleFromDate(module, dt);
+            List<ModuleDate> result = _managerModules53500.GetModuleFromDate(module, dt);
             Logger.LogWrite(ELevel.levInformation, ETaskType.tskServiceProvider, "Предоставлениt модулей выполнено.");
-            return _result;
+            return result;
         }
 
         #endregion
