@@ -84,26 +84,26 @@ namespace Modes.BusinessLogic
                         // batches cover several dates.
                         var dt = queries[0].date;
 
-                        Modes.DataAccess.ManagerLocalCash localStorageMan = new Modes.DataAccess.ManagerLocalCash();
+                        Modes.DataAccess.ManagerLocalCash localCache = new Modes.DataAccess.ManagerLocalCash();
 
                         try
                         {
-                            ManagerData manTemp = new ManagerData(localStorageMan.DatabaseStorage, ModelType.ModeDataModel);
+                            ManagerData localDataManager = new ManagerData(localCache.DatabaseStorage, ModelType.ModeDataModel);
                             // The offline save goes straight into local storage with
                             // writeInHistory: false. Role checks are overridden for everyone
                             // except AdminUps users.
-                            manTemp.Update(dataAll, userId, writeInHistory: false, overrideAuthRoles: !UserInfoRoles.IsRoles(AuthRoles.AdminUps));
+                            localDataManager.Update(dataAll, userId, writeInHistory: false, overrideAuthRoles: !UserInfoRoles.IsRoles(AuthRoles.AdminUps));
 
                             //получаем станции для блокировки
-                            IEnumerable<int> objIdsToBlock = ((IEnumerable<DataDataSet.MODES_VarValRow>)dataAll.MODES_VarVal).Select(n => n.idObject).Distinct();
-                            List<IGenObject> objs2 = new List<IGenObject>();
+                            IEnumerable<int> objIdsToBlock = dataAll.MODES_VarVal.Select(n => n.idObject).Distinct();
+                            List<IGenObject> queriedObjects = new List<IGenObject>();
                             for (int i = 0; i < queries.Count; i++)
                             {
-                                objs2.AddRange(queries[i].objList);
+                                queriedObjects.AddRange(queries[i].objList);
                             }
                             // The same object may stand in several queries (other dates or
                             // layers): it is looked up once.
-                            Dictionary<int, IGenObject> dic = objs2.GroupBy(n => n.IdInner).ToDictionary(g => g.Key, g => g.First());
+                            Dictionary<int, IGenObject> objectsByInner = queriedObjects.GroupBy(n => n.IdInner).ToDictionary(g => g.Key, g => g.First());
 
                             List<int> objsToLock = new List<int>();
                             IGenObject obj = null;
@@ -113,9 +113,9 @@ namespace Modes.BusinessLogic
                                 // Rows whose object is absent from the query lists, for example
                                 // infra objects added only through GetInfrObjFlatLst, are skipped
                                 // and cause no lock.
-                                if (dic.ContainsKey(objIdToBlock))
+                                if (objectsByInner.ContainsKey(objIdToBlock))
                                 {
-                                    obj = dic[objIdToBlock];
+                                    obj = objectsByInner[objIdToBlock];
                                     // Walks up the Owner chain to the nearest infrangible
                                     // ancestor, which is the unit being locked. If no ancestor is
                                     // infrangible, obj ends as null and nothing is locked.
@@ -143,9 +143,9 @@ namespace Modes.BusinessLogic
                             // The lock event is raised on a pool thread, so SaveData53500 returns
                             // before the event handler runs. Handler exceptions are not seen by
                             // this caller.
-                            ThreadPool.QueueUserWorkItem(o =>
+                            ThreadPool.QueueUserWorkItem(state =>
                             {
-                                MEventDataInfo info = o as MEventDataInfo;
+                                MEventDataInfo info = state as MEventDataInfo;
                                 if (info != null)
                                     _serviceClient_OnServiceEvent(null, info);
 
@@ -156,8 +156,8 @@ namespace Modes.BusinessLogic
                             // The local storage manager is disposed even when the update or the
                             // lock preparation throws. The exception still propagates to the
                             // caller.
-                            if (localStorageMan != null)
-                                localStorageMan.Dispose();
+                            if (localCache != null)
+                                localCache.Dispose();
                         }
                     }
 
@@ -252,17 +252,17 @@ namespace Modes.BusinessLogic
             {
                 try
                 {
-                    CommentInfo msg = this._managerData53500.GetComment(objInner, idPar, dt, idLayer);
-                    if (msg != null)
+                    CommentInfo commentInfo = this._managerData53500.GetComment(objInner, idPar, dt, idLayer);
+                    if (commentInfo != null)
                     {
                         // Local storage holds only user ids. The name can be filled in only for
                         // the current user, and other authors keep UserName as stored.
-                        if (msg.UserId.Equals(UserInfoRoles.UserId))
+                        if (commentInfo.UserId.Equals(UserInfoRoles.UserId))
                         {
-                            msg.UserName = UserInfoRoles.Login;
+                            commentInfo.UserName = UserInfoRoles.Login;
                         }
                     }
-                    return msg;
+                    return commentInfo;
                 }
                 catch (Exception ex)
                 {
@@ -284,11 +284,11 @@ namespace Modes.BusinessLogic
             {
                 try
                 {
-                    DataDataSet msg = this._managerData53500.GetHistory(objInner, idPar, dt);
+                    DataDataSet history = this._managerData53500.GetHistory(objInner, idPar, dt);
                     Dictionary<int, int> ids = new Dictionary<int, int>();
                     // Rows keep storage order. Nothing here sorts them by write time.
-                    List<HistoryValue> values = new List<HistoryValue>(msg.MODES_VarVal.Count);
-                    foreach (DataDataSet.MODES_VarValRow row in msg.MODES_VarVal)
+                    List<HistoryValue> values = new List<HistoryValue>(history.MODES_VarVal.Count);
+                    foreach (DataDataSet.MODES_VarValRow row in history.MODES_VarVal)
                     {
                         HistoryValue val = new HistoryValue();
                         val.Comment = row.comment;
@@ -380,33 +380,33 @@ namespace Modes.BusinessLogic
 
         public List<InfoLock> BlockStations(List<TaskToLock> stationsToLock)
         {
-            List<InfoLock> rs = new List<InfoLock>();
+            List<InfoLock> lockInfos = new List<InfoLock>();
             if (ModesAggregateApiFactory.OfflineWork == false)
             {
                 Logger.LogWrite(ELevel.debug_, ETaskType.GDP, "Установка блокировки станций...");
 
-                foreach (TaskToLock taskTlock in stationsToLock)
+                foreach (TaskToLock stationToLock in stationsToLock)
                 {
-                    DateTime dt = taskTlock.DT;
+                    DateTime dt = stationToLock.DT;
                     // Lock dates must be UTC. Any other Kind throws before anything is sent to the
                     // service.
                     if (dt.Kind != DateTimeKind.Utc)
                         throw new ModesCommonExeption("BlockStations : параметр TaskToLock.dt должен быть в формате utc");
 
-                    DateTime dtLoc = TimeConverter.SystemToLocalHqEx(taskTlock.DT);//локальное, но местное, чтобы проверить усл выше
+                    DateTime dtLoc = TimeConverter.SystemToLocalHqEx(stationToLock.DT);//локальное, но местное, чтобы проверить усл выше
                     // The UTC date must map to midnight of a day in HQ local time. For example, a
                     // UTC value that converts to 00:00 local passes, and one that converts to
                     // 03:00 throws.
-                    if (dtLoc.Date != TimeConverter.SystemToLocalHqEx(taskTlock.DT))
+                    if (dtLoc.Date != TimeConverter.SystemToLocalHqEx(stationToLock.DT))
                         throw new ModesCommonExeption("BlockStations : параметр TaskToLock.dt должен указывать на начало суток в формате utc");
                 }
 
                 // A non-empty answer from the service lists conflicts. The locks are then not
                 // remembered locally, and the conflicts are returned to the caller.
-                rs = serviceClient.BlockStations(stationsToLock);
-                if (rs.Count > 0)
+                lockInfos = serviceClient.BlockStations(stationsToLock);
+                if (lockInfos.Count > 0)
                 {
-                    return rs;
+                    return lockInfos;
                 }
 
                 bool lockTaken = false;
@@ -418,17 +418,17 @@ namespace Modes.BusinessLogic
                     // with ref lockTaken lets finally release it only if it was taken.
                     Monitor.Enter(catchLock, ref lockTaken);
 
-                    foreach (TaskToLock ttl in stationsToLock)
+                    foreach (TaskToLock stationToLock in stationsToLock)
                     {
-                        if (!lstLockEquipments53500.ContainsKey(ttl.IdInnerObject))
+                        if (!lstLockEquipments53500.ContainsKey(stationToLock.IdInnerObject))
                         {
-                            lstLockEquipments53500.Add(ttl.IdInnerObject, new List<DateTime>());
+                            lstLockEquipments53500.Add(stationToLock.IdInnerObject, new List<DateTime>());
                         }
                         // Each station keeps a set of distinct days, so blocking the same station
                         // and day twice adds nothing.
-                        if (!lstLockEquipments53500[ttl.IdInnerObject].Contains(ttl.DT))
+                        if (!lstLockEquipments53500[stationToLock.IdInnerObject].Contains(stationToLock.DT))
                         {
-                            lstLockEquipments53500[ttl.IdInnerObject].Add(ttl.DT);
+                            lstLockEquipments53500[stationToLock.IdInnerObject].Add(stationToLock.DT);
                         }
                     }
                 }
@@ -446,15 +446,15 @@ namespace Modes.BusinessLogic
             {
                 // Offline, no lock is taken. Each station is only checked, and a message is
                 // returned for every station that may not be edited.
-                DataAccess.EquipmentsDataSet dataEq = _managerEquipments53500.GetEquipments();
+                DataAccess.EquipmentsDataSet equipments = _managerEquipments53500.GetEquipments();
 
                 // Layers are cached per area index for this call. The array has two slots, so
                 // idArea must be 0 or 1 for this lookup.
-                List<ModesLayer>[] layersArr = new List<ModesLayer>[2];
+                List<ModesLayer>[] layersByArea = new List<ModesLayer>[2];
 
-                foreach (TaskToLock ttl in stationsToLock)
+                foreach (TaskToLock stationToLock in stationsToLock)
                 {
-                    EquipmentsDataSet.MODES_ObjectsRow[] objRows = ((System.Data.DataTable)dataEq.MODES_Objects).Select(" inner = " + ttl.IdInnerObject) as EquipmentsDataSet.MODES_ObjectsRow[];
+                    EquipmentsDataSet.MODES_ObjectsRow[] objRows = equipments.MODES_Objects.Select(" inner = " + stationToLock.IdInnerObject) as EquipmentsDataSet.MODES_ObjectsRow[];
 
                     
                     // Stations not found in the equipment table, or without an area, produce no
@@ -462,38 +462,38 @@ namespace Modes.BusinessLogic
                     if (objRows.Length > 0 && !objRows[0].IsidAreaNull())
                     {
                         int indexArea = objRows[0].idArea;
-                        if (layersArr[indexArea] == null)
-                            layersArr[indexArea] = adapterOptions.GetLayersByArea(indexArea);
+                        if (layersByArea[indexArea] == null)
+                            layersByArea[indexArea] = adapterOptions.GetLayersByArea(indexArea);
 
                         // A null current layer for the day means planning for that day is over,
                         // and editing is refused.
-                        ModesLayer layer = CurrentLayerUtil.GetCurrentLayer(ttl.DT, layersArr[indexArea], Modes.LayerOffset.None);
+                        ModesLayer layer = CurrentLayerUtil.GetCurrentLayer(stationToLock.DT, layersByArea[indexArea], Modes.LayerOffset.None);
                         
                         InfoLock infolock = new InfoLock();
                         infolock.ObjectName = objRows[0].description;
-                        infolock.IdInner = ttl.IdInnerObject;
-                        infolock.DT = ttl.DT;
+                        infolock.IdInner = stationToLock.IdInnerObject;
+                        infolock.DT = stationToLock.DT;
                         infolock.LockTime = DateTime.UtcNow;
                         infolock.User = UserInfoRoles.UserUid.ToString();
 
                         if (layer == null)
                         {
                             infolock.Message = "Планирование завершено";
-                            rs.Add(infolock);
+                            lockInfos.Add(infolock);
                         }
-                        else if (!UserInfoRoles.IsRoles(ttl.IdInnerObject, layer.IdTask == (int)ModesTaskType.GDP ? AuthRoles.GDP : (layer.IdTask == (int)ModesTaskType.DNP ? AuthRoles.DNP : AuthRoles.Maket53500)))
+                        else if (!UserInfoRoles.IsRoles(stationToLock.IdInnerObject, layer.IdTask == (int)ModesTaskType.GDP ? AuthRoles.GDP : (layer.IdTask == (int)ModesTaskType.DNP ? AuthRoles.DNP : AuthRoles.Maket53500)))
                         {
                             infolock.Message = string.Format("У Вас нет прав на редактирование данных на текущем этапе ({0}) по станции {1}",
                                 ModesUtils.ModesTaskToString((ModesTaskType)layer.IdTask),
                                 objRows[0].description);
 
-                            rs.Add(infolock);
+                            lockInfos.Add(infolock);
                         }
                     }
                 }
             }
 
-            return rs;
+            return lockInfos;
         }
 
         /// <summary>
@@ -514,10 +514,10 @@ namespace Modes.BusinessLogic
                 {
                     foreach (DateTime dt in kvp.Value)
                     {
-                        TaskToLock ttl = new TaskToLock();
-                        ttl.IdInnerObject = kvp.Key;
-                        ttl.DT = dt;
-                        stationsToLock.Add(ttl);
+                        TaskToLock stationToLock = new TaskToLock();
+                        stationToLock.IdInnerObject = kvp.Key;
+                        stationToLock.DT = dt;
+                        stationsToLock.Add(stationToLock);
                     }
                 }
 
@@ -549,14 +549,14 @@ namespace Modes.BusinessLogic
 
                 // Uses the same UTC and start-of-day checks as BlockStations, and the messages
                 // name BlockStations.
-                foreach (TaskToLock taskTlock in stationsToLock)
+                foreach (TaskToLock stationToLock in stationsToLock)
                 {
-                    DateTime dt = taskTlock.DT;
+                    DateTime dt = stationToLock.DT;
                     if (dt.Kind != DateTimeKind.Utc)
                         throw new ModesCommonExeption("BlockStations : параметр TaskToLock.dt должен быть в формате utc");
 
-                    DateTime dtLoc = TimeConverter.SystemToLocalHqEx(taskTlock.DT);//локальное, но местное, чтобы проверить усл выше
-                    if (dtLoc.Date != TimeConverter.SystemToLocalHqEx(taskTlock.DT))
+                    DateTime dtLoc = TimeConverter.SystemToLocalHqEx(stationToLock.DT);//локальное, но местное, чтобы проверить усл выше
+                    if (dtLoc.Date != TimeConverter.SystemToLocalHqEx(stationToLock.DT))
                         throw new ModesCommonExeption("BlockStations : параметр TaskToLock.dt должен указывать на начало суток в формате utc");
                 }
 
@@ -566,16 +566,16 @@ namespace Modes.BusinessLogic
                 {
                     Monitor.Enter(catchLock, ref lockTaken);
 
-                    foreach (TaskToLock ttl in stationsToLock)
+                    foreach (TaskToLock stationToLock in stationsToLock)
                     {
-                        if (lstLockEquipments53500.ContainsKey(ttl.IdInnerObject))
+                        if (lstLockEquipments53500.ContainsKey(stationToLock.IdInnerObject))
                         {
-                            if (lstLockEquipments53500[ttl.IdInnerObject].Contains(ttl.DT))
-                                lstLockEquipments53500[ttl.IdInnerObject].Remove(ttl.DT);
+                            if (lstLockEquipments53500[stationToLock.IdInnerObject].Contains(stationToLock.DT))
+                                lstLockEquipments53500[stationToLock.IdInnerObject].Remove(stationToLock.DT);
                             // A station with no days left is removed, so the timer stops renewing
                             // it.
-                            if (lstLockEquipments53500[ttl.IdInnerObject].Count == 0)
-                                lstLockEquipments53500.Remove(ttl.IdInnerObject);
+                            if (lstLockEquipments53500[stationToLock.IdInnerObject].Count == 0)
+                                lstLockEquipments53500.Remove(stationToLock.IdInnerObject);
                         }
                     }
                 }
@@ -693,9 +693,9 @@ namespace Modes.BusinessLogic
                         // Only events with exactly three non-blank parameters are considered.
                         if (pars.Length == 3 && !string.IsNullOrWhiteSpace(pars[0].value) && !string.IsNullOrWhiteSpace(pars[1].value) && !string.IsNullOrWhiteSpace(pars[2].value))
                         {
-                            DateTime tmpDate = DateTime.MinValue;
-                            int tempType = -1;
-                            int tempGate = -1;
+                            DateTime day = DateTime.MinValue;
+                            int planType = -1;
+                            int gate = -1;
                             for (var i = 0; i < pars.Length; i++)
                             {
                                 // idParam 1 is the plan type, 2 the day and 3 the gate. Unknown
@@ -703,13 +703,13 @@ namespace Modes.BusinessLogic
                                 switch (pars[i].idParam)
                                 {
                                     case 1:
-                                        int.TryParse(pars[i].value, out tempType);
+                                        int.TryParse(pars[i].value, out planType);
                                         break;
                                     case 2:
-                                        DateTime.TryParse(pars[i].value, out tmpDate);
+                                        DateTime.TryParse(pars[i].value, out day);
                                         break;
                                     case 3:
-                                        int.TryParse(pars[i].value, out tempGate);
+                                        int.TryParse(pars[i].value, out gate);
                                         break;
                                 }
                             }
@@ -717,8 +717,8 @@ namespace Modes.BusinessLogic
                             // An event is kept only when all three parameters parsed. A failed int
                             // parse leaves 0, so only an id missing from the three keeps the -1
                             // marker. The parsed day is marked UTC without conversion.
-                            if (tempType != -1 & tempGate != -1 & tmpDate != DateTime.MinValue)
-                                list.Add(new MEventPG((EventType)row.evId) { clientId = row.message, Message = row.host, Day = DateTime.SpecifyKind(tmpDate, DateTimeKind.Utc), Type = (PlanType)tempType, idGate = tempGate });
+                            if (planType != -1 & gate != -1 & day != DateTime.MinValue)
+                                list.Add(new MEventPG((EventType)row.evId) { clientId = row.message, Message = row.host, Day = DateTime.SpecifyKind(day, DateTimeKind.Utc), Type = (PlanType)planType, idGate = gate });
                         }
                     }
                 }
@@ -816,17 +816,17 @@ namespace Modes.BusinessLogic
         public List<Modes.ScheduleItem> GetSchedule()
         {
             Logger.LogWrite(ELevel.debug_, ETaskType.GDP, "Предоставление расписания опроса шлюза...");
-            var ls = _adapterSchedule.GetSchedule();
+            var schedule = _adapterSchedule.GetSchedule();
             Logger.LogWrite(ELevel.debug_, ETaskType.GDP, "Предоставление расписания опроса шлюза выполнено.");
-            return ls;
+            return schedule;
         }
 
         public DateTime GetScheduleVersion()
         {
             Logger.LogWrite(ELevel.debug_, ETaskType.GDP, "Предоставление версии расписания опроса шлюза...");
-            var ls = _adapterSchedule.GetScheduleVersion();
+            var version = _adapterSchedule.GetScheduleVersion();
             Logger.LogWrite(ELevel.debug_, ETaskType.GDP, "Предоставление версии расписания опроса шлюза выполнено.");
-            return ls;
+            return version;
         }
 
         #endregion
@@ -836,9 +836,9 @@ namespace Modes.BusinessLogic
         public void ProceedCommandToDpc(int ID_INNEROBJECT, int ID_PARAM, int? VALUE, int ID_LAYER_BEFORE, DateTime DT, int ID_SIMULATIONTYPE, bool isOverride)
         {
             // A new server-storage manager is built for each call, whatever the offline flag says.
-            ManagerData manTemp = new ManagerData(new GenObjectsStorageServer(), ModelType.OperModel);
+            ManagerData dataManager = new ManagerData(new GenObjectsStorageServer(), ModelType.OperModel);
 
-            manTemp.ProceedCommandToDpc(ID_INNEROBJECT, ID_PARAM, VALUE, ID_LAYER_BEFORE, DT, ID_SIMULATIONTYPE, isOverride);
+            dataManager.ProceedCommandToDpc(ID_INNEROBJECT, ID_PARAM, VALUE, ID_LAYER_BEFORE, DT, ID_SIMULATIONTYPE, isOverride);
         }
 
         #endregion 
