@@ -418,17 +418,17 @@ namespace Modes.BusinessLogic
             // The SDC methods do not check offline mode. They call the adapter directly, and only
             // log the start and end of each call.
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Предоставление списка СДК...");
-            ResultOperation<SdcListItem[]> rslt = _adapterSdc.GetSdcList(dt1, dt2, gouIds);
+            ResultOperation<SdcListItem[]> result = _adapterSdc.GetSdcList(dt1, dt2, gouIds);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Предоставление списка СДК выполнено.");
-            return rslt;
+            return result;
         }
 
         public ResultOperation<SdcPackAgrInfo[]> GetSdcPackAgrInfo(DateTime day, int idGate)
         {
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Предоставление списка пакетов СДК...");
-            var rslt = _adapterSdc.GetSdcPackAgrInfo(day, idGate);
+            var result = _adapterSdc.GetSdcPackAgrInfo(day, idGate);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Предоставление списка пакетов СДК выполнено.");
-            return rslt;
+            return result;
         }
 
         public Modes.Sdc.ResultOperation SetSdcProceedState(SdcListItem[] items, Guid sdcPackUid)
@@ -437,11 +437,11 @@ namespace Modes.BusinessLogic
             // The pack is first marked Accepted with the current UTC time and the user's name. The
             // per-item approval states are written only if that succeeds; otherwise the
             // delivery-state failure is returned as is.
-            Modes.Sdc.ResultOperation rslt = _adapterSdc.SetSdcPackDeliveryState(sdcPackUid, SdcPackDeliveredState.Accepted, DateTime.UtcNow, null, UserInfoRoles.Name);
-            if (rslt.Completed)
-                rslt = _adapterSdc.SetSdcProceedState(items, UserInfoRoles.Name);
+            Modes.Sdc.ResultOperation result = _adapterSdc.SetSdcPackDeliveryState(sdcPackUid, SdcPackDeliveredState.Accepted, DateTime.UtcNow, null, UserInfoRoles.Name);
+            if (result.Completed)
+                result = _adapterSdc.SetSdcProceedState(items, UserInfoRoles.Name);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Установка статусов согласования СДК выполнена.");
-            return rslt;
+            return result;
         }
 
         public Modes.Sdc.ResultOperation SetSdcPackProceedState(SdcPackAgrInfo sdcPack)
@@ -449,27 +449,27 @@ namespace Modes.BusinessLogic
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Установка статуса согласования для пакета СДК...");
             // Same order as for item lists: delivery state Accepted first, then the pack approval
             // state, and the second step is skipped when the first fails.
-            Modes.Sdc.ResultOperation rslt = _adapterSdc.SetSdcPackDeliveryState(sdcPack.Mrid, SdcPackDeliveredState.Accepted, DateTime.UtcNow, null, UserInfoRoles.Name);
-            if (rslt.Completed)
-                rslt = _adapterSdc.SetSdcPackProceedState(sdcPack, UserInfoRoles.Name);
+            Modes.Sdc.ResultOperation result = _adapterSdc.SetSdcPackDeliveryState(sdcPack.Mrid, SdcPackDeliveredState.Accepted, DateTime.UtcNow, null, UserInfoRoles.Name);
+            if (result.Completed)
+                result = _adapterSdc.SetSdcPackProceedState(sdcPack, UserInfoRoles.Name);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Установка статуса согласования для пакета СДК выполнена.");
-            return rslt;
+            return result;
         }
 
         public ResultOperation<SdcListItem[]> GetSdcByUid(IList<Guid> uids)
         {
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Получение СДК...");
-            ResultOperation<SdcListItem[]> rslt = _adapterSdc.GetSdcByUid(uids);
+            ResultOperation<SdcListItem[]> result = _adapterSdc.GetSdcByUid(uids);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Получение СДК выполнено.");
-            return rslt;
+            return result;
         }
 
         public ResultOperation<SdcPackAgrInfo> GetSdcPackAgrInfoByUid(Guid uid)
         {
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Получение пакета согласования...");
-            ResultOperation<SdcPackAgrInfo> rslt = _adapterSdc.GetSdcPackAgrInfoByUid(uid);
+            ResultOperation<SdcPackAgrInfo> result = _adapterSdc.GetSdcPackAgrInfoByUid(uid);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Получение пакета согласования выполнено.");
-            return rslt;
+            return result;
         }
 
         public GateTaskVersion[] GetSdcVersionByDay(DateTime dt, SdcPurpose purpose, string clientId)
@@ -491,35 +491,35 @@ namespace Modes.BusinessLogic
         public ResultOperation<SdcChangeInfo[]> GetSdcHistoryByUid(IList<Guid> uids)
         {
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Получение СДК...");
-            ResultOperation<SdcChangeInfo[]> rslt = _adapterSdc.GetSdcHistoryByUid(uids);
+            ResultOperation<SdcChangeInfo[]> result = _adapterSdc.GetSdcHistoryByUid(uids);
             Logger.LogWrite(ELevel.l_debug, ETaskType.SDC, "Получение СДК выполнено.");
-            return rslt;
+            return result;
         }
 
         /// <summary>
         /// Пытаемся синронизировать кэша.
         /// </summary>
-        /// <param name="A">функция квитирования данных</param>
+        /// <param name="acknowledge">функция квитирования данных</param>
         /// <returns>true - успешно или quit, false - ошибка</returns>
-        private bool Sync(Func<bool, ResultOperation> A, ref int WaitTime)
+        private bool Sync(Func<bool, ResultOperation> acknowledge, ref int waitTime)
         {
             // первое применение
-            ResultOperation opt = A(false);
-            if (!opt.Completed)
+            ResultOperation result = acknowledge(false);
+            if (!result.Completed)
             {
                 System.Threading.Thread.Sleep(2000);
                 // второе применение
-                opt = A(false);
-                if (!opt.Completed)
+                result = acknowledge(false);
+                if (!result.Completed)
                 {
                     System.Threading.Thread.Sleep(10000);
                     // третье последнее применение
-                    opt = A(true);
-                    if (!opt.Completed)
+                    result = acknowledge(true);
+                    if (!result.Completed)
                     {
-                        // After all three attempts fail, WaitTime is set to 15 for the caller; on
+                        // After all three attempts fail, waitTime is set to 15 for the caller; on
                         // success it is left as passed in.
-                        WaitTime = 15;
+                        waitTime = 15;
                         return false;
                     }
                 }
@@ -535,38 +535,38 @@ namespace Modes.BusinessLogic
         {
             // Returns null when the cache may be reused without warnings, and a warning text
             // otherwise. The cache object is disposed on every path because of the using block.
-            using (Modes.DataAccess.ManagerLocalCash cash = new Modes.DataAccess.ManagerLocalCash())
+            using (Modes.DataAccess.ManagerLocalCash cache = new Modes.DataAccess.ManagerLocalCash())
             {
                 // проверка что данные в кэше загружены этим же сервером
-                if (String.Equals(cash.GetSqlUid(), serviceClient.UserInfoRoles.SqlDataBaseUID.ToString().ToLower()))
+                if (String.Equals(cache.GetSqlUid(), serviceClient.UserInfoRoles.SqlDataBaseUID.ToString().ToLower()))
                 {
                     // установка адреса сервера
-                    cash.SetConnectionEndPoin(ServerName);
+                    cache.SetConnectionEndPoin(ServerName);
 
                     // дошло до рабочего места
                     // может быть один из 3 вариантов
                     // 1. нет автономности                         - все норм
                     // 2. неоказия автономность, данные загрузили: - проверяем нуню версию и наличие пользователя, если все ок - все норм
                     // 3.неоказия автономность, данные удалили:    - до загрузки данных автономности пользователя работал с другим сервером, все норм
-                    string res = null;
+                    string warning = null;
                     // 1.
-                    if (cash.GetStartOffline() != null)
+                    if (cache.GetStartOffline() != null)
                     {
                         // 2.
-                        Dictionary<string, string> users = cash.GetUsers();
+                        Dictionary<string, string> users = cache.GetUsers();
 
                         // если нет такого пользователя в кэше
                         if (!users.ContainsKey(serviceClient.UserInfoRoles.Login))
-                            res += "Пользователь не участвовал в автономной работе.\nЧасть данных может быть утеряна.\n";
+                            warning += "Пользователь не участвовал в автономной работе.\nЧасть данных может быть утеряна.\n";
 
                         // или истек срок кэш данных
-                        if (res == null)
+                        if (warning == null)
                         {
                             // Cached metadata versions are keyed by model name. Only the two keys
                             // tested below are checked, and any other keys are ignored.
-                            Dictionary<string, DateTime> serverVersions = cash.GetVersionNSI(serviceClient.UserInfoRoles.Login);
+                            Dictionary<string, DateTime> cachedVersions = cache.GetVersionNSI(serviceClient.UserInfoRoles.Login);
 
-                            foreach (var item in serverVersions)
+                            foreach (var item in cachedVersions)
                             {
                                 if (item.Key.Equals("db.model_sz0"))
                                 {
@@ -575,7 +575,7 @@ namespace Modes.BusinessLogic
                                     // first such model, so the warning is added only once.
                                     if (serviceClient.GetMetaDataVersion(0/*SZ0*/) > item.Value)
                                     {
-                                        res += "На сервере версия метаданных старше. Обновите метаданые. В противном случае часть данных автономной работы может быть утеряна.\n";
+                                        warning += "На сервере версия метаданных старше. Обновите метаданые. В противном случае часть данных автономной работы может быть утеряна.\n";
                                         break;
                                     }
                                 }
@@ -585,7 +585,7 @@ namespace Modes.BusinessLogic
                                     // repeating when both models are stale.
                                     if (serviceClient.GetMetaDataVersion(1/*SZ1*/) > item.Value)
                                     {
-                                        res += "На сервере версия метаданных старше. Обновите метаданые. В противном случае часть данных автономной работы может быть утеряна.\n";
+                                        warning += "На сервере версия метаданных старше. Обновите метаданые. В противном случае часть данных автономной работы может быть утеряна.\n";
                                         break;
                                     }
                                 }
@@ -594,9 +594,9 @@ namespace Modes.BusinessLogic
                     }
                     // Only null or a warning can be returned here; callers treat null as "all
                     // fine".
-                    return res;
+                    return warning;
                 }
-                else if (cash.GetStartOffline() != null)
+                else if (cache.GetStartOffline() != null)
                     return "Кэш данных проинициализирован другим сервером.\nДанные автономной работы будут утеряны.\n";
             }
 
