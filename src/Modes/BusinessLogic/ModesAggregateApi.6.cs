@@ -573,7 +573,7 @@ namespace Modes.BusinessLogic
                                     // A server version newer than the cached one means the offline
                                     // data was made against older metadata. The loop stops at the
                                     // first such model, so the warning is added only once.
-                                    if (serviceClient.GetMetaDataVersion(0/*SZ0*/) > item.Value)
+                                    if (serviceClient.GetMetaDataVersion((int)SyncZone.Central) > item.Value)
                                     {
                                         warning += "На сервере версия метаданных старше. Обновите метаданые. В противном случае часть данных автономной работы может быть утеряна.\n";
                                         break;
@@ -583,7 +583,7 @@ namespace Modes.BusinessLogic
                                 {
                                     // The same check for model 1; break keeps the message from
                                     // repeating when both models are stale.
-                                    if (serviceClient.GetMetaDataVersion(1/*SZ1*/) > item.Value)
+                                    if (serviceClient.GetMetaDataVersion((int)SyncZone.Inner) > item.Value)
                                     {
                                         warning += "На сервере версия метаданных старше. Обновите метаданые. В противном случае часть данных автономной работы может быть утеряна.\n";
                                         break;
