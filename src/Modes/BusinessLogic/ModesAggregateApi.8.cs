@@ -35,9 +35,9 @@ namespace Modes.BusinessLogic
                 {
                     // A single identifier is requested, so the code reads only element [0] of the
                     // headers and of the equipment info below.
-                    IList<IMaketHeader> l_headers = this._managerModel53500.GetMaketHeaders(new Guid[] { (Guid)e.Argument });
+                    IList<IMaketHeader> headers = this._managerModel53500.GetMaketHeaders(new Guid[] { (Guid)e.Argument });
 
-                    List<int> l_idInner = new List<int>();
+                    List<int> idInners = new List<int>();
 
                     IList<IMaketEquipmentInfo> equipmentInfos = _managerModel53500.GetMaketEquipmentInfo(new List<Guid>(new[] { (Guid)e.Argument }));
 
@@ -45,28 +45,28 @@ namespace Modes.BusinessLogic
                     // id, so the whole report is accepted rather than a subset.
                     foreach (IEquipmentInfo info in equipmentInfos[0].EquipmentInfo)
                     {
-                        l_idInner.Add(info.IdInner);
+                        idInners.Add(info.IdInner);
                     }
 
-                    var layers = adapterOptions.GetLayersByArea(l_headers[0].IdArea);
+                    var layers = adapterOptions.GetLayersByArea(headers[0].IdArea);
                     // DtTarget is marked as UTC before the layer lookup so that the layer search
                     // and the event carry the same instant. LayerOffset.Next selects the layer
                     // following the current one for the report's area.
-                    var Layer = CurrentLayerUtil.GetCurrentLayer(DateTime.SpecifyKind(l_headers[0].DtTarget, DateTimeKind.Utc), layers, LayerOffset.Next);
+                    var layer = CurrentLayerUtil.GetCurrentLayer(DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc), layers, LayerOffset.Next);
 
                     // When no layer matches the target date, nothing is accepted and no event is
                     // raised.
-                    if (Layer != null)
+                    if (layer != null)
                     {
-                        Guid[] l_success;
-                        ((ManagerModel)this._managerModel53500).AcceptMaket53500((Guid)e.Argument, l_idInner.ToArray(), DateTime.SpecifyKind(l_headers[0].DtTarget, DateTimeKind.Utc), Layer.Id, out l_success, UserInfoRoles.UserId, true);
+                        Guid[] updatedMaketsUids;
+                        ((ManagerModel)this._managerModel53500).AcceptMaket53500((Guid)e.Argument, idInners.ToArray(), DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc), layer.Id, out updatedMaketsUids, UserInfoRoles.UserId, true);
 
                         // The log text shows the target date converted to local time, while the
                         // event below carries it in UTC.
                         string logMessage = String.Format("Автоакцепт макета 53500 на {0}. {1} : слой - {2}. Пользователь - {3}",
-                            TimeConverter.SystemToLocalHqEx(l_headers[0].DtTarget).Date.ToString("dd.MM.yyyy"),
-                            ModesUtils.ModesTaskToString((ModesTaskType)l_headers[0].Id_Task),
-                            Layer.ToString(),
+                            TimeConverter.SystemToLocalHqEx(headers[0].DtTarget).Date.ToString("dd.MM.yyyy"),
+                            ModesUtils.ModesTaskToString((ModesTaskType)headers[0].Id_Task),
+                            layer.ToString(),
                             UserInfoRoles.Description
                         );
 
@@ -75,9 +75,9 @@ namespace Modes.BusinessLogic
 
                         MEventMaket meventMaket = e1 as MEventMaket;
                         meventMaket.Mrid = (Guid)e.Argument;
-                        meventMaket.DTTarget = DateTime.SpecifyKind(l_headers[0].DtTarget, DateTimeKind.Utc);
-                        meventMaket.Task = l_headers[0].Id_Task;
-                        meventMaket.Layer = Layer.Id;
+                        meventMaket.DTTarget = DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc);
+                        meventMaket.Task = headers[0].Id_Task;
+                        meventMaket.Layer = layer.Id;
 
                         // The event is raised with a null sender through the same handler used for
                         // service events.
@@ -168,13 +168,13 @@ namespace Modes.BusinessLogic
                 // are still removed.
                 if (cTocken == null || !cTocken.Value.IsCancellationRequested)
                 {
-                    foreach (IGenObject iggo in rootObjects.SelectMany(RRR => RRR.GetFlatList()))
+                    foreach (IGenObject genObj in rootObjects.SelectMany(root => root.GetFlatList()))
                     {
-                        CheckNull(iggo, result);
+                        CheckNull(genObj, result);
                     }
                 }
 
-                return RemoveLocalParams(result, rootObjects.SelectMany(RRR => RRR.GetFlatList()));
+                return RemoveLocalParams(result, rootObjects.SelectMany(root => root.GetFlatList()));
             }
 
             /// <summary>
@@ -224,7 +224,7 @@ namespace Modes.BusinessLogic
                 }
             }
 
-            private List<CheckResult> RemoveLocalParams(List<CheckResult> result, IEnumerable<IGenObject> iObs)
+            private List<CheckResult> RemoveLocalParams(List<CheckResult> result, IEnumerable<IGenObject> checkedObjects)
             {
                 int i = 0;
 
@@ -242,13 +242,13 @@ namespace Modes.BusinessLogic
                     }
                 }
 
-                foreach (IGenObject iGob in iObs)
+                foreach (IGenObject genObj in checkedObjects)
                 {
-                    foreach (CheckResult cr in iGob.CheckResults)
+                    foreach (CheckResult cr in genObj.CheckResults)
                     {
                         if (cr.GenObjParam != null && cr.GenObjParam.IsLocal)
                         {
-                            iGob.ExcludeCheckResult(cr);
+                            genObj.ExcludeCheckResult(cr);
                         }
                     }
                 }
@@ -361,19 +361,19 @@ namespace Modes.BusinessLogic
                     // object.
                     if (rootObjects != null && rootObjects.Count() > 0)
                     {
-                        IGenObject o = rootObjects.First();
+                        IGenObject firstRoot = rootObjects.First();
 
-                        foreach (IGenObject iggo in o.GetFlatList())
+                        foreach (IGenObject genObj in firstRoot.GetFlatList())
                         {
 
-                            if (iggo != null && iggo.VarParams.Count > 0)
+                            if (genObj != null && genObj.VarParams.Count > 0)
                             {
-                                iggo.SetCheckResult(iggo.VarParams.First(), 0, "Внутренняя ошибка (локальная проверка): " + ex.Message, CheckResultType.Error, (int)ProcCheckErrorCodes.AutoCheckExternal);
+                                genObj.SetCheckResult(genObj.VarParams.First(), 0, "Внутренняя ошибка (локальная проверка): " + ex.Message, CheckResultType.Error, (int)ProcCheckErrorCodes.AutoCheckExternal);
                                 result.Add(new CheckResult("Внутренняя ошибка (локальная проверка): " + ex.ToString(),
                                         (int)ProcCheckErrorCodes.AutoCheckExternal,
                                         0,
-                                        iggo,
-                                        iggo.VarParams.First(),
+                                        genObj,
+                                        genObj.VarParams.First(),
                                         CheckResultType.Error));
                                 break;
                             }
