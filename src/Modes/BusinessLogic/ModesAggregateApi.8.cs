@@ -70,10 +70,9 @@ namespace Modes.BusinessLogic
                             UserInfoRoles.Description
                         );
 
-                        MEvent e1 = new MEventMaket(Subject.MAKET_ACCEPT);
-                        e1.Message = logMessage;
+                        MEventMaket meventMaket = new MEventMaket(Subject.MAKET_ACCEPT);
+                        meventMaket.Message = logMessage;
 
-                        MEventMaket meventMaket = e1 as MEventMaket;
                         meventMaket.Mrid = (Guid)e.Argument;
                         meventMaket.DTTarget = DateTime.SpecifyKind(headers[0].DtTarget, DateTimeKind.Utc);
                         meventMaket.Task = headers[0].Id_Task;
