@@ -155,21 +155,21 @@ namespace Modes.BusinessLogic
             public EquipmentMetadataNsi GetEquipmentMetaData(DateTime dt, int modelType, int syncZone)
             {                               
                 // Получение метаданных должно осуществляться из доверенных источников 
-                MetadataDataSet _enumTypes = ModesAggregateApiFactory.GetAggregateApi().GetMetadataByDay(dt, syncZone);                
+                MetadataDataSet metadata = ModesAggregateApiFactory.GetAggregateApi().GetMetadataByDay(dt, syncZone);                
 
                 IGenObjectTypeCollection objTypeColl = ModesAggregateApiFactory.GetAggregateApi().GetObjectTypeParams(dt, syncZone);
 
 
                 // получение типов перечислений для передачи на клиент
-                Dictionary<int, EnumType> enumTypes = _enumTypes.MODES_ValueTypes.Where(RRR => RRR.id > (int)ModesValueType.String)
-                    .Select(RRR => new EnumType
+                Dictionary<int, EnumType> enumTypes = metadata.MODES_ValueTypes.Where(valueType => valueType.id > (int)ModesValueType.String)
+                    .Select(valueType => new EnumType
                                        {
-                                           Id = RRR.id,
-                                           Name = RRR.name,
-                                           EnumValues = _enumTypes.MODES_EnumValues.Where(KKK => KKK.idValueType == RRR.id)
-                                               .Select(KKK => new EnumTypeItem { Id = KKK.id, Name = KKK.name, Description = KKK.description })
-                                               .ToDictionary(TTT => TTT.Id, KKK => KKK)
-                                       }).ToDictionary(TTT => TTT.Id, KKK => KKK);
+                                           Id = valueType.id,
+                                           Name = valueType.name,
+                                           EnumValues = metadata.MODES_EnumValues.Where(enumValue => enumValue.idValueType == valueType.id)
+                                               .Select(enumValue => new EnumTypeItem { Id = enumValue.id, Name = enumValue.name, Description = enumValue.description })
+                                               .ToDictionary(item => item.Id, item => item)
+                                       }).ToDictionary(enumType => enumType.Id, enumType => enumType);
 
 
                 // Each object type becomes an NSI type with its variable parameters copied in
@@ -224,7 +224,7 @@ namespace Modes.BusinessLogic
              {
                  // The tree is loaded with the slot index as the zone, so any zone code of 1 or
                  // above is loaded as zone 1.
-                 IModesTimeSlice genObjTri = ModesAggregateApiFactory.GetAggregateApi().GetGenObjectsForDay(dt, area, false, 0);
+                 IModesTimeSlice timeSlice = ModesAggregateApiFactory.GetAggregateApi().GetGenObjectsForDay(dt, area, false, 0);
 
                  // преобразование данных в структуру диспетчерских наименований, совместимую со стандартом OPC (NSI)
                  TimeSliceNsi result = new TimeSliceNsi((SyncZone)area, area == 0 ? 3600 : 1800);
@@ -274,7 +274,7 @@ namespace Modes.BusinessLogic
 
                  // Only root objects are converted here. Descendants are reached through the
                  // recursion.
-                 List<GenObjectNsi> genObjs = genObjTri.GenTree.Select(n => convertGenObjFunc(n, null)).ToList();
+                 List<GenObjectNsi> genObjs = timeSlice.GenTree.Select(n => convertGenObjFunc(n, null)).ToList();
 
                  result.SetObjs(genObjs);
 
@@ -284,8 +284,8 @@ namespace Modes.BusinessLogic
 
                  // The validity bounds are kept per slot beside the static slices, so a fresh
                  // NsiStorage checks the cached slice against its own dates.
-                 _dtFrom[area] = genObjTri.DtFrom;
-                 _dtTo[area] = genObjTri.DtTo;
+                 _dtFrom[area] = timeSlice.DtFrom;
+                 _dtTo[area] = timeSlice.DtTo;
 
                  return timeSlCover;
              }
@@ -446,7 +446,7 @@ namespace Modes.BusinessLogic
                 object valToLoad;
                 bool isLoadVal;
                 
-                ICalc mod;
+                ICalc calc;
 
                 // One lock task is created per distinct root, all for the request's date.
                 List<TaskToLock> tasks = rootObjs.Select(n => new TaskToLock()
@@ -476,7 +476,7 @@ namespace Modes.BusinessLogic
                     // name. An id missing from the metadata throws KeyNotFoundException.
                     Dictionary<int, string> paramTable = ModesAggregateApiFactory.GetAggregateApi()
                                         .GetMetadataByDay(query.DT, query.SyncZone)
-                                        .MODES_Params.ToDictionary(RRR => RRR.id, QQQ => QQQ.name);
+                                        .MODES_Params.ToDictionary(param => param.id, param => param.name);
 
                     foreach (IGenObject genObj in genObjs)
                     {
@@ -554,10 +554,10 @@ namespace Modes.BusinessLogic
                     #region Пересчет
 
                     //получить необходимые модули     
-                    mod = ModesAggregateApiFactory.GetAggregateApi().GetModulesAdapter.GetModuleICalcByDay(query.DT);
+                    calc = ModesAggregateApiFactory.GetAggregateApi().GetModulesAdapter.GetModuleICalcByDay(query.DT);
 
                     //получить необходимые модули для локального КЦ
-                    ICalc modLocal = ModesAggregateApiFactory.GetAggregateApi().GetModulesAdapterLocal.GetModuleICalcByDay(query.DT);
+                    ICalc localCalc = ModesAggregateApiFactory.GetAggregateApi().GetModulesAdapterLocal.GetModuleICalcByDay(query.DT);
 
                     // A calculation failure returns early, before anything is saved. The finally
                     // block still releases the locks.
@@ -565,11 +565,11 @@ namespace Modes.BusinessLogic
                     {
                         // The main module recalculates every root. The local control-centre module
                         // then runs on the same roots, but only if one exists for the date.
-                        mod.Calculate(rootObjs.Select(n => n.Value), true);
+                        calc.Calculate(rootObjs.Select(n => n.Value), true);
 
-                        if (modLocal != null)
+                        if (localCalc != null)
                         {
-                            modLocal.Calculate(rootObjs.Select(n => n.Value), true);
+                            localCalc.Calculate(rootObjs.Select(n => n.Value), true);
                         }
                     }
                     catch (AggregateException ex)
