@@ -197,7 +197,7 @@ namespace Modes.BusinessLogic
                 // Offline, an empty request is returned that carries only the requested id, so
                 // callers get a non-null object even though no data was loaded.
                 var zvk = new ZVK();
-                ((ZVKHeader)zvk).Id = idZVK;
+                zvk.Id = idZVK;
                 return zvk;
             }
 
