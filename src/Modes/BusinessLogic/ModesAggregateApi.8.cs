@@ -505,10 +505,10 @@ namespace Modes.BusinessLogic
             {
                 if (isLocal)
                 {
-                    return ((uInterface)ModesAggregateApiFactory.GetAggregateApi()).GetModulesAdapterLocal.GetModuleIAutoFillByDay(dt);
+                    return ModesAggregateApiFactory.GetAggregateApi().GetModulesAdapterLocal.GetModuleIAutoFillByDay(dt);
                 }
 
-                return ((uInterface)ModesAggregateApiFactory.GetAggregateApi()).GetModulesAdapter.GetModuleIAutoFillByDay(dt);
+                return ModesAggregateApiFactory.GetAggregateApi().GetModulesAdapter.GetModuleIAutoFillByDay(dt);
             }
             #endregion
         }
