@@ -18,7 +18,7 @@ namespace Modes.DataAccess
     /// </summary>
     public interface IAggregateApi
     {
-        // ModesAggregateApi.2.cs: Общие сервисы (события)
+        // ModesAggregateApi.CommonServices.cs: Общие сервисы (события)
         event EventHandler<EventRefreshData53500> OnData53500Modified;
 
         event EventHandler<EventPlanDataChanged> OnPlanListDataChanged;
@@ -35,7 +35,7 @@ namespace Modes.DataAccess
 
         event EventHandler<EventNotifyGateClosing> OnLayerNotify;
 
-        // ModesAggregateApi.2.cs: Интерфейс IApiEvents реализация методов
+        // ModesAggregateApi.CommonServices.cs: Интерфейс IApiEvents реализация методов
         CatDescription[] GetEventsModel();
 
         IEventCategoryCollecton GetEventsDefinition();
@@ -44,7 +44,7 @@ namespace Modes.DataAccess
 
         void GenerateEvent(MEvent newEvent);
 
-        // ModesAggregateApi.2.cs: Методы IApiExport
+        // ModesAggregateApi.CommonServices.cs: Методы IApiExport
         ResultOperation ExportDataToCK(DateTime date, ExportToCKDataType exportType, string ClientId, int[] Types);
 
         ResultOperation SetExportObjectMapping(Modes.Common.ExportObjectMapping[] Params);
@@ -59,7 +59,7 @@ namespace Modes.DataAccess
 
         CSVTemplate[] GetExportTemplates(int[] Ids);
 
-        // ModesAggregateApi.2.cs: Методы IApiNSI
+        // ModesAggregateApi.CommonServices.cs: Методы IApiNSI
         InterLevelAbonent[] GetInterLevelAbonents();
 
         ResultOperation SetInterLevelAbonents(InterLevelAbonent[] Params);
@@ -68,12 +68,12 @@ namespace Modes.DataAccess
 
         OriginalData[] GetОriginals(DateTime? from, DateTime? to, bool withData, bool withCorrespondents);
 
-        // ModesAggregateApi.2.cs: Реализация интерфейса IApiNews
+        // ModesAggregateApi.CommonServices.cs: Реализация интерфейса IApiNews
         Modes.Common.News[] GetNews(DateTime dtFrom, DateTime? dtTo);
 
         Modes.Common.NewsVersion[] GetNewsVersions(string clientId);
 
-        // ModesAggregateApi.3.cs: IApiLowLevel Members
+        // ModesAggregateApi.LowLevel.cs: IApiLowLevel Members
         ResultOperation SaveOriginal(DateTime DtTarget, OriginalStorageType Type, Int32 IdGate, DateTime dt, XmlDocument data, XmlDocument soResponse, String sender);
 
         ResultOperation ImportOriginal(DateTime dtTarget, int _type, DateTime dt, byte[] data, byte[] soResponse, Guid importer, Guid autor, int autorNumber);
@@ -120,7 +120,7 @@ namespace Modes.DataAccess
 
         ResultOperation ChangeMaketStatePosted53500(Guid maketUid, StatePosted newStatePosted, string causeChangeState = "");
 
-        // ModesAggregateApi.4.cs
+        // ModesAggregateApi.MaketsAndModel.cs
         ResultOperation ChangeMaketStateProceed53500(Guid maketUid, StateProceed newStateProceed);
 
         HashSet<Guid> GetGuidRgt(Guid[] mridMakets, bool WhichHas);
@@ -159,7 +159,7 @@ namespace Modes.DataAccess
 
         Dictionary<Guid, IMaketEquipmentInfo> GetMaketsOffLineInfragibleObjects(Guid[] mridMakets);
 
-        // ModesAggregateApi.4.cs: Editor
+        // ModesAggregateApi.MaketsAndModel.cs: Editor
         IModesTimeSlice GetGenObjectsForDay(DateTime dt, int idArea, bool fillData, int treeKind = 0, int? idGate = null);
 
         IList<HeaderEquipments> GetObjectsTreeForDay(DateTime dtStart, int? idArea, out DateTime dtFrom, out DateTime? dtTo, int treeKind = 0, bool ByRight = true);
@@ -170,7 +170,7 @@ namespace Modes.DataAccess
 
         IList<HeaderEquipments> GetHeaderEquipments(int? idArea, int? idType = null, DateTime? dtStart = null, DateTime? dtEnd = null);
 
-        // ModesAggregateApi.4.cs: Метаданные
+        // ModesAggregateApi.MaketsAndModel.cs: Метаданные
         IGenObjectTypeCollection GetObjectTypeParams(DateTime dt, int idArea);
 
         List<IParamDefinition> GetAllParams();
@@ -189,15 +189,15 @@ namespace Modes.DataAccess
 
         DateTime GetVersionMetadata(int idArea);
 
-        // ModesAggregateApi.4.cs: MeasureModules
+        // ModesAggregateApi.MaketsAndModel.cs: MeasureModules
         DateTime GetVersionModule(ModesModule module);
 
         List<ModuleDate> GetModuleFromDate(ModesModule module, DateTime dt);
 
-        // ModesAggregateApi.4.cs: Metadata
+        // ModesAggregateApi.MaketsAndModel.cs: Metadata
         MetadataDataSet GetMetadataByDay(DateTime dt, int idArea);
 
-        // ModesAggregateApi.4.cs: Modules
+        // ModesAggregateApi.MaketsAndModel.cs: Modules
         ModulesDataSet GetRawLocalModules(bool isLocalModules);
 
         ResultOperation UpdateRawLocalModules(ModulesDataSet modules, bool isLocalModules, bool IsIdentity = false);
@@ -206,7 +206,7 @@ namespace Modes.DataAccess
 
         ResultOperation SetLocalEnumTypes(EnumValueType[] eTypes);
 
-        // ModesAggregateApi.6.cs
+        // ModesAggregateApi.UsersZvkSdc.cs
         CardRole[] GetAllRoles();
 
         CardUser[] GetAllUsers();
@@ -243,7 +243,7 @@ namespace Modes.DataAccess
 
         string CanEnableChash();
 
-        // ModesAggregateApi.7.cs: Синхронизация локального хранилища
+        // ModesAggregateApi.SyncAndBusinessProcesses.cs: Синхронизация локального хранилища
         bool SynchronizeCache { get; set; }
 
         // ModesAggregateApi.cs: Adapters
@@ -301,7 +301,7 @@ namespace Modes.DataAccess
         event EventHandler<MEvent> OnServiceEvent;
 
         // Члены IApiMaket53500, которые код вызывает через IAggregateApi
-        // (ModesAggregateApiFactory.GetAggregateApi() в ModesAggregateApi.9.cs).
+        // (ModesAggregateApiFactory.GetAggregateApi() в ModesAggregateApi.InternalTypes.cs).
         ResultOperation SaveData53500(IList<QuerySaveData> queries);
 
         void RefreshGenObjects(IList<IGenObject> genObjs, int sourceType, int idTask, DateTime? dt = null, int? idArea = null);
